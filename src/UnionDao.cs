@@ -1,0 +1,10 @@
+using RALDATIA.Common;
+using System.Data.SqlClient;
+
+/// <summary>
+/// 联盟开关
+/// </summary>
+public class UnionDao
+{
+
+}
