@@ -213,7 +213,7 @@ namespace RALDATIA.Business
         {
             string htKey = "PRODUCT_COMMENT_PRODUCT_" + productID;
             Hashtable ht = Redis.GetAllValueFromHash("TEMP", htKey);
-            if (ht != null)
+            if (ht == null || ht.Count == 0)
             {
                 ht = InitCommentCatchByID(productID);
                 if (ht == null)

@@ -17,6 +17,7 @@ namespace RALDATIA.Business
         //生成礼品卡
         public void GenGiftCard(string batchID)
         {
+            GirfCardDao.GenGiftCard(batchID);
         }
 
         //通过ID查找礼品卡

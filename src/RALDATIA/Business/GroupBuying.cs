@@ -115,11 +115,7 @@ namespace RALDATIA.Business
             {
                 return false;
             }
-            if (DAO.GroupBuyDao.AddSaleCount(tuanID, count))
-            {
-                return TuanOP.AddSaleCount(tuanID, count);
-            }
-            return false;
+            return TuanOP.AddSaleCount(tuanID, count);
         }
 
     }

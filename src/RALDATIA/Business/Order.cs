@@ -14,6 +14,11 @@ namespace RALDATIA.Business
     /// </summary>
     public class Order
     {
+        /// <summary>
+        /// 订单类型(ORDER_TYPE)：10 团购
+        /// </summary>
+        public enum OrderType { Tuan = 10 }
+
         public Order()
         {
 
@@ -412,7 +417,7 @@ namespace RALDATIA.Business
             ArrayList orderDiscount = Promotion.GetOrderDiscout(shopCart);
             if (orderDiscount != null)
             {
-                int discount = (int)orderDiscount[1];
+                int discount = (int)(decimal)orderDiscount[1];
                 if (discount > 0)
                 {
                     promotionPrice += discount;
@@ -588,7 +593,7 @@ namespace RALDATIA.Business
             // discount.
             if (orderDiscount != null && !isGroupPromotion)
             {
-                int discount = (int)orderDiscount[1];
+                int discount = (int)(decimal)orderDiscount[1];
                 if (discount > 0)
                 {
                     promotionPrice += discount;

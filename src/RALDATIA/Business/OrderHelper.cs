@@ -5,7 +5,6 @@ using System.Collections;
 using RALDATIA;
 using RALDATIA.Cofig;
 using RALDATIA.Common;
-using RALDATIA.DataAccess;
 using RALDATIA.Model;
 using RALDATIA.User;
 

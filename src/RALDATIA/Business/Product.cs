@@ -5,7 +5,6 @@ using System.Web;
 using RALDATIA.Common;
 using System.Web.Management;
 using RALDATIA.DAO;
-using RALDATIA.Data;
 using RALDATIA.Model;
 
 namespace RALDATIA.Business

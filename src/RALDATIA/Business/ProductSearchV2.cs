@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using SS = ServiceStack.Redis;
 using SphinxSearchApi;
 
 namespace RALDATIA.Business

@@ -6,7 +6,6 @@ using RALDATIA.DAO;
 using RALDATIA.Model;
 using System.Collections;
 using RALDATIA.Common;
-using ServiceStack.Redis.Generic;
 using RALDATIA.Business;
 namespace RALDATIA.Business
 {

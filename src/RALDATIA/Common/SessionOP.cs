@@ -3,6 +3,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Security;
 using System.Collections;
+using RALDATIA.Business;
 
 namespace RALDATIA.Common
 {
@@ -84,12 +85,11 @@ namespace RALDATIA.Common
             {
                 RemoveSession(sessionID, key);
             }
-            // This method reads and writes the TEMP hash, not SESSION.
-            object o = Redis.GetValueFromHash("TEMP", sessionID, key);
+            object o = Redis.GetValueFromHash("SESSION", sessionID, key);
             if (o == null)
                 return false;
             string expireKey = EXPIRE_PREFIX + key;
-            return Redis.SetEntryInHash("TEMP", sessionID, expireKey, expireTime);            
+            return Redis.SetEntryInHash("SESSION", sessionID, expireKey, expireTime);            
         }
         public static bool SetSessionExpireTime(string sessionID, string key, TimeSpan ts)
         {

@@ -4,6 +4,7 @@ using System.Text;
 using System.Data.SqlClient;
 using RALDATIA.Common;
 using System.Data;
+using RALDATIA.Model;
 
 namespace RALDATIA.DAO
 {

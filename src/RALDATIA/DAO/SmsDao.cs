@@ -16,7 +16,7 @@ namespace RALDATIA.DAO
             }
             string sql = "select count(SmsID) from web_sms where Mobile='" + mobile + "'";
 
-            return SqlHelper.ExecuteNonQuery(SqlHelper.SHOP_CONN_STR, System.Data.CommandType.Text, sql) > 0 ? true : false;
+            return (int)SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, System.Data.CommandType.Text, sql) > 0 ? true : false;
         }
 
         public static bool UpdateStatus(int smsID, string code)

@@ -7,6 +7,11 @@ namespace RALDATIA.Model
     /// </summary>
     public class AddressInfo
     {
+        /// <summary>
+        /// 地址查询的列序号
+        /// </summary>
+        public enum Fields { AddressID = 0 }
+
         #region Model
         private int _addressid;
         private int _userid;

@@ -73,15 +73,29 @@ namespace RALDATIA.Model
         #region 购物车操作
         public bool AddProductToCart(string productID, int count)
         {
-            return true;
+            return AddItemToCart(productID, productID, count, (int)ShoppingCartType.Product, null);
         }
         public bool AddGiftToCart(string productID, int count, int discountID)
         {
-            return true;
+            return AddItemToCart(productID, productID, count, 3, discountID);
         }
 
         public bool AddGroupToCart(string productIDs, int count, int discountID)
         {
+            return AddItemToCart(discountID.ToString(), productIDs, count, (int)ShoppingCartType.ProductGroup, discountID);
+        }
+
+        //同一项目(ID、类型、促销都相同)累加数量，否则新增一项
+        private bool AddItemToCart(string itemID, string itemValue, int count, int cartTypeID, int? discountID)
+        {
+            CartItem item = CartItemList.Find(i => i.ItemID == itemID && i.CartTypeID == cartTypeID && i.DiscountID == discountID);
+            if (item == null)
+            {
+                item = new CartItem { ItemID = itemID, ItemValue = itemValue, CartTypeID = cartTypeID, DiscountID = discountID, CreateTime = System.DateTime.Now };
+                CartItemList.Add(item);
+            }
+            item.Count += count;
+            item.UpdateTime = System.DateTime.Now;
             return true;
         }
         #endregion

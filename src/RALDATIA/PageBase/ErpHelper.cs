@@ -81,6 +81,7 @@ namespace RALDATIA.PageBase
             sb.Append("    <div class=\"footer\">");
             sb.Append("    </div>");
             sb.Append("</body>");
+            lt.Text += sb.ToString();
         }
     }
 }

@@ -208,7 +208,7 @@ namespace RALDATIA.PageBase
         /// </summary>
         public static string GetMiniCart(PageBase basePage, out int totalCount)
         {
-            DataTable has2Buys = User.ShopCartV2.GetShopCart(basePage.webSession);
+            DataTable has2Buys = RALDATIA.User.ShopCartV2.GetShopCart(basePage.webSession);
             decimal result = new decimal();
             totalCount = 0;
             // A missing or empty cart returns only the message, and totalCount stays 0. If every
@@ -240,7 +240,7 @@ namespace RALDATIA.PageBase
                     {
                         // A group-buy row whose variant no longer resolves is deleted from the
                         // cart, so it will not appear again on the next render.
-                        User.ShopCartV2.DeleteShopCartItem(basePage.webSession, itemId);
+                        RALDATIA.User.ShopCartV2.DeleteShopCartItem(basePage.webSession, itemId);
                         continue;
                     }
                     // SpecialPrice.Value throws if the variant has no special price.
@@ -325,7 +325,7 @@ namespace RALDATIA.PageBase
         /// </summary>
         private static string GetHotSale(string cmsID, bool isReview)
         {
-            List<RALDATIA.Model.CmsItem> list = User.Cms.GetCmsList(cmsID, isReview);
+            List<CmsItem> list = RALDATIA.User.Cms.GetCmsList(cmsID, isReview);
             StringBuilder builder = new StringBuilder();
             if ((list != null) && (list.Count > 0))
             {
@@ -654,10 +654,10 @@ namespace RALDATIA.PageBase
             html.Append("分享到：");
             // Each share link is built for the group-buy home page with the same title and logo,
             // differing only in the service key passed first.
-            string sinaUrl = User.Share.GetShareUrl("sina", "http://www.shop.example/tuan/", "福蛙食品团购，精采无限！", "/tuan/images/tuan_logo.jpg");
-            string tqqUrl = User.Share.GetShareUrl("tqq", "http://www.shop.example/tuan/", "福蛙食品团购，精采无限！", "/tuan/images/tuan_logo.jpg");
-            string kaixinUrl = User.Share.GetShareUrl("kaixin", "http://www.shop.example/tuan/", "福蛙食品团购，精采无限！", "/tuan/images/tuan_logo.jpg");
-            string renrenUrl = User.Share.GetShareUrl("renren", "http://www.shop.example/tuan/", "福蛙食品团购，精采无限！", "/tuan/images/tuan_logo.jpg");
+            string sinaUrl = RALDATIA.User.Share.GetShareUrl("sina", "http://www.shop.example/tuan/", "福蛙食品团购，精采无限！", "/tuan/images/tuan_logo.jpg");
+            string tqqUrl = RALDATIA.User.Share.GetShareUrl("tqq", "http://www.shop.example/tuan/", "福蛙食品团购，精采无限！", "/tuan/images/tuan_logo.jpg");
+            string kaixinUrl = RALDATIA.User.Share.GetShareUrl("kaixin", "http://www.shop.example/tuan/", "福蛙食品团购，精采无限！", "/tuan/images/tuan_logo.jpg");
+            string renrenUrl = RALDATIA.User.Share.GetShareUrl("renren", "http://www.shop.example/tuan/", "福蛙食品团购，精采无限！", "/tuan/images/tuan_logo.jpg");
             html.Append("<a class=\"share-ico tsina\" target=\"_blank\" href=\"" + sinaUrl + "\">新浪微博</a>");
             html.Append("<a class=\"share-ico tqq\" target=\"_blank\" href=\"" + tqqUrl + "\">腾讯微博</a>");
             html.Append("<a class=\"share-ico renren\" target=\"_blank\" href=\"" + renrenUrl + "\">人人网</a>");
@@ -784,7 +784,7 @@ namespace RALDATIA.PageBase
         /// </summary>
         protected static string GetMenuItem(string cmsID, bool isReview)
         {
-            List<RALDATIA.Model.CmsItem> cmsItems = User.Cms.GetCmsList(cmsID, isReview);
+            List<CmsItem> cmsItems = RALDATIA.User.Cms.GetCmsList(cmsID, isReview);
             if (cmsItems == null) return "";
 
             StringBuilder sb = new StringBuilder();
@@ -795,7 +795,7 @@ namespace RALDATIA.PageBase
                 sb.Append("<dt><a href=\"" + cmsItems[i].Href + "\">" + cmsItems[i].Desciption + "</a></dt>");
                 sb.Append("<dd>");
                 string subItemID = cmsID + "_" + cmsItems[i].ItemID;
-                List<RALDATIA.Model.CmsItem> cmsSubItems = User.Cms.GetCmsList(subItemID, isReview);
+                List<CmsItem> cmsSubItems = RALDATIA.User.Cms.GetCmsList(subItemID, isReview);
                 if (cmsSubItems != null)
                 {
                     for (int j = 0; j < cmsSubItems.Count; j++)

@@ -279,7 +279,7 @@ namespace RALDATIA.PageBase
         /// <returns></returns>
         private static string GetHotSale(string cmsID, bool isReview)
         {
-            var cmsItems = Cms.GetCmsList(cmsID, isReview);
+            var cmsItems = RALDATIA.User.Cms.GetCmsList(cmsID, isReview);
             var sb = new System.Text.StringBuilder();
             // A null or empty CMS list gives an empty string, so no rotator markup is written.
             if (cmsItems != null && cmsItems.Count > 0)
@@ -512,7 +512,7 @@ namespace RALDATIA.PageBase
         /// </summary>
         protected static string GetMenuItem(string cmsID, bool isReview)
         {
-            var cmsItems = Cms.GetCmsList(cmsID, isReview);
+            var cmsItems = RALDATIA.User.Cms.GetCmsList(cmsID, isReview);
             if (cmsItems == null)
                 return "";
             var sb = new System.Text.StringBuilder();
@@ -523,7 +523,7 @@ namespace RALDATIA.PageBase
                 sb.Append("<dt><a href=\"" + cmsItems[i].Href + "\">" + cmsItems[i].Desciption + "</a></dt>");
                 sb.Append("<dd>");
                 var childrenCmsID = cmsID + "_" + cmsItems[i].ItemID;
-                var childrenMenuItems = Cms.GetCmsList(childrenCmsID, isReview);
+                var childrenMenuItems = RALDATIA.User.Cms.GetCmsList(childrenCmsID, isReview);
                 if (childrenMenuItems != null)
                 {
                     for (int j = 0; j < childrenMenuItems.Count; j++)
@@ -544,7 +544,7 @@ namespace RALDATIA.PageBase
         /// <returns></returns>
         protected static string GetKeyWord(string key, bool isReview)
         {
-            var cmsItems = UserCms.GetCmsItemList(key, isReview, 5);
+            var cmsItems = Business.UserCms.GetCmsItemList(key, isReview, 5);
             if (cmsItems == null) return string.Empty;
             // At most seven hot words are shown, even when the CMS returns more.
             int len = cmsItems.Count > 7 ? 7 : cmsItems.Count;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using RALDATIA.Business;
 using RALDATIA.Model;
-using ServiceStack.Redis;
 
 namespace RALDATIA.User
 {
@@ -16,7 +15,7 @@ namespace RALDATIA.User
         public static List<CmsItem> GetCmsList(string cmsKey, bool isReview)
         {
             // Always asks for at most 5 items.
-            return UserCms.GetCmsItemList(cmsKey, isReview, 5);
+            return Business.UserCms.GetCmsItemList(cmsKey, isReview, 5);
         }
 
         /// <summary>
@@ -31,7 +30,7 @@ namespace RALDATIA.User
             if (separator == null) separator = "";
 
             // Only 5 items are fetched, so a maxCount above 5 shows no more than 5.
-            List<CmsItem> list = UserCms.GetCmsItemList(cmsKey, isReview, 5);
+            List<CmsItem> list = Business.UserCms.GetCmsItemList(cmsKey, isReview, 5);
             // A null list gives null, while an empty list gives "".
             if (list == null) return null;
             int count = list.Count > maxCount ? maxCount : list.Count;

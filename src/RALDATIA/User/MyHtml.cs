@@ -5,7 +5,6 @@ using System.Web;
 using RALDATIA.Common;
 using RALDATIA.Model;
 using RALDATIA.Business;
-using RALDATIA.Pager;
 using System.Data;
 namespace RALDATIA.User
 {
@@ -298,7 +297,7 @@ namespace RALDATIA.User
             string[] selectTitles = new string[] { "ORDER_ID", "CONSIGNEE", "SUM_MONEY", "SUM_PAY", "SUM_PAIED", "PAY_TYPE_ID", "PAY_TYPE", "STATUS", "CREATE_TIME" };
             DataQuery query = new DataQuery("web_order");
             query.AddQueryParam("USER_ID", userID);
-            query.AddQueryParam("ORDER_TYPE", (int)Order.OrderType.Tuan);
+            query.AddQueryParam("ORDER_TYPE", (int)Business.Order.OrderType.Tuan);
             return query.GetResult(selectTitles, index, pageSize, 8, "desc", out rowsCount);
         }
 
@@ -434,7 +433,7 @@ namespace RALDATIA.User
                 //没有点击修改按钮，处理
                 return SetAddress(-1, "", -1, -1, -1, "", "", "");
             }
-            AddressInfo add = Address.GetAddress(addressID);
+            AddressInfo add = Business.Address.GetAddress(addressID);
             if (add == null)
             {
                 // Null is returned both for a missing address and for one owned by another user,

@@ -4,9 +4,7 @@ using RALDATIA.Common;
 using System.Collections;
 using System.Net.Sockets;
 using System.Security.Cryptography;
-using ServiceStack.Redis;
-using ServiceStack.Redis.Generic;
-using ServiceStack.Redis.Support;
+using RALDATIA.Business;
 
 namespace RALDATIA.User
 {

@@ -536,7 +536,7 @@ namespace RALDATIA.User
            {
                // Element 1 of the discount result is read as a whole-number amount, so the
                // discount is shown without decimals.
-               int value = (int)arrayDis[1];
+               int value = (int)(decimal)arrayDis[1];
                if (value > 0) 
                    discount+=value;
            }
@@ -643,7 +643,7 @@ namespace RALDATIA.User
                     if (prod == null)
                     {
                         //移除购物车中的商品
-                        ShopCart.RemoveProduct(session, itemID);
+                        ShopCartV2.DeleteShopCartItem(session, itemID);
                         continue;
                     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using RALDATIA.Business;
 using System.Web;
 
 namespace RALDATIA.User

@@ -11,8 +11,7 @@ namespace RALDATIA.User
         /// </summary>
         public static List<TopticItem> GetToptic(string cmsKey)
         {
-            // Always returns null, so callers must handle null rather than an empty list.
-            return null;
+            return Business.Toptic.GetTopticItemList(cmsKey, 5);
         }
     }
 }

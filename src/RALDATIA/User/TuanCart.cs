@@ -73,14 +73,11 @@ namespace RALDATIA.User
                     break;
                 }
             }
-            // The increment runs before the new-row check, so a count of 0 adds a row of 1 and a
-            // count of -1 adds nothing.
-            count++;
             if (!hasProduct && count > 0 )
             {
                 DataRow row = tuanCart.NewRow();
                 row["TUAN_ID"] = tuanID;
-                // Example: adding a new deal with count 2 stores and returns 3.
+                // Example: adding a new deal with count 2 stores and returns 2.
                 row["COUNT"] = returnCount = count;
                 row["ADD_TIME"] = DateTime.Now;
                 row["TUAN_TYPE"] = type;

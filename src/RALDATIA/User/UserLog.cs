@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
-using RALDATIA.StackExchangeRedis;
+using RALDATIA.Business;
 using RALDATIA.Common;
 
 /// <summary>
