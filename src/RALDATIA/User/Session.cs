@@ -37,7 +37,7 @@ namespace RALDATIA.User
         /// </summary>
         public string GetLastAccessTime()
         {
-            return GetSession("LAST_ACCESS_TIME");
+            return GetSession<DateTime>("LAST_ACCESS_TIME").ToString();
         }
         /// <summary>
         /// 设置最后一次访问时间
