@@ -23,8 +23,6 @@ namespace SphinxSearchApi
         private const int VER_COMMAND_SEARCH = 0x119;
 
         private const int SEARCHD_OK = 0;
-        private const int SEARCHD_ERROR = 1;
-        private const int SEARCHD_RETRY = 2;
         private const int SEARCHD_WARNING = 3;
 
         private const int SPH_MATCH_ALL = 0;
