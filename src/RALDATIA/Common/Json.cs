@@ -33,7 +33,7 @@ namespace RALDATIA.Common
         public static object fromJSON(string json)
         {
             if (string.IsNullOrEmpty(json)) return null;
-            JToken token = JToken.Parse(json);
+            JToken token = JsonConvert.DeserializeObject<JToken>(json, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
             if (token is JArray array)
             {
                 if (array.Count > 0 && array[0] is JObject)

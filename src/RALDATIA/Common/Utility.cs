@@ -426,7 +426,7 @@ namespace RALDATIA.Common
                 int indexBeg = indexAt > 3 ? indexAt - 3 : indexAt;
                 int lenth = indexAt - indexBeg;
 
-                username = r.Replace(username, "*", indexDot - indexAt, indexAt + 1);
+                username = r.Replace(username, "*", indexDot - indexAt - 1, indexAt + 1);
                 username = r.Replace(username, "*", lenth, indexBeg);
             }
 
