@@ -1,10 +1,10 @@
 #!/bin/bash
-# Builds the shop library and its tests, starts redis-server on 127.0.0.1 for them, runs every
-# test, and stops what it started.
+# Builds the shop library, its stand-ins and its tests, starts on 127.0.0.1 what the tests talk
+# to (services.sh: the SQL Server stand-in over a fresh database, redis-server, searchd), runs
+# every test, and stops what it started.
 set -e
 cd "$(dirname "$0")"
+. ./services.sh
 dotnet build tests/RALDATIA.Tests -c Release -nologo -v q
-redis-server --bind 127.0.0.1 --port 6379 --save "" --appendonly no > /dev/null &
-trap "kill $!" EXIT
-sleep 1
+start_services
 dotnet test tests/RALDATIA.Tests -c Release --no-build -nologo

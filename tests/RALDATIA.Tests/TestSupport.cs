@@ -1,7 +1,12 @@
 using System;
+using System.Data;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Web;
+using RALDATIA.Business;
+using RALDATIA.Common;
+using RALDATIA.DAO;
 using Xunit;
 
 // Tests share the shop database, Redis and the static caches of the library, so they run one
@@ -41,6 +46,54 @@ namespace RALDATIA.Tests
         {
             HttpCookieCollection set = last.Response.Cookies;
             return Request(query, set.AllKeys.Select(k => new HttpCookie(k, set[k].Value)).ToArray());
+        }
+    }
+
+    /// <summary>
+    /// Rows the tests write into the shop database (the SQL Server stand-in) with plain INSERTs
+    /// where the shop has no add call of its own.
+    /// </summary>
+    static class Shop
+    {
+        /// <summary>
+        /// Runs one statement; args are name/value pairs bound to @name.
+        /// </summary>
+        public static int Exec(string sql, params object[] args)
+        {
+            SqlParameter[] ps = new SqlParameter[args.Length / 2];
+            for (int i = 0; i < ps.Length; i++) ps[i] = new SqlParameter((string)args[2 * i], args[2 * i + 1] ?? DBNull.Value);
+            return SqlHelper.ExecuteNonQuery(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql, ps);
+        }
+
+        public static object Scalar(string sql)
+        {
+            return SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
+        }
+
+        /// <summary>
+        /// A product on sale with its branch, department, sort, sub-sort and brand names (ids
+        /// not yet in the lookup tables are added).
+        /// </summary>
+        public static void AddProduct(string id, string name, decimal price, int branch = 1, int dept = 1, int sort = 1, int sub = 1, int brand = 1, int stock = 100, decimal weight = 0.5m)
+        {
+            Exec("INSERT INTO ERP_PRODUCT(PRODID,PRODNAME,PRICE,XSPRICE,STOCK,BRANDID,BRANCHID,DEPARTMENTID,SORTID,SORTSUBID,SHOW,GROSSWEIGH,IS_SALE,IS_GIFT,DESCRIPTION) "
+                + "VALUES(@id,@name,@price,@price,@stock,@brand,@branch,@dept,@sort,@sub,1,@w,1,0,@name)",
+                "id", id, "name", name, "price", price, "stock", stock, "brand", brand, "branch", branch, "dept", dept, "sort", sort, "sub", sub, "w", weight);
+            Exec("INSERT INTO ERP_BRANCH(BRANCHID,BRANCH) SELECT @b,@n WHERE NOT EXISTS(SELECT 1 FROM ERP_BRANCH WHERE BRANCHID=@b)", "b", branch, "n", "馆" + branch);
+            Exec("INSERT INTO ERP_DEPARTMENT(BRANCHID,DEPARTMENTID,DEPARTMENT) SELECT @b,@d,@n WHERE NOT EXISTS(SELECT 1 FROM ERP_DEPARTMENT WHERE BRANCHID=@b AND DEPARTMENTID=@d)", "b", branch, "d", dept, "n", "部" + dept);
+            Exec("INSERT INTO ERP_SORT(BRANCHID,DEPARTMENTID,SORTID,SORT) SELECT @b,@d,@s,@n WHERE NOT EXISTS(SELECT 1 FROM ERP_SORT WHERE BRANCHID=@b AND DEPARTMENTID=@d AND SORTID=@s)", "b", branch, "d", dept, "s", sort, "n", "类" + sort);
+            Exec("INSERT INTO ERP_SORT_SUB(BRANCHID,DEPARTMENTID,SORTID,SORTSUBID,SORTSUB) SELECT @b,@d,@s,@u,@n WHERE NOT EXISTS(SELECT 1 FROM ERP_SORT_SUB WHERE BRANCHID=@b AND DEPARTMENTID=@d AND SORTID=@s AND SORTSUBID=@u)", "b", branch, "d", dept, "s", sort, "u", sub, "n", "子类" + sub);
+            Exec("INSERT INTO ERP_BRAND(BRANDID,BRAND) SELECT @b,@n WHERE NOT EXISTS(SELECT 1 FROM ERP_BRAND WHERE BRANDID=@b)", "b", brand, "n", "品牌" + brand);
+        }
+
+        /// <summary>
+        /// Loads the catalogue and the promotion prices into memory, as the site's start does.
+        /// </summary>
+        public static void LoadCatalogue()
+        {
+            ProductProperty.LoadProductList();
+            ProductPropertyV2.LoadProductList();
+            Promotion.LoadProductPromotion();
         }
     }
 }

@@ -1,0 +1,38 @@
+#!/bin/bash
+# Sourced by test.sh and start.sh: builds the stand-ins, creates the shop database from
+# db/schema.sql, and starts the SQL Server stand-in,
+# redis-server and searchd on 127.0.0.1; everything is stopped when the calling script exits.
+export SHOP_ROOT=$PWD
+export RUN_DIR=$SHOP_ROOT/.run
+export SHOP_DB=$RUN_DIR/shop.db
+export SPHINX_DIR=$RUN_DIR/sphinx
+export MONO_IOMAP=all
+PIDS=()
+
+stop_services() {
+    for p in "${PIDS[@]}"; do kill "$p" 2>/dev/null || true; done
+    [ -f "$SPHINX_DIR/searchd.pid" ] && searchd --config db/sphinx.conf --stopwait >/dev/null 2>&1 || true
+}
+
+wait_port() {
+    for _ in $(seq 100); do
+        (echo > /dev/tcp/127.0.0.1/$1) 2>/dev/null && return 0
+        sleep 0.2
+    done
+    echo "nothing listens on port $1" >&2
+    return 1
+}
+
+start_services() {
+    trap stop_services EXIT
+    rm -rf "$RUN_DIR" && mkdir -p "$RUN_DIR" "$SPHINX_DIR"
+    dotnet build stubs/SqlServer -c Release -nologo -v q -o stubs/SqlServer/bin
+    dotnet stubs/SqlServer/bin/SqlServer.dll --db "$SHOP_DB" --schema db/schema.sql
+    dotnet stubs/SqlServer/bin/SqlServer.dll --db "$SHOP_DB" --port 14330 > "$RUN_DIR/sqlserver.log" 2>&1 &
+    PIDS+=($!)
+    redis-server --bind 127.0.0.1 --port 6379 --save "" --appendonly no > "$RUN_DIR/redis.log" 2>&1 &
+    PIDS+=($!)
+    indexer --config db/sphinx.conf --all > "$RUN_DIR/indexer.log" 2>&1
+    searchd --config db/sphinx.conf > "$RUN_DIR/searchd.log" 2>&1
+    wait_port 14330 && wait_port 6379 && wait_port 9312
+}
