@@ -32,7 +32,9 @@ start_services() {
     PIDS+=($!)
     redis-server --bind 127.0.0.1 --port 6379 --save "" --appendonly no > "$RUN_DIR/redis.log" 2>&1 &
     PIDS+=($!)
+    wait_port 14330 && wait_port 6379
+    # searchd serves nothing while no product is in the database: then the tests that search
+    # rebuild the index and start it themselves
     indexer --config db/sphinx.conf --all > "$RUN_DIR/indexer.log" 2>&1
-    searchd --config db/sphinx.conf > "$RUN_DIR/searchd.log" 2>&1
-    wait_port 14330 && wait_port 6379 && wait_port 9312
+    searchd --config db/sphinx.conf > "$RUN_DIR/searchd.log" 2>&1 || true
 }
