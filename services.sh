@@ -1,7 +1,7 @@
 #!/bin/bash
 # Sourced by test.sh and start.sh: builds the stand-ins, creates the shop database from
-# db/schema.sql, and starts the SQL Server stand-in,
-# redis-server and searchd on 127.0.0.1; everything is stopped when the calling script exits.
+# db/schema.sql, and starts the SQL Server stand-in, redis-server, the gateways stand-in
+# (stubs/Gateways) and searchd on 127.0.0.1; everything is stopped when the calling script exits.
 export SHOP_ROOT=$PWD
 export RUN_DIR=$SHOP_ROOT/.run
 export SHOP_DB=$RUN_DIR/shop.db
@@ -32,7 +32,11 @@ start_services() {
     PIDS+=($!)
     redis-server --bind 127.0.0.1 --port 6379 --save "" --appendonly no > "$RUN_DIR/redis.log" 2>&1 &
     PIDS+=($!)
-    wait_port 14330 && wait_port 6379
+    dotnet build stubs/Gateways -c Release -nologo -v q -o stubs/Gateways/bin
+    dotnet stubs/Gateways/bin/Gateways.dll --sms 18601 --sms-account shopsms:smspwd:48661 \
+        --top 18602 --jd 18603 --merchant 18604 > "$RUN_DIR/gateways.log" 2>&1 &
+    PIDS+=($!)
+    wait_port 14330 && wait_port 6379 && wait_port 18604
     # searchd serves nothing while no product is in the database: then the tests that search
     # rebuild the index and start it themselves
     indexer --config db/sphinx.conf --all > "$RUN_DIR/indexer.log" 2>&1

@@ -29,6 +29,8 @@ public class config
     }
 
     public static string merchantID = "YOUR_MERCHANT_ID";
-    public static string ip = "203.0.113.4";
-    public static int port = 8080;
+    // The merchant peer's address comes from the settings MerchantHost and MerchantPort, with the
+    // old fixed address as the default.
+    public static string ip = System.Configuration.ConfigurationManager.AppSettings["MerchantHost"] ?? "203.0.113.4";
+    public static int port = int.Parse(System.Configuration.ConfigurationManager.AppSettings["MerchantPort"] ?? "8080");
 }

@@ -1,17 +1,23 @@
 using System;
+using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Web;
 using RALDATIA.Business;
 using RALDATIA.Common;
 using RALDATIA.DAO;
 using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
 
 // Tests share the shop database, Redis and the static caches of the library, so they run one
 // at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+// Before any test: App.config stays the configuration (see MonoWebTestFramework).
+[assembly: TestFramework("RALDATIA.Tests.MonoWebTestFramework", "RALDATIA.Tests")]
 
 namespace RALDATIA.Tests
 {
@@ -95,6 +101,24 @@ namespace RALDATIA.Tests
             ProductProperty.LoadProductList();
             ProductPropertyV2.LoadProductList();
             Promotion.LoadProductPromotion();
+        }
+    }
+
+    /// <summary>
+    /// xunit's test framework with one step first, before any test runs: Mono's System.Web, at its
+    /// first use in a process (HttpUtility, HttpRuntime), points ConfigurationManager at the web
+    /// configuration, which outside a hosted site is machine.config alone, so every later read of
+    /// App.config's settings (connection string, Redis, gateways) gives null. That first use is
+    /// made here, and ConfigurationManager is pointed back at App.config.
+    /// </summary>
+    public class MonoWebTestFramework : XunitTestFramework
+    {
+        public MonoWebTestFramework(IMessageSink messageSink) : base(messageSink)
+        {
+            HttpUtility.UrlEncode("a b");
+            Type client = typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem");
+            typeof(ConfigurationManager).GetMethod("ChangeConfigurationSystem", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new[] { Activator.CreateInstance(client, true) });
         }
     }
 }

@@ -83,7 +83,7 @@ namespace RALDATIA.Business
                             if (OrderDao.CheckDetailOrderID(t.tid))
                                 continue;
                             else
-                                AddDetailOrder(t.orders);
+                                AddDetailOrder(t.tid, t.orders);
                         }
                         tran.Commit();
                     }
@@ -104,7 +104,11 @@ namespace RALDATIA.Business
             }
         }
 
-        private static bool AddDetailOrder(List<RALDATIA.Model.Order> list)
+        /// <summary>
+        /// The sub-orders become the details of the trade's web order: ORDER_ID is the trade's tid,
+        /// the key CheckDetailOrderID looks them up by.
+        /// </summary>
+        private static bool AddDetailOrder(string tid, List<RALDATIA.Model.Order> list)
         {
             if (list == null)
                 return false;
@@ -131,7 +135,7 @@ namespace RALDATIA.Business
 
                 if (list[i].statusText == 1)
                 {
-                    OrderDao.AddOrderDetail(list[i].oid, sku, title, 0, price, count, -1);
+                    OrderDao.AddOrderDetail(tid, sku, title, 0, price, count, -1);
                 }
             }
             return true;

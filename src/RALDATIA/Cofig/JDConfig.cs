@@ -24,7 +24,7 @@ namespace RALDATIA.Cofig
         /// The base URL ends in '?', so request parameters are appended straight after it with no
         /// separator of their own.
         /// </summary>
-        private static string url = "http://gw.api.360buy.com/routerjson?";//京东Api接口
+        private static string url = System.Configuration.ConfigurationManager.AppSettings["JDApiUrl"] ?? "http://gw.api.360buy.com/routerjson?";//京东Api接口，取自设置 JDApiUrl
         /// <summary>
         /// 我的京东的Key
         /// </summary>

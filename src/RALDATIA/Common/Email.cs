@@ -22,7 +22,10 @@ namespace RALDATIA.Common
 			MailMessage message = new MailMessage();
 			try
 			{
-				KSN_Smtp smtp = new KSN_Smtp("smtp.ym.163.com", 25);
+				// The server comes from the settings SmtpHost and SmtpPort, with the old fixed
+				// address as the default.
+				KSN_Smtp smtp = new KSN_Smtp(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"] ?? "smtp.ym.163.com",
+					int.Parse(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"] ?? "25"));
                 smtp.SmtpValidateType = SmtpValidateTypes.Login;
                 smtp.UserID = "orders@shop.example";
                 message.Sender = "orders@shop.example";

@@ -38,6 +38,9 @@ namespace RALDATIA.SMS
                 Stream stream = httpWebRes.GetResponseStream();
                 byte[] buffer = new byte[1024];
                 stream.Read(buffer, 0, 1024);
+                // Closing the response frees its connection: left open, every reply kept one of the
+                // two connections allowed to a host, and the third message waited out the timeout.
+                httpWebRes.Close();
 
                 string sData = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length).ToString();
                 status = sData.IndexOf(",") < 0 ? sData.Substring(0, 2) : sData.Substring(0, sData.IndexOf(","));
