@@ -209,9 +209,8 @@ namespace RALDATIA.Business
             if (adr == null)
             {
                 
-                // With no default set, the last entry is taken, and it is the newest only if the
-                // DAO returns the list ordered by creation.
-                adr = list[list.Count - 1];
+                // With no default set, the first entry is taken: the DAO lists the newest first.
+                adr = list[0];
             }
             return adr;
         }

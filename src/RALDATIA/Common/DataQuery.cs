@@ -81,7 +81,7 @@ namespace RALDATIA.Common
         /// <param name="paramValue2"></param>
         public void AddBetweenQueryParam(string starttime, string endtime, object paramValue1, object paramValue2)
         {
-            sqlWhere += starttime + " < @" + starttime + " and ";
+            sqlWhere += starttime + " > @" + starttime + " and ";
             sqlWhere += endtime + "< @" + endtime + "  and ";
             sqlParaList.Add(new System.Data.SqlClient.SqlParameter(starttime, paramValue1));
             sqlParaList.Add(new System.Data.SqlClient.SqlParameter(endtime, paramValue2));

@@ -149,7 +149,7 @@ namespace RALDATIA.DAO
         /// <returns></returns>
         public static List<AddressInfo> GetAddresList(int userID)
         {
-            string sql = "select ADDRESS_ID,USER_ID,CONSIGNEE,PROVINCE,CITY,AREA,ADDRESS,MOBILE,TELPHONE,EMAIL FROM WEB_ADDRESS where USER_ID=" + userID + " ORDER BY CREATE_TIME DESC";
+            string sql = "select ADDRESS_ID,USER_ID,CONSIGNEE,PROVINCE,CITY,AREA,ADDRESS,MOBILE,TELPHONE,EMAIL,IS_DEFAULT FROM WEB_ADDRESS where USER_ID=" + userID + " ORDER BY CREATE_TIME DESC";
             List<AddressInfo> addressList = new List<AddressInfo>();
             using (SqlDataReader read = SqlHelper.ExecuteReader(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql))
             {
@@ -166,7 +166,7 @@ namespace RALDATIA.DAO
                     if (!read.IsDBNull(7)) { address.Mobile = read.GetString(7); }
                     if (!read.IsDBNull(8)) { address.Telphone = read.GetString(8); }
                     if (!read.IsDBNull(9)) { address.Email = read.GetString(9); }
-                   
+                    address.IsDefault = read.GetBoolean(10);
                     if (!read.IsDBNull(9)) { address.Email = read.GetString(9); }
                     if (!read.IsDBNull(9)) { address.Email = read.GetString(9); }
                     addressList.Add(address);

@@ -37,7 +37,7 @@ namespace RALDATIA.DAO
 					userInfo.LoginName=sdrData.GetString(0);
 					userInfo.RealName=sdrData.GetString(1);
 					userInfo.GroupID=sdrData.GetInt32(2);
-					bool forbidden=sdrData.GetBoolean(3);
+					userInfo.Forbidden=sdrData.GetBoolean(3);
 				}
 
 				return userInfo;

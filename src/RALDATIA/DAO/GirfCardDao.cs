@@ -412,7 +412,7 @@ namespace RALDATIA.DAO
                 SqlHelper.ExecuteNonQuery(trans, CommandType.Text, InsertUsedHS, parms);
                 trans.Commit();
             }
-            catch (SqlException)
+            catch (Exception)
             {
                 trans.Rollback();
                 return false;

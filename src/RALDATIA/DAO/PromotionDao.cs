@@ -22,9 +22,9 @@ namespace RALDATIA.DAO
         /// <returns></returns>
         public static bool AddProductPromotion(string prodID, DateTime startTime, DateTime endTime, decimal value,string userName,int promType)
         {
-            // The three checks are joined with &&, so the method returns false only when all three
-            // hold at once.
-            if (!Verify.IsNumber(prodID) && startTime > endTime && value <= 0)
+            // Refused when the product id is not a number, the end comes before the start or the
+            // value is not positive.
+            if (!Verify.IsNumber(prodID) || startTime > endTime || value <= 0)
             {
                 return false;
             }
@@ -69,8 +69,8 @@ namespace RALDATIA.DAO
         /// <returns></returns>
         public static bool UpdateProductPromotion(string prodID, DateTime startTime, DateTime endTime, decimal value, string userName, int promType)
         {
-            // Uses the same combined check as AddProductPromotion.
-            if (!Verify.IsNumber(prodID) && startTime > endTime && value <= 0)
+            // Uses the same checks as AddProductPromotion.
+            if (!Verify.IsNumber(prodID) || startTime > endTime || value <= 0)
             {
                 return false;
             }

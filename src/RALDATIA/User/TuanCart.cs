@@ -111,14 +111,16 @@ namespace RALDATIA.User
                 GroupBuy tuanInfo = TuanOP.GetTuanInfo(tuanId);
                 if (tuanInfo == null)
                 {
-                    // Removal writes the session cart while this loop is still walking rows.
+                    // Dropped from the session cart and from the table returned here.
                     RemoveProduct(session, tuanId);
+                    cart.Rows.RemoveAt(i--);
                     continue;
                 }
                 ProductInfo productInfo = Product.GetProductFromCache(tuanInfo.ProductID, true);
                 if (productInfo == null)
                 {
                     RemoveProduct(session, tuanId);
+                    cart.Rows.RemoveAt(i--);
                     continue;
                 }
                 else
