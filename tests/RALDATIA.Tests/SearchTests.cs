@@ -29,13 +29,11 @@ namespace RALDATIA.Tests
         static void Reindex()
         {
             Sphinx("indexer", "--all --rotate");
-            // searchd does not start on an index with no documents, so it may start only now
-            Sphinx("searchd", "");
         }
 
         /// <summary>
         /// Runs a Sphinx tool on db/sphinx.conf (its paths come from the environment test.sh
-        /// sets); after starting searchd, waits until it answers with the test's products.
+        /// sets); unless it stops searchd, waits until searchd answers with the test's products.
         /// </summary>
         static void Sphinx(string tool, string args)
         {
@@ -43,7 +41,7 @@ namespace RALDATIA.Tests
             Process p = Process.Start(new ProcessStartInfo(tool, "--config " + conf + " " + args) { UseShellExecute = false, RedirectStandardOutput = true });
             p.StandardOutput.ReadToEnd();
             p.WaitForExit();
-            for (int i = 0; i < 50 && tool == "searchd" && args == "" && Keyword("饼干").Count < 2; i++) System.Threading.Thread.Sleep(200);
+            for (int i = 0; i < 50 && args != "--stopwait" && Keyword("饼干").Count < 2; i++) System.Threading.Thread.Sleep(200);
         }
 
         static System.Collections.Generic.List<ProductInfo> Keyword(string word)

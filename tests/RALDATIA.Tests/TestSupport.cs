@@ -80,7 +80,7 @@ namespace RALDATIA.Tests
         /// A product on sale with its branch, department, sort, sub-sort and brand names (ids
         /// not yet in the lookup tables are added); an earlier row of the same id is replaced.
         /// </summary>
-        public static void AddProduct(string id, string name, decimal price, int branch = 1, int dept = 1, int sort = 1, int sub = 1, int brand = 1, int stock = 100, decimal weight = 0.5m)
+        public static void AddProduct(string id, string name, decimal price, int branch, int dept, int sort, int sub, int brand, int stock = 100, decimal weight = 0.5m)
         {
             Exec("DELETE FROM ERP_PRODUCT WHERE PRODID=@id", "id", id);
             Exec("INSERT INTO ERP_PRODUCT(PRODID,PRODNAME,PRICE,XSPRICE,STOCK,BRANDID,BRANCHID,DEPARTMENTID,SORTID,SORTSUBID,SHOW,GROSSWEIGH,IS_SALE,IS_GIFT,DESCRIPTION) "

@@ -1,0 +1,10 @@
+<%@ Application Language="C#" %>
+<script runat="server">
+    // Loads what nothing else starts: the legacy catalogue that Product.GetProductFromCache reads
+    // and the promotion prices. ProductPropertyV2 loads itself in its static constructor.
+    void Application_Start(object sender, EventArgs e)
+    {
+        RALDATIA.DAO.ProductProperty.LoadProductList();
+        RALDATIA.Business.Promotion.LoadProductPromotion();
+    }
+</script>
