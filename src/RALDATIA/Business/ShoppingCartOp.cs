@@ -42,10 +42,10 @@ namespace RALDATIA.Business
         
 
         /// <summary>
-        /// The key is also the version of the stored cart. Changing it leaves carts saved under the
-        /// old key unread.
+        /// The key is also the version of the stored cart: the one ShopCartV2 writes the current
+        /// cart under. Changing it leaves carts saved under the old key unread.
         /// </summary>
-        private static readonly string SHOPCART_SESSION_KEY = "SHOP_CART_V6";
+        private static readonly string SHOPCART_SESSION_KEY = "SHOP_CART_V5";
         /// <summary>
         /// 购物车实体赋值
         /// </summary>

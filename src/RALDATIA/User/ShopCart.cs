@@ -531,6 +531,9 @@ namespace RALDATIA.User
             #endregion
            int discount=0;
            //订单级别优惠
+           // The order discount reads the product ID from ITEM_VALUE, as in the current cart; this
+           // cart keeps it in PRODUCT_ID.
+           dt.Columns.Add("ITEM_VALUE", typeof(string), "PRODUCT_ID");
            ArrayList arrayDis = RALDATIA.Business.Promotion.GetOrderDiscout(dt);
            if (arrayDis != null)
            {

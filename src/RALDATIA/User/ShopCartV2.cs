@@ -105,8 +105,8 @@ namespace RALDATIA.User
         /// <returns>new count of there item</returns>
         private static int AddShopCart(Session session, string itemID, string itemValue, int count, ShoppingCartType cartType, string discountID)
         {
-            // The count may be negative to take items off. The return value is 0 when a new row is
-            // created, not the count added.
+            // The count may be negative to take items off. The item's new count is returned; a new
+            // row returns the count added.
             DataTable dt = GetShopCart(session);
             bool itemExisted = false;
             int newCount = 0;
@@ -141,7 +141,7 @@ namespace RALDATIA.User
                 newRow["ITEM_VALUE"] = itemValue;
                 newRow["CART_ITEM_TYPE"] = cartType;
                 newRow["DISCOUNT_ID"] = discountID;
-                newRow["COUNT"] = count;
+                newRow["COUNT"] = newCount = count;
                 newRow["ADD_TIME"] = DateTime.Now;
                 dt.Rows.Add(newRow);
             }
