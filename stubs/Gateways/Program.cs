@@ -236,22 +236,25 @@ class SmsGateway
 }
 
 /// <summary>
-/// The TaoBao open-platform gateway (TOP, format=xml). POST /seed with JSON
-/// {"app_key","secret","session","trades":[{field: value, ..., "orders":[{field: value}]}]} gives a
-/// seller's trades (a later seed of the same session replaces them). Any other POST is a TOP call:
-/// app_key, signature (sign_method md5), method and session are checked in turn, and
-/// taobao.trades.sold.get answers the session's trades (those of the status asked for, if any),
-/// each with only the fields named in "fields" ("orders" or "orders.x" for the sub-orders).
+/// What the two marketplace gateways share: POST /seed gives an app's secret and, under a session
+/// or access token, the data that its calls answer from; every other request is a call.
 /// </summary>
-class TopGateway
+abstract class SeededGateway
 {
-    class App
+    protected class App
     {
         public string Secret;
-        public Dictionary<string, JsonElement[]> Trades = new Dictionary<string, JsonElement[]>();
+        public Dictionary<string, JsonElement[]> Data = new Dictionary<string, JsonElement[]>();
     }
 
-    readonly Dictionary<string, App> apps = new Dictionary<string, App>();
+    protected readonly Dictionary<string, App> apps = new Dictionary<string, App>();
+    readonly string tokenName, listName;
+
+    protected SeededGateway(string tokenName, string listName)
+    {
+        this.tokenName = tokenName;
+        this.listName = listName;
+    }
 
     public Reply Handle(Request request)
     {
@@ -270,11 +273,26 @@ class TopGateway
         if (!apps.TryGetValue(key, out App app))
             apps[key] = app = new App();
         app.Secret = seed.GetProperty("secret").GetString();
-        app.Trades[seed.GetProperty("session").GetString()] = seed.GetProperty("trades").EnumerateArray().ToArray();
+        app.Data[seed.GetProperty(tokenName).GetString()] = seed.GetProperty(listName).EnumerateArray().ToArray();
         return Reply.Text("ok");
     }
 
-    Reply Call(Request request)
+    protected abstract Reply Call(Request request);
+}
+
+/// <summary>
+/// The TaoBao open-platform gateway (TOP, format=xml). POST /seed with JSON
+/// {"app_key","secret","session","trades":[{field: value, ..., "orders":[{field: value}]}]} gives a
+/// seller's trades (a later seed of the same session replaces them). Any other POST is a TOP call:
+/// app_key, signature (sign_method md5), method and session are checked in turn, and
+/// taobao.trades.sold.get answers the session's trades (those of the status asked for, if any),
+/// each with only the fields named in "fields" ("orders" or "orders.x" for the sub-orders).
+/// </summary>
+class TopGateway : SeededGateway
+{
+    public TopGateway() : base("session", "trades") { }
+
+    protected override Reply Call(Request request)
     {
         if (!apps.TryGetValue(request.Get("app_key"), out App app))
             return Error("29", "Invalid app Key");
@@ -285,7 +303,7 @@ class TopGateway
         string session = request.Get("session");
         if (session.Length == 0)
             return Error("26", "Missing session");
-        if (!app.Trades.TryGetValue(session, out JsonElement[] trades))
+        if (!app.Data.TryGetValue(session, out JsonElement[] trades))
             return Error("27", "Invalid session");
         HashSet<string> fields = new HashSet<string>(request.Get("fields").Split(',').Select(f => f.Trim()));
         if (request.Get("fields").Trim().Length == 0)
@@ -366,44 +384,17 @@ class TopGateway
 /// "page", "page_size"} and answers that page of the matching orders with their total;
 /// 360buy.order.get takes {"order_id"} and answers that order.
 /// </summary>
-class JdGateway
+class JdGateway : SeededGateway
 {
-    class App
-    {
-        public string Secret;
-        public Dictionary<string, JsonElement[]> Orders = new Dictionary<string, JsonElement[]>();
-    }
+    public JdGateway() : base("access_token", "orders") { }
 
-    readonly Dictionary<string, App> apps = new Dictionary<string, App>();
-
-    public Reply Handle(Request request)
-    {
-        lock (apps)
-        {
-            if (request.Path == "/seed")
-                return Seed(request.Body);
-            return Call(request);
-        }
-    }
-
-    Reply Seed(string body)
-    {
-        JsonElement seed = JsonDocument.Parse(body).RootElement;
-        string key = seed.GetProperty("app_key").GetString();
-        if (!apps.TryGetValue(key, out App app))
-            apps[key] = app = new App();
-        app.Secret = seed.GetProperty("secret").GetString();
-        app.Orders[seed.GetProperty("access_token").GetString()] = seed.GetProperty("orders").EnumerateArray().ToArray();
-        return Reply.Text("ok");
-    }
-
-    Reply Call(Request request)
+    protected override Reply Call(Request request)
     {
         if (!apps.TryGetValue(request.Get("app_key"), out App app))
             return Error("1", "无效的app_key");
         if (!Http.SignatureMatches(request.Values, app.Secret))
             return Error("2", "签名无效");
-        if (!app.Orders.TryGetValue(request.Get("access_token"), out JsonElement[] orders))
+        if (!app.Data.TryGetValue(request.Get("access_token"), out JsonElement[] orders))
             return Error("3", "无效的access_token");
         string paramJson = request.Get("360buy_param_json");
         JsonElement param = JsonDocument.Parse(paramJson.Length == 0 ? "{}" : paramJson).RootElement;
