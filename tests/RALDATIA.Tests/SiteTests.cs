@@ -46,6 +46,17 @@ namespace RALDATIA.Tests
         }
 
         [Fact]
+        public void OlderStorefrontLayoutFillsItsHeaderAndFooter()
+        {
+            string page = SiteHttp.Get(new CookieContainer(), "/list.aspx?keyword=" + Uri.EscapeDataString("大米")).Body;
+
+            Assert.Contains("<input id=\"txt_search\" value=\"大米\" name=\"keyword\" type=\"text\" />", page);
+            Assert.Contains("<a href=\"/user/login.aspx\">登录</a>", page);
+            Assert.Contains("<a href=\"/order/my_cart.aspx\">购物车0件</a>", page);
+            Assert.Contains("<div class=\"foot-title\">", page);
+        }
+
+        [Fact]
         public void StorefrontForANewVisitorShowsTheEmptyCartAndEncodesTheKeyword()
         {
             SiteHttp.Reply reply = SiteHttp.Get(new CookieContainer(), "/default.aspx?keyword=" + Uri.EscapeDataString("a\"b&c"));
