@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
 using System.Linq;
 using RALDATIA.Business;
 using RALDATIA.Common;
@@ -33,13 +32,6 @@ namespace RALDATIA.Tests
             string[] ids = Enumerable.Range(start, n).Select(i => i.ToString()).ToArray();
             foreach (string id in ids) Redis.Remove("TEMP", "PRODUCT_COMMENT_PRODUCT_" + id);
             return ids;
-        }
-
-        private static object One(string sql, params object[] args)
-        {
-            SqlParameter[] ps = new SqlParameter[args.Length / 2];
-            for (int i = 0; i < ps.Length; i++) ps[i] = new SqlParameter((string)args[2 * i], args[2 * i + 1]);
-            return SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql, ps);
         }
 
         private static void Purchase(string prod, int user, DateTime when)
@@ -268,7 +260,7 @@ namespace RALDATIA.Tests
             Shop.AddProduct(p[0], "t7_点", 10m, 20, 21, 22, 23, 24);
             Shop.Exec("UPDATE ERP_PRODUCT SET CLICK_COUNT=5 WHERE PRODID=@p", "p", p[0]);
             Redis.Remove("TEMP", "PRODUCT_CLICK_" + p[0]);
-            Func<int> clicks = () => Convert.ToInt32(One("SELECT CLICK_COUNT FROM ERP_PRODUCT WHERE PRODID=@p", "@p", p[0]));
+            Func<int> clicks = () => Convert.ToInt32(Shop.Scalar("SELECT CLICK_COUNT FROM ERP_PRODUCT WHERE PRODID=@p", "@p", p[0]));
 
             for (int i = 0; i < 10; i++) SysLog.LogProdClick(p[0]);
             Assert.Equal(5, clicks());
@@ -289,9 +281,9 @@ namespace RALDATIA.Tests
             string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
             string rootName = "t7_根" + tag, childName = "t7_子" + tag;
             Assert.True(CategoryOp.addCategory(new Category { Name = rootName, Published = 1, CreateUser = "t7", CreateDate = new DateTime(2026, 1, 2) }));
-            string root = One("SELECT ID FROM Catagory WHERE Name=@n", "@n", rootName).ToString();
+            string root = Shop.Scalar("SELECT ID FROM Catagory WHERE Name=@n", "@n", rootName).ToString();
             Assert.True(CategoryOp.addCategory(new Category { Name = childName, ParentId = int.Parse(root) }));
-            string child = One("SELECT ID FROM Catagory WHERE Name=@n", "@n", childName).ToString();
+            string child = Shop.Scalar("SELECT ID FROM Catagory WHERE Name=@n", "@n", childName).ToString();
 
             DataRow r = CategoryOp.getCategoryInfo(root).Rows[0];
             Assert.Equal("t7|2026-01-02|1", r["CreateUser"] + "|" + ((DateTime)r["CreateDate"]).ToString("yyyy-MM-dd") + "|" + r["Published"]);
@@ -414,7 +406,7 @@ namespace RALDATIA.Tests
             order(paid + "2", day.AddDays(2), 1, new[] { p[2] });
 
             Assert.Equal(2, CommentProductDao.ImportCommentOrder(day, day));
-            DataTable rows = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text,
+            DataTable rows = Shop.Query(
                 "SELECT PRODUCT_ID,ORDER_ID,STATUS,COMMENT_ID FROM WEB_COMMENT_USER WHERE USER_ID=" + user);
             Assert.Equal(new[] { p[0], p[1] }, Col(rows, "PRODUCT_ID"));
             Assert.All(rows.Rows.Cast<DataRow>(), r => Assert.Equal(paid + "|False|", r["ORDER_ID"] + "|" + r["STATUS"] + "|" + r["COMMENT_ID"]));

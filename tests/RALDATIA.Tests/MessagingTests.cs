@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
-using System.Data.SqlClient;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -65,18 +64,18 @@ namespace RALDATIA.Tests
             Assert.Equal("有效号码为空", SMSMessage.SendSMS("12345" + Run, "验证码 1234"));
 
             Assert.Contains("1\t" + mobile + "\t您的订单已发货 A&B", GatewayGet(SMSConfig.SMSAPI, "/log"));
-            DataTable sms = Query("select Message, Status from web_sms where Mobile=@m", "@m", mobile);
+            DataTable sms = Shop.Query("select Message, Status from web_sms where Mobile=@m", "@m", mobile);
             Assert.Equal("您的订单已发货 A&B", sms.Rows[0]["Message"]);
             Assert.Equal("1", sms.Rows[0]["Status"].ToString());
-            Assert.Equal("6", Query("select Status from web_sms where Mobile=@m", "@m", "12345" + Run).Rows[0][0].ToString());
+            Assert.Equal("6", Shop.Query("select Status from web_sms where Mobile=@m", "@m", "12345" + Run).Rows[0][0].ToString());
         }
 
         [Fact]
         public void SmsSend_TextsMembersWithMobileLoginNames_AndDelSmsMessageRemovesOne()
         {
             string mobile = "138" + Run.Substring(Run.Length - 8);
-            Execute("insert into WEB_User(LoginName, Password, RegisterTime, usersendmessage) values(@n, 'x', getdate(), 1)", "@n", mobile);
-            Execute("insert into WEB_User(LoginName, Password, RegisterTime, usersendmessage) values(@n, 'x', getdate(), 1)", "@n", "member" + Run);
+            Shop.Exec("insert into WEB_User(LoginName, Password, RegisterTime, usersendmessage) values(@n, 'x', getdate(), 1)", "@n", mobile);
+            Shop.Exec("insert into WEB_User(LoginName, Password, RegisterTime, usersendmessage) values(@n, 'x', getdate(), 1)", "@n", "member" + Run);
 
             try
             {
@@ -85,16 +84,16 @@ namespace RALDATIA.Tests
             finally
             {
                 // texted once: later runs of smsSend leave them alone
-                Execute("update WEB_User set usersendmessage=2 where LoginName=@n", "@n", mobile);
-                Execute("update WEB_User set usersendmessage=2 where LoginName=@n", "@n", "member" + Run);
+                Shop.Exec("update WEB_User set usersendmessage=2 where LoginName=@n", "@n", mobile);
+                Shop.Exec("update WEB_User set usersendmessage=2 where LoginName=@n", "@n", "member" + Run);
             }
 
-            DataTable sent = Query("select SmsID, Status from web_sms where Mobile=@m", "@m", mobile);
+            DataTable sent = Shop.Query("select SmsID, Status from web_sms where Mobile=@m", "@m", mobile);
             Assert.Equal("1", sent.Rows[0]["Status"].ToString());
-            Assert.Equal(0, Query("select SmsID from web_sms where Mobile=@m", "@m", "member" + Run).Rows.Count);
+            Assert.Equal(0, Shop.Query("select SmsID from web_sms where Mobile=@m", "@m", "member" + Run).Rows.Count);
 
             Assert.True(smsPlan.DelSmsMessage(sent.Rows[0]["SmsID"].ToString()));
-            Assert.Equal(0, Query("select SmsID from web_sms where Mobile=@m", "@m", mobile).Rows.Count);
+            Assert.Equal(0, Shop.Query("select SmsID from web_sms where Mobile=@m", "@m", mobile).Rows.Count);
         }
 
         [Fact]
@@ -111,26 +110,26 @@ namespace RALDATIA.Tests
             string msg;
             Assert.True(TaoBaoOrderOP.AddTaoBaoOrder(session, out msg));
 
-            DataTable order = Query("select USER_ID, USER_NAME, SUM_PAY, SUM_PAIED, DISCOUNT_SUM, SOURCE from WEB_ORDER where ORDER_ID=@id", "@id", paid);
+            DataTable order = Shop.Query("select USER_ID, USER_NAME, SUM_PAY, SUM_PAIED, DISCOUNT_SUM, SOURCE from WEB_ORDER where ORDER_ID=@id", "@id", paid);
             Assert.Equal("buyer" + Run, order.Rows[0]["USER_NAME"]);
             Assert.Equal(110m, Convert.ToDecimal(order.Rows[0]["SUM_PAY"]));
             Assert.Equal(100m, Convert.ToDecimal(order.Rows[0]["SUM_PAIED"]));
             Assert.Equal(10m, Convert.ToDecimal(order.Rows[0]["DISCOUNT_SUM"]));
             Assert.Equal("taobao", order.Rows[0]["SOURCE"]);
-            DataTable buyer = Query("select UserID from WEB_USER where UserName=@n", "@n", "buyer" + Run);
+            DataTable buyer = Shop.Query("select UserID from WEB_USER where UserName=@n", "@n", "buyer" + Run);
             Assert.Equal(Convert.ToInt32(buyer.Rows[0]["UserID"]), Convert.ToInt32(order.Rows[0]["USER_ID"]));
             // the trade's sub-orders are the details of its order
-            DataTable detail = Query("select PRODUCT_ID, PRODUCT_NAME, COUNT from WEB_ORDER_DETAIL where ORDER_ID=@id order by PRODUCT_ID", "@id", paid);
+            DataTable detail = Shop.Query("select PRODUCT_ID, PRODUCT_NAME, COUNT from WEB_ORDER_DETAIL where ORDER_ID=@id order by PRODUCT_ID", "@id", paid);
             Assert.Equal(new[] { "SKU-A" + Run, "SKU-B" + Run }, detail.Rows.Cast<DataRow>().Select(r => r["PRODUCT_ID"]));
             Assert.Equal(25, detail.Rows[0]["PRODUCT_NAME"].ToString().Length);
             Assert.Equal(2, Convert.ToInt32(detail.Rows[0]["COUNT"]));
             // the unpaid trade is not imported
-            Assert.Equal(0, Query("select ORDER_ID from WEB_ORDER where ORDER_ID=@id", "@id", unpaid).Rows.Count);
+            Assert.Equal(0, Shop.Query("select ORDER_ID from WEB_ORDER where ORDER_ID=@id", "@id", unpaid).Rows.Count);
 
             // a second import adds nothing twice
             Assert.True(TaoBaoOrderOP.AddTaoBaoOrder(session, out msg));
-            Assert.Equal(2, Query("select ORDER_ID from WEB_ORDER_DETAIL where ORDER_ID=@id", "@id", paid).Rows.Count);
-            Assert.Equal(1, Query("select ORDER_ID from WEB_ORDER where ORDER_ID=@id", "@id", paid).Rows.Count);
+            Assert.Equal(2, Shop.Query("select ORDER_ID from WEB_ORDER_DETAIL where ORDER_ID=@id", "@id", paid).Rows.Count);
+            Assert.Equal(1, Shop.Query("select ORDER_ID from WEB_ORDER where ORDER_ID=@id", "@id", paid).Rows.Count);
         }
 
         [Fact]
@@ -160,7 +159,7 @@ namespace RALDATIA.Tests
 
             RALDATIA.Business.User.RegisterTaoBaoUser("137" + Run.Substring(Run.Length - 8), "888888", "jingdong", buyer);
             Assert.True(OrderDao.AddJDOrder(order, "07", "10"));
-            DataTable row = Query("select CONSIGNEE, SUM_PAY, SOURCE from WEB_ORDER where ORDER_ID=@id", "@id", waiting);
+            DataTable row = Shop.Query("select CONSIGNEE, SUM_PAY, SOURCE from WEB_ORDER where ORDER_ID=@id", "@id", waiting);
             Assert.Equal(buyer, row.Rows[0]["CONSIGNEE"]);
             Assert.Equal(125m, Convert.ToDecimal(row.Rows[0]["SUM_PAY"]));
             Assert.Equal("jingdong", row.Rows[0]["SOURCE"]);
@@ -421,16 +420,6 @@ namespace RALDATIA.Tests
         {
             Uri uri = new Uri(url);
             return uri.Scheme + "://" + uri.Host + ":" + uri.Port + path;
-        }
-
-        static DataTable Query(string sql, string name, object value)
-        {
-            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql, new SqlParameter(name, value));
-        }
-
-        static void Execute(string sql, string name, object value)
-        {
-            SqlHelper.ExecuteNonQuery(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql, new SqlParameter(name, value));
         }
     }
 }

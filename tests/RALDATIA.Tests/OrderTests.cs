@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
 using System.Linq;
 using System.Web;
 using RALDATIA.Business;
@@ -109,13 +108,6 @@ namespace RALDATIA.Tests
             ArrayList result = Order.CreateOrder(order);
             Assert.Equal("OK", result[0]);
             return (string)result[1];
-        }
-
-        private static DataTable Query(string sql, params object[] args)
-        {
-            SqlParameter[] ps = new SqlParameter[args.Length / 2];
-            for (int i = 0; i < ps.Length; i++) ps[i] = new SqlParameter((string)args[2 * i], args[2 * i + 1]);
-            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql, ps);
         }
 
         private static object[] Cells(DataRow row, params string[] columns)
@@ -258,14 +250,14 @@ namespace RALDATIA.Tests
             string id = PlaceOrder(session, coupon, card);
             // 130 of goods less the coupon of 20, freight 12 (no rate for 8401, under 198): 122,
             // of which the gift card pays 50.
-            DataRow order = Query("SELECT * FROM WEB_ORDER WHERE ORDER_ID=@id", "id", id).Rows[0];
+            DataRow order = Shop.Query("SELECT * FROM WEB_ORDER WHERE ORDER_ID=@id", "id", id).Rows[0];
             Assert.Equal(new object[] { session.UserID, "张三", 130m, 12, 20m, 0m, coupon[0], 72m, card[0], 50m, "01", "货到付款", 0, 0 },
                 Cells(order, "USER_ID", "CONSIGNEE", "SUM_MONEY", "FREIGHT", "COUPON_VALUE", "DISCOUNT_SUM", "COUPON_ID", "SUM_PAY", "GIFT_CARD_ID", "GIFT_CARD_VALUE", "PAY_TYPE_ID", "PAY_TYPE", "STATUS", "ORDER_TYPE"));
             Assert.Equal(new[] { "3001401 t8牛奶 100.00 1", "3001402 t8面包 30.00 1" },
-                Query("SELECT PRODUCT_ID,PRODUCT_NAME,PRICE,COUNT FROM WEB_ORDER_DETAIL WHERE ORDER_ID=@id ORDER BY PRODUCT_ID", "id", id).AsEnumerable()
+                Shop.Query("SELECT PRODUCT_ID,PRODUCT_NAME,PRICE,COUNT FROM WEB_ORDER_DETAIL WHERE ORDER_ID=@id ORDER BY PRODUCT_ID", "id", id).AsEnumerable()
                     .Select(r => r[0] + " " + r[1] + " " + r[2] + " " + r[3]));
-            Assert.Equal(new object[] { id, 20m }, Cells(Query("SELECT * FROM WEB_COUPON_ORDER WHERE COUPON_ID=@c", "c", coupon[0] + coupon[1].ToUpper()).Rows[0], "ORDER_ID", "USED_VALUE"));
-            Assert.Equal(new object[] { id, 50m, false }, Cells(Query("SELECT * FROM WEB_GIFTCARD_USED_HISTORY WHERE GIFT_CARD_ID=@c", "c", card[0]).Rows[0], "ORDER_ID", "VALUE", "DELETED"));
+            Assert.Equal(new object[] { id, 20m }, Cells(Shop.Query("SELECT * FROM WEB_COUPON_ORDER WHERE COUPON_ID=@c", "c", coupon[0] + coupon[1].ToUpper()).Rows[0], "ORDER_ID", "USED_VALUE"));
+            Assert.Equal(new object[] { id, 50m, false }, Cells(Shop.Query("SELECT * FROM WEB_GIFTCARD_USED_HISTORY WHERE GIFT_CARD_ID=@c", "c", card[0]).Rows[0], "ORDER_ID", "VALUE", "DELETED"));
             Assert.Equal(0m, GiftCardOp.GetGriftCard(card[0], card[1]).Banlance);
 
             OrderInfo again = NewOrder(session, ShopCartV2.GetShopCart(session));
@@ -277,7 +269,7 @@ namespace RALDATIA.Tests
             Assert.Equal(new ArrayList { "ERROR", "商品数量无效！" }, Order.CreateOrder(NewOrder(session, zero)));
             ShopCartV2.AddProductToCart(session, "3001499", 1);
             Assert.Equal(new ArrayList { "ERROR", "无法获取商品信息：3001499" }, Order.CreateOrder(NewOrder(session, ShopCartV2.GetShopCart(session))));
-            Assert.Single(Query("SELECT ORDER_ID FROM WEB_ORDER WHERE USER_ID=@u", "u", session.UserID).Rows);
+            Assert.Single(Shop.Query("SELECT ORDER_ID FROM WEB_ORDER WHERE USER_ID=@u", "u", session.UserID).Rows);
         }
 
         [Fact]
@@ -291,7 +283,7 @@ namespace RALDATIA.Tests
                 Title = "t8团购C5", SubTitle = "t8", VPrice = 20m, Price = 9.9m, StartTime = DateTime.Now.AddDays(-1), EndTime = DateTime.Now.AddDays(1),
                 CreateTime = DateTime.Now.ToString("yyyy-MM-dd"), CreateUser = "t8", MaxCount = 10, DefaultCount = 1, SmallImg = "", BigImg = "", ProductID = "3001501"
             }));
-            string tuan = Query("SELECT ID FROM WEB_TUAN WHERE TITLE='t8团购C5'").Rows[0][0].ToString();
+            string tuan = Shop.Query("SELECT ID FROM WEB_TUAN WHERE TITLE='t8团购C5'").Rows[0][0].ToString();
             Session session = Customer("t8_tuan@t8shop.cn");
             OrderCache.SetDefaultAddress(session.UserID, new AddressInfo { ProvinceID = 642, Address = "长安街1号", Consignee = "张三" });
             Assert.Equal(new ArrayList { "ERROR", "购物车不能为空！" }, Order.CreateTuanOrder(NewOrder(session, TuanCart.GetUserTuanCart(session))));
@@ -302,9 +294,9 @@ namespace RALDATIA.Tests
             DataTable cart = TuanCart.GetUserTuanCart(session);
             ArrayList result = Order.CreateTuanOrder(NewOrder(session, cart));
             Assert.Equal("OK", result[0]);
-            DataRow order = Query("SELECT * FROM WEB_ORDER WHERE ORDER_ID=@id", "id", result[1]).Rows[0];
+            DataRow order = Shop.Query("SELECT * FROM WEB_ORDER WHERE ORDER_ID=@id", "id", result[1]).Rows[0];
             Assert.Equal(new object[] { 10, 19.8m, 8, 27.8m, "" }, Cells(order, "ORDER_TYPE", "SUM_MONEY", "FREIGHT", "SUM_PAY", "COUPON_ID"));
-            Assert.Equal(new object[] { "3001501", "t8团购米", 9.9m, 2 }, Cells(Query("SELECT * FROM WEB_ORDER_DETAIL WHERE ORDER_ID=@id", "id", result[1]).Rows[0], "PRODUCT_ID", "PRODUCT_NAME", "PRICE", "COUNT"));
+            Assert.Equal(new object[] { "3001501", "t8团购米", 9.9m, 2 }, Cells(Shop.Query("SELECT * FROM WEB_ORDER_DETAIL WHERE ORDER_ID=@id", "id", result[1]).Rows[0], "PRODUCT_ID", "PRODUCT_NAME", "PRICE", "COUNT"));
 
             cart.Rows[0]["TUAN_ID"] = "0";
             Assert.Equal(new ArrayList { "ERROR", "无法获取商品信息" }, Order.CreateTuanOrder(NewOrder(session, cart)));
@@ -379,7 +371,7 @@ namespace RALDATIA.Tests
             Assert.True(Order.CancelOrder(user, id));
             Assert.Equal(-1, Order.GetOrderStatus(id));
             Assert.False(RALDATIA.Business.Coupon.GetCoupon(coupon[0], coupon[1]).IsUsed);
-            Assert.Equal(true, Query("SELECT DELETED FROM WEB_GIFTCARD_USED_HISTORY WHERE ORDER_ID=@id", "id", id).Rows[0][0]);
+            Assert.Equal(true, Shop.Query("SELECT DELETED FROM WEB_GIFTCARD_USED_HISTORY WHERE ORDER_ID=@id", "id", id).Rows[0][0]);
             Assert.Equal(50m, GiftCardOp.GetGriftCard(card[0], card[1]).Banlance);
             Assert.False(Order.CancelOrder(user, id));
         }
@@ -404,10 +396,10 @@ namespace RALDATIA.Tests
             Assert.False(Order.UpdateOrderPayType(id, "01", "货到付款"));
             Assert.False(Order.UpdateOrderStatus("1x", 1));
             Assert.False(Order.UpdateOrderOrderID("1000000000001", "ORDER_NOTE", "x"));
-            Assert.Equal(new object[] { 5, "02", "在线支付", "加急", 52m }, Cells(Query("SELECT * FROM WEB_ORDER WHERE ORDER_ID=@id", "id", id).Rows[0], "STATUS", "PAY_TYPE_ID", "PAY_TYPE", "ORDER_NOTE", "SUM_PAIED"));
+            Assert.Equal(new object[] { 5, "02", "在线支付", "加急", 52m }, Cells(Shop.Query("SELECT * FROM WEB_ORDER WHERE ORDER_ID=@id", "id", id).Rows[0], "STATUS", "PAY_TYPE_ID", "PAY_TYPE", "ORDER_NOTE", "SUM_PAIED"));
 
             Assert.True(Order.InsertOrderOPLog(new OrderOPLog { OrderID = id, PayTypeID = "02", PayType = "在线支付", Status = 5, OldSumPay = 52m, SumPay = 50m, UserName = "t8_admin", IP = "127.0.0.1" }));
-            Assert.Equal(new object[] { "02", 5, 52m, 50m, "t8_admin" }, Cells(Query("SELECT * FROM WEB_ORDER_LOG WHERE ORDER_ID=@id", "id", id).Rows[0], "PAYTYPE_ID", "STATUS", "OLD_SUM_PAY", "SUM_PAY", "USER_NAME"));
+            Assert.Equal(new object[] { "02", 5, 52m, 50m, "t8_admin" }, Cells(Shop.Query("SELECT * FROM WEB_ORDER_LOG WHERE ORDER_ID=@id", "id", id).Rows[0], "PAYTYPE_ID", "STATUS", "OLD_SUM_PAY", "SUM_PAY", "USER_NAME"));
             Assert.Equal(new object[] { "张三", "长安街1号", "010-12345678", "13800000000" }, RALDATIA.Dao.OrderDao.GetAddress(user).Rows[0].ItemArray);
         }
     }

@@ -62,18 +62,28 @@ namespace RALDATIA.Tests
     static class Shop
     {
         /// <summary>
-        /// Runs one statement; args are name/value pairs bound to @name.
+        /// Runs one statement; args are name/value pairs bound to @name (Scalar and Query alike).
         /// </summary>
         public static int Exec(string sql, params object[] args)
         {
-            SqlParameter[] ps = new SqlParameter[args.Length / 2];
-            for (int i = 0; i < ps.Length; i++) ps[i] = new SqlParameter((string)args[2 * i], args[2 * i + 1] ?? DBNull.Value);
-            return SqlHelper.ExecuteNonQuery(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql, ps);
+            return SqlHelper.ExecuteNonQuery(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql, Params(args));
         }
 
-        public static object Scalar(string sql)
+        public static object Scalar(string sql, params object[] args)
         {
-            return SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
+            return SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql, Params(args));
+        }
+
+        public static DataTable Query(string sql, params object[] args)
+        {
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql, Params(args));
+        }
+
+        static SqlParameter[] Params(object[] args)
+        {
+            SqlParameter[] ps = new SqlParameter[args.Length / 2];
+            for (int i = 0; i < ps.Length; i++) ps[i] = new SqlParameter((string)args[2 * i], args[2 * i + 1] ?? DBNull.Value);
+            return ps;
         }
 
         /// <summary>
