@@ -270,6 +270,20 @@ namespace RALDATIA.Tests
             ShopCartV2.AddProductToCart(session, "3001499", 1);
             Assert.Equal(new ArrayList { "ERROR", "无法获取商品信息：3001499" }, Order.CreateOrder(NewOrder(session, ShopCartV2.GetShopCart(session))));
             Assert.Single(Shop.Query("SELECT ORDER_ID FROM WEB_ORDER WHERE USER_ID=@u", "u", session.UserID).Rows);
+
+            // A product picked in a bundle (count 1) and again on its own (count 2) is one line of 3.
+            Shop.Exec("DELETE FROM WEB_UNIFORM_PRODUCT WHERE NAME='t8订单组合'");
+            Assert.True(UniformProduct.AddUniform(100m, DateTime.Now.AddDays(-1), DateTime.Now.AddDays(10), 2, "t8订单组合"));
+            int group = Convert.ToInt32(Shop.Scalar("SELECT ID FROM WEB_UNIFORM_PRODUCT WHERE NAME='t8订单组合'"));
+            UniformProduct.AddProductItem(group, "3001401");
+            UniformProduct.AddProductItem(group, "3001402");
+            typeof(GroupProductOp).TypeInitializer.Invoke(null, null);
+            ShopCartV2.ClearUserShopCart(session);
+            ShopCartV2.AddProdGroupToCart(session, new List<string> { "3001401", "3001402" }, 1, group.ToString());
+            ShopCartV2.AddProductToCart(session, "3001402", 2);
+            id = PlaceOrder(session);
+            Assert.Equal(new[] { "3001401 1", "3001402 3" },
+                Shop.Query("SELECT PRODUCT_ID,COUNT FROM WEB_ORDER_DETAIL WHERE ORDER_ID=@id ORDER BY PRODUCT_ID", "id", id).AsEnumerable().Select(r => r[0] + " " + r[1]));
         }
 
         [Fact]

@@ -194,19 +194,7 @@ namespace RALDATIA.Dao
                     else
                     {
                         getValue = (ArrayList)htable[prodID];
-                        // Merging rule: if the earlier count is 1, only 1 is added whatever this
-                        // row's count is; otherwise this row's count is added. For example, an
-                        // earlier 1 plus a row of 3 gives 2, while an earlier 2 plus a row of 3
-                        // gives 5.
-                        if ((int)getValue[3] == 1) //先前为单品
-                        {
-                            getValue[3] = (int)getValue[3] + 1;//增加一个单品
-                        }
-                        else
-                        {
-                            getValue[3] = (int)getValue[3] + cout;
-                            //数量增加
-                        }
+                        getValue[3] = (int)getValue[3] + cout;//数量增加
                         htable[prodID] = getValue;
                     }
 
