@@ -397,7 +397,7 @@ public class ListRequest
     /// <returns></returns>
     public string GetNavSortHtml(string curSortID, string sort, string value)
     {
-        string html = LocalCache.GetLocalCache<string>("LIST_SORT_" + sort + "_" + value);
+        string html = LocalCache.GetLocalCache<string>("LIST_SORT_" + sort + "_" + value + "_" + curSortID);
         if (html == null)
         {
             string name = string.Empty;
@@ -435,7 +435,7 @@ public class ListRequest
             }
             strHtml.Append("</div>");
             html = strHtml.ToString();
-            LocalCache.SetLocalCache("LIST_SORT_" + sort + "_" + value, html, 10);
+            LocalCache.SetLocalCache("LIST_SORT_" + sort + "_" + value + "_" + curSortID, html, 10);
         }
         return html;
 

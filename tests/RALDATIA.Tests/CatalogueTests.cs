@@ -322,8 +322,8 @@ namespace RALDATIA.Tests
             ProductInfo prod = Product.GetProductFromCache(p[0]);
             Assert.Equal(3, prod.CommentCount);
             Assert.Equal(4, prod.Star);   // 2 of 3 above one point: 67%
-            Assert.Equal(2, CommentProduct.GetCommentList(p[0], 2, 2).Rows.Count);
-            Assert.Equal(1, CommentProduct.GetCommentList(p[0], 3, 2).Rows.Count);
+            Assert.Equal(2, CommentProduct.GetCommentList(p[0], 1, 2).Rows.Count);
+            Assert.Equal(1, CommentProduct.GetCommentList(p[0], 2, 2).Rows.Count);
 
             Assert.Equal(-1, CommentProduct.GetRowsCount("123"));
             Assert.Null(CommentProduct.GetCommentList("abc", 2, 2));
@@ -353,9 +353,13 @@ namespace RALDATIA.Tests
             Assert.Equal(new[] { p[0] }, Col(done, "PRODUCT_ID"));
             Assert.Equal("it_s good", done.Rows[0]["COMMENT_CONTENT"]);
             int pages;
-            DataTable open = CommentProduct.GetCommentUserAllPageList(user, 0, 0, out pages);
+            DataTable open = CommentProduct.GetCommentUserAllPageList(user, 0, 1, out pages);
             Assert.Equal(new[] { p[1] }, Col(open, "PRODUCT_ID"));
             Assert.Equal(1, pages);
+            // 100 rows a page, newest first: 100 later purchases push the old one to page 2
+            for (int i = 0; i < 100; i++) Purchase(p[0], user, DateTime.Now.AddDays(-1));
+            Assert.Equal(new[] { p[1] }, Col(CommentProduct.GetCommentUserAllPageList(user, 0, 2, out pages), "PRODUCT_ID"));
+            Assert.Equal(2, pages);
 
             Assert.False(CommentProduct.AddComment(null));
             Assert.Null(CommentProduct.GetCommentUserAllPageList(user, 0, -1, out pages));

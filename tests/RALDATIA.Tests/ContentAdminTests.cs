@@ -125,6 +125,8 @@ namespace RALDATIA.Tests
             Assert.True(Business.Toptic.UpdateToptic(id, title + "b", "2026-02-01", "2026-03-01"));
             Model.Toptic t = Business.Toptic.GetTopticInfo(id);
             Assert.Equal(title + "b|<h1>头</h1>|乙改,丙", t.Title + "|" + t.TopContent + "|" + string.Join(",", t.TopticItemList.Select(x => x.Desciption)));
+            Assert.Equal(new[] { new DateTime(2026, 2, 1), new DateTime(2026, 3, 1) }, new[] { t.StartTime, t.EndTime });
+            Assert.InRange(t.CreateTime, DateTime.Now.AddMinutes(-5), DateTime.Now);
             Assert.Equal(new[] { "/2b", "/3" }, RALDATIA.User.Toptic.GetToptic(title + "b").Select(x => x.Href));
             Assert.True(Business.Toptic.SaveTopticContent(id, new List<TopticItem> { new TopticItem("t9", "", "后", "/9", "9"), new TopticItem("t5", "", "前", "/5", "5") }));
             Assert.Equal(new[] { "前", "后" }, Business.Toptic.GetTopticItemList(id).Select(x => x.Desciption));
@@ -187,6 +189,8 @@ namespace RALDATIA.Tests
             Assert.True(AddMenuOP.DelMenuItem(order));   // the item and its children
             Assert.Empty(AddMenuOP.GetMenuTree(order).Rows);
             Assert.Equal(2, AddMenuOP.GetMenuTree(parent).Rows.Count);
+            Assert.True(AddMenuOP.DelMenuItem(idOf("t7_商品")));   // an item without children
+            Assert.Single(AddMenuOP.GetMenuTree(parent).Rows);
 
             Assert.Null(AddMenuOP.GetMenuTree("abc"));
             Assert.False(AddMenuOP.DelMenuItem(order));

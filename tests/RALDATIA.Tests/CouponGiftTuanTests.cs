@@ -126,6 +126,10 @@ namespace RALDATIA.Tests
             Assert.Equal(10m, ok.value);
             Assert.Equal(new[] { a0[0], a0[1] }, OrderCache.GetGiftCardAndCoupon(session.UserID).Take(2));
             Assert.Contains("过期", OrderHelper.CheckCoupon(session, old[0], old[1], false).Error);
+            // the exchange coupon needs its own product in the cart
+            Assert.Contains("4000103", OrderHelper.CheckCoupon(session, prod[0], prod[1], false).Error);
+            ShopCartV2.AddProductToCart(session, "4000103", 1);
+            Assert.True(OrderHelper.CheckCoupon(session, prod[0], prod[1], false).IsValid);
 
             Assert.True(Coupon.BindCouponOrder(ok, "4800000001"));
             CouponInfo used = OrderHelper.CheckCoupon(session, a0[0], a0[1], false);
@@ -390,6 +394,9 @@ namespace RALDATIA.Tests
         public void GroupBuyAdminEditsDealsAndTheirCache()
         {
             string id = AddTuan("h8b后台团购", 12m, Now.AddDays(-1), Now.AddDays(3), "4000221").ToString();
+            // a note written before the deal is cached leaves a hash of that field alone: a miss
+            Assert.True(TuanOP.SetTuanNote(id, "先写说明"));
+            Assert.Equal("h8b后台团购", TuanOP.GetTuanInfo(id, true).Title);
             GroupBuy tuan = TuanOP.GetTuanInfo(id);
             tuan.Price = 11m;
             tuan.Title = "h8b后台团购改";

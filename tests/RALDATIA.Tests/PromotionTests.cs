@@ -74,6 +74,7 @@ namespace RALDATIA.Tests
         [Fact]
         public void FlashSaleListingPagesOnSaleProductsSoonestEndingFirst()
         {
+            Shop.Exec("DELETE FROM WEB_PROMOTION WHERE PROMOTION_TYPE=1");
             Put("4000011", 10m);
             Put("4000012", 10m);
             Put("4000013", 10m, onSale: false);
@@ -96,7 +97,7 @@ namespace RALDATIA.Tests
             Assert.Equal(8m, one.Rows[0]["PRICE"]);
             Assert.InRange(Convert.ToInt32(one.Rows[0]["sortTime"]), 2 * 86400 - 60, 2 * 86400 + 60);
             Assert.Equal(all.Rows.Count, Promotion.GetLimitedTimePrice(1, 1, out int listPages).Rows.Count);
-            Assert.InRange(listPages, 1, 5);
+            Assert.Equal(3, listPages);   // one a page, for the three listed
 
             List<string> shown = new List<string>();
             for (int page = 1; page < 200; page++)

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Web;
 using RALDATIA.Business;
 using RALDATIA.User;
@@ -136,7 +137,12 @@ namespace RALDATIA.Tests
             Web.Request("brach=50");
             ListRequest list = new ListRequest(HttpContext.Current.Request);
             Assert.Equal(3, list.ProductCount);
-            Assert.Contains("类52", list.GetNavSortHtml("50-51-52-n", "s", "50-n-n-n"));
+            // the menus mark the visitor's own sort, whoever asked first
+            Func<string, string> marked = h => Regex.Match(h, "class=\"sel\"[^>]*>([^<]*)<").Groups[1].Value;
+            Assert.Equal("类52", marked(list.GetNavSortHtml("50-51-52-n", "s", "50-n-n-n")));
+            Assert.Equal("类56", marked(list.GetNavSortHtml("50-51-56-n", "s", "50-n-n-n")));
+            Assert.Equal("类52", marked(Html.GetNavSortHtml("50.51.52", "sort", "50")));
+            Assert.Equal("类56", marked(Html.GetNavSortHtml("50.51.56", "sort", "50")));
         }
     }
 }

@@ -51,7 +51,7 @@ namespace RALDATIA.Business
             dq.AddQueryParam("USER_ID", userID);
             dq.AddQueryParam("STATUS", status);
             int totalCount = 0;
-            DataTable dpt = dq.GetResult(returnColumns, 1, rowsShow, 3, "desc", out totalCount);
+            DataTable dpt = dq.GetResult(returnColumns, index, rowsShow, 3, "desc", out totalCount);
             pageCount = Utility.GetPageCount(totalCount, rowsShow);
 
             return dpt;
@@ -146,7 +146,7 @@ namespace RALDATIA.Business
             // Rebuilds the counts from the database and rewrites the Redis hash on every call.
             Hashtable cacheTable = InitCommentCatchByID(productID);
             dt = (DataTable)cacheTable["COMMENT_TABLE"];
-            return Utility.GetPagedTable(dt, index - 1, pageSize);
+            return Utility.GetPagedTable(dt, index, pageSize);
         }
 
 

@@ -193,9 +193,9 @@ namespace RALDATIA.Business
                 return coupon;
             }
 
-            // Type 20 is a product-exchange coupon that needs its ProductID in the cart; other
-            // types are refused when any product has limit bit 4 set.
-            if (coupon.Type == 20)
+            // A product-exchange coupon needs its ProductID in the cart; other types are
+            // refused when any product has limit bit 4 set.
+            if (coupon.Type == (int)CouponType.Product)
             {
                 if (!ShopCartFinder(dtCart, "ITEM_ID", coupon.ProductID))
                 {

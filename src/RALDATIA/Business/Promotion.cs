@@ -411,9 +411,9 @@ namespace RALDATIA.Business
 
             if (table != null && table.Rows.Count != 0)
             {
-                // The last row's "row" column is taken as the total count. It is capped at 5 and
-                // then paged at one item per page.
-                count = Convert.ToInt32(table.Rows[table.Rows.Count - 1]["row"]);
+                // The row count is the total count. It is capped at 5 and then paged at one
+                // item per page.
+                count = table.Rows.Count;
             }
             if (count > 5) //当显示商品大于于5个
                 count = 5;

@@ -120,8 +120,9 @@ namespace RALDATIA.Business
         {
             string key = GetTuanKey(tuanID);
             Hashtable ht = Redis.GetAllValueFromHash(KEY_SPACE, key);
-            // An empty or missing hash counts as a miss, so the caller falls back to the database.
-            if (ht!=null && ht.Count>0)
+            // A missing hash, or one without "ID" (only single fields written), counts as a miss,
+            // so the caller falls back to the database.
+            if (ht!=null && ht.ContainsKey("ID"))
             {
                 return ConverTuanFromHash(ht);
             }

@@ -74,9 +74,9 @@ namespace RALDATIA.DAO
             // Children are deleted only when the item's own delete affected a row.
             if (k > 0)
             {
-                 return SqlHelper.ExecuteNonQuery(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql1) > 0;
+                 SqlHelper.ExecuteNonQuery(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql1);
             }
-            return false;
+            return k > 0;
         }
     }
 }

@@ -101,9 +101,9 @@ namespace RALDATIA.User
         /// </summary>
         public static string GetNavSortHtml(string curSortID, string sort, string value)
         {
-            // The cache key combines sort and value. A null result means a miss and triggers a
-            // rebuild.
-            string html = RALDATIA.Common.LocalCache.GetLocalCache<string>("LIST_SORT_" + sort + "_" + value);
+            // The cache key combines sort, value and the current sort. A null result means a
+            // miss and triggers a rebuild.
+            string html = RALDATIA.Common.LocalCache.GetLocalCache<string>("LIST_SORT_" + sort + "_" + value + "_" + curSortID);
             if (html == null)
             {
                 string top = String.Empty;
@@ -150,7 +150,7 @@ namespace RALDATIA.User
                 sb.Append("</div>");
                 html = sb.ToString();
                 // Only the finished HTML is cached, for a period of 10 in LocalCache's own unit.
-                RALDATIA.Common.LocalCache.SetLocalCache("LIST_SORT_" + sort + "_" + value, html, 10);
+                RALDATIA.Common.LocalCache.SetLocalCache("LIST_SORT_" + sort + "_" + value + "_" + curSortID, html, 10);
             }
             return html;
         }
