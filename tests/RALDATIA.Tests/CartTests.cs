@@ -142,27 +142,31 @@ namespace RALDATIA.Tests
             Product("3000302", "t8醋", 100m, brand: 31);
             Product("3000303", "t8赠品杯", 9m);
             Product("3000304", "t8换购盘", 15m);
+            // The trade-up promotion is made in the admin and loaded as the site's start loads it.
+            Shop.Exec("DELETE FROM WEB_PROD_PROMOTION WHERE TITLE LIKE 't8%'");
+            Assert.True(ProdPromo.AddProdPromo((int)PromotionType.HG, "t8满100换购", DateTime.Today.AddDays(-1), DateTime.Today.AddYears(1), 100, true));
+            int hg = Convert.ToInt32(Shop.Scalar("SELECT PROMOTION_ID FROM WEB_PROD_PROMOTION WHERE TITLE='t8满100换购'"));
+            Assert.True(ProdPromo.AddProduct(hg, "3000304", 5, 1));
+            Assert.True(ProdPromo.AddProduct(hg, "3000302", 60, 2));
             Shop.LoadCatalogue();
-            // Promotions are fixed in the code (Promotion's static constructor); these two are
-            // live, added the same way for this test only.
+            // Gift promotions are fixed in the code (Promotion's static constructor); this live one
+            // is added the same way for this test only.
             GiftPromotion gift = new GiftPromotion { PromID = 8001, PromoType = PromotionType.GIFT, IsValid = true, Title = "t8满50赠杯", StartTime = DateTime.Today.AddDays(-1), EndTime = DateTime.Today.AddYears(1), BrandID = 30, SpendAmount = 50, MaxCount = 2 };
             gift.AddProduct("3000303", 1);
-            HGPromotion hg = new HGPromotion { PromID = 8002, PromoType = PromotionType.HG, IsValid = true, Title = "t8满100换购", StartTime = DateTime.Today.AddDays(-1), EndTime = DateTime.Today.AddYears(1), LimitedSum = 100 };
-            hg.AddProduct("3000304", 5);
             Promotion.PordPromotionList["8001"] = gift;
-            Promotion.PordPromotionList["8002"] = hg;
             try
             {
-                TradeUp();
+                TradeUp(hg.ToString());
             }
             finally
             {
                 Promotion.PordPromotionList.Remove("8001");
-                Promotion.PordPromotionList.Remove("8002");
+                ProdPromo.DelPromProduct(hg.ToString());
+                Promotion.LoadHGPromotion();
             }
         }
 
-        private static void TradeUp()
+        private static void TradeUp(string hg)
         {
             Session session = Visitor();
             ShopCartV2.AddProductToCart(session, "3000301", 1);
@@ -172,7 +176,7 @@ namespace RALDATIA.Tests
             Assert.Equal("对不起，活动日期已截止！请您期待近期新的活动！", result[1]);
             Assert.False(Promotion.GetProdPromotion("11").IsValid);
             Assert.Equal(new ArrayList { false, "此活动不存在！" }, MiniShopCart.AddProductToCart(session, "0", "3000303", 1));
-            Assert.Equal(new ArrayList { false, "您的购物车总金额不满足换购商品最低额度！" }, MiniShopCart.AddProductToCart(session, "8002", "3000304", 1));
+            Assert.Equal(new ArrayList { false, "您的购物车总金额不满足换购商品最低额度！" }, MiniShopCart.AddProductToCart(session, hg, "3000304", 1));
             // Only brand 30 counts toward the gift: 30 of the 130 spent is below 50.
             ShopCartV2.AddProductToCart(session, "3000302", 1);
             Assert.Equal(new ArrayList { false, "商品不符合赠品规则，不能换购！联系客服！" }, MiniShopCart.AddProductToCart(session, "8001", "3000303", 1));
@@ -182,19 +186,21 @@ namespace RALDATIA.Tests
             Assert.Equal(new ArrayList { true }, MiniShopCart.AddProductToCart(session, "8001", "3000303", 1));
             Assert.Equal(new ArrayList { false, "对不起，该商品最多可换购2件！" }, MiniShopCart.AddProductToCart(session, "8001", "3000303", 1));
             Assert.Equal(new ArrayList { false, "商品不符合赠品规则，不能换购！联系客服！" }, MiniShopCart.AddProductToCart(session, "8001", "3000301", 1));
-            Assert.Equal(new ArrayList { true, 5m }, MiniShopCart.AddProductToCart(session, "8002", "3000304", 1));
-            Assert.Equal(new ArrayList { false, "对不起，你已参加过此活动了！" }, MiniShopCart.AddProductToCart(session, "8002", "3000304", 1));
+            Assert.Equal(new ArrayList { false, "商品不符合换购规则，不能换购！联系客服！" }, MiniShopCart.AddProductToCart(session, hg, "3000301", 1));
+            Assert.Equal(new ArrayList { true, 5m }, MiniShopCart.AddProductToCart(session, hg, "3000304", 1));
+            Assert.Equal(new ArrayList { false, "对不起，你已参加过此活动了！" }, MiniShopCart.AddProductToCart(session, hg, "3000304", 1));
 
             DataTable mini = MiniShopCart.GetMiniShopCart(session);
             Assert.Equal("3000303:2 3000304:1", Lines(mini, "PRODUCT_ID"));
             Assert.Equal(new object[] { "t8赠品杯", 9m, 1m, true, 1, "t8满50赠杯" }, mini.Rows[0].ItemArray.Skip(4));
+            Assert.Equal(new object[] { "t8换购盘", 15m, 5m, true, 2, "t8满100换购" }, mini.Rows[1].ItemArray.Skip(4));
 
             // With 60 of brand 30 left only one gift is allowed, so the row of two goes.
             ShopCartV2.AppendProductCount(session, "3000301", -2);
             Assert.Equal("3000304:1", Lines(MiniShopCart.GetMiniShopCart(session), "PRODUCT_ID"));
             Assert.Equal("3000304:1", Lines(MiniShopCart.RemoveProduct(session, "3000303"), "PRODUCT_ID"));
             Assert.Empty(MiniShopCart.RemoveMiniProduct(session, "3000304").Rows);
-            MiniShopCart.AddProductToCart(session, "8002", "3000304", 1);
+            MiniShopCart.AddProductToCart(session, hg, "3000304", 1);
             MiniShopCart.ClearMiniShopCart(session);
             Assert.Empty(MiniShopCart.GetMiniShopCart(session).Rows);
         }

@@ -104,13 +104,15 @@ namespace RALDATIA.Tests
         }
 
         /// <summary>
-        /// Loads the catalogue and the promotion prices into memory, as the site's start does.
+        /// Loads the catalogue, the promotion prices and the trade-up promotions into memory, as
+        /// the site's start does.
         /// </summary>
         public static void LoadCatalogue()
         {
             ProductProperty.LoadProductList();
             ProductPropertyV2.LoadProductList();
             Promotion.LoadProductPromotion();
+            Promotion.LoadHGPromotion();
         }
     }
 

@@ -12,7 +12,7 @@ namespace RALDATIA.Business
     /// <summary>
     /// Keeps promotions in static memory shared by all requests. Gift promotions and order
     /// discounts are built in the static constructor; per-product price tables are filled by
-    /// LoadProductPromotion.
+    /// LoadProductPromotion, the trade-up promotions of WEB_PROD_PROMOTION by LoadHGPromotion.
     /// </summary>
     public class Promotion
     {
@@ -290,6 +290,34 @@ namespace RALDATIA.Business
                         PRODUCT_LIMITED_TIME_LIST.Add(prodID, item);
                     }
                 }
+            }
+        }
+        /// <summary>
+        /// 加载后台设置的换购促销（WEB_PROD_PROMOTION），每次加载替换先前加载的换购促销
+        /// </summary>
+        public static void LoadHGPromotion()
+        {
+            foreach (string key in PordPromotionList.Where(p => p.Value is HGPromotion).Select(p => p.Key).ToList())
+                PordPromotionList.Remove(key);
+            DataTable dt = ProdPromoDao.GetProdPromotionIDs((int)PromotionType.HG);
+            if (dt == null) return;
+            foreach (DataRow row in dt.Rows)
+            {
+                int promID = (int)row["PROMOTION_ID"];
+                ProdPromoInfo info = ProdPromoDao.GetProdPromotion(promID);
+                HGPromotion promo = new HGPromotion
+                {
+                    PromID = promID,
+                    PromoType = PromotionType.HG,
+                    Title = info.TITLE,
+                    StartTime = info.START_TIME,
+                    EndTime = info.END_TIME,
+                    IsValid = info.IS_VALID,
+                    LimitedSum = info.LIMITED_SUM
+                };
+                foreach (DataRow prod in ProdPromoDao.GetProductList(promID).Rows)
+                    promo.AddProduct((string)prod["PRODUCT_ID"], Convert.ToDouble(prod["PRICE"]));
+                PordPromotionList[promID.ToString()] = promo;
             }
         }
         /// <summary>

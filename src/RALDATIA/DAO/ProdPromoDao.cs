@@ -63,6 +63,15 @@ namespace RALDATIA.DAO
         }
 
         /// <summary>
+        /// 获得某一类型的所有促销编号
+        /// </summary>
+        public static DataTable GetProdPromotionIDs(int type)
+        {
+            string sql = "select PROMOTION_ID from WEB_PROD_PROMOTION where TYPE=@TYPE";
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql, new SqlParameter("TYPE", type));
+        }
+
+        /// <summary>
         /// 修改促销信息
         /// </summary>
         public static bool UpdateProdPromotion(int promoID, int type, string title, DateTime starttime, DateTime endtime, int limit, bool availability)
