@@ -134,6 +134,12 @@ namespace RALDATIA.Tests
             Assert.True(Business.Toptic.DeleteToptic(id));
             Assert.Null(Business.Toptic.GetTopticInfo(id));
             Assert.Null(RALDATIA.User.Toptic.GetToptic(NewKey("无")));
+            string undated = NewKey("专题");
+            Assert.True(Business.Toptic.AddToptic(undated, null, null));
+            int undatedId = IdOf("SELECT TOPTIC_ID FROM WEB_TOPTIC WHERE TITLE=@n", undated);
+            Model.Toptic u = Business.Toptic.GetTopticInfo(undatedId);
+            Assert.Equal(new object[] { undated, default(DateTime) }, new object[] { u.Title, u.StartTime });
+            Assert.True(Business.Toptic.DeleteToptic(undatedId));
             Assert.False(Business.Toptic.DeleteTopticItem(id, "t2"));
         }
 

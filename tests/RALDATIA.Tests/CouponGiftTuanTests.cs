@@ -316,11 +316,16 @@ namespace RALDATIA.Tests
             int now = AddTuan("h8b团购中", 9.9m, Now.AddDays(-1), Now.AddDays(3), "4000201");
             int past = AddTuan("h8b已结束", 5m, Now.AddDays(-9), Now.AddDays(-2), "4000201");
             int later = AddTuan("h8b未开始", 5m, Now.AddDays(2), Now.AddDays(5), "4000201");
+            int ended = AddTuan("h8b提前结束", 5m, Now.AddDays(-1), Now.AddDays(3), "4000201");
 
             Assert.Contains(now.ToString(), TuanOP.GetTuanListNow());
             Assert.DoesNotContain(past.ToString(), TuanOP.GetTuanListNow());
             Assert.DoesNotContain(later.ToString(), TuanOP.GetTuanListNow(true));
             Assert.Contains(now.ToString(), TuanOP.GetTuanListNow(true));
+            Assert.Contains(ended.ToString(), TuanOP.GetTuanListNow(true));
+            Assert.True(GroupBuying.DelTuanProduct(ended.ToString()));
+            Assert.DoesNotContain(ended.ToString(), TuanOP.GetTuanListNow(false));
+            Assert.DoesNotContain(ended.ToString(), TuanOP.GetTuanListNow(true));
             List<string> history = TuanOP.GetTuanListHistory(0, 100000, out int count);
             Assert.Contains(past.ToString(), history);
             Assert.DoesNotContain(now.ToString(), history);
@@ -330,7 +335,9 @@ namespace RALDATIA.Tests
 
             GroupBuy info = TuanOP.GetTuanInfo(now.ToString());
             Assert.Equal(new object[] { "h8b团购中", 9.9m, 19.9m, "4000201" }, new object[] { info.Title, info.Price, info.VPrice, info.ProductID });
-            Assert.Equal("h8b团购中", TuanOP.GetTuanInfo(now.ToString(), true).Title);
+            Assert.Equal(new string[] { null, null, null }, new[] { info.Note, info.Description, info.SmallImg });
+            GroupBuy cached = TuanOP.GetTuanInfo(now.ToString(), true);
+            Assert.Equal(new object[] { "h8b团购中", null, null }, new object[] { cached.Title, cached.Note, cached.BigImg });
             Assert.Equal("4000201", GroupBuying.GetGroupBuyPro(past).ProductID);
             Assert.True(info.IsValid);
             Assert.False(GroupBuying.GetGroupBuyPro(past).IsValid);

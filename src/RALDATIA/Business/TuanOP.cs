@@ -199,7 +199,8 @@ namespace RALDATIA.Business
             if (dt == null)return null;
 
             List<string> list = new List<string>();
-            
+            // The old set goes first, so deals that have ended or were removed leave the list.
+            Redis.Remove(KEY_SPACE, KEY_LIST_NOW);
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 string tuanID = dt.Rows[i]["ID"].ToString();

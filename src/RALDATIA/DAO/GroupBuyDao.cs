@@ -179,12 +179,12 @@ namespace RALDATIA.DAO
                     result = new GroupBuy();
                     result.ID = sdr.GetInt32(0);
                     // GetString and GetDecimal throw on NULL. Only NOTE, DESCRIPTION, the image
-                    // columns and PRODUCT_ID are read through SqlString/SqlValue, so a NULL in
-                    // those is allowed.
+                    // columns and PRODUCT_ID are read with "as string", so a NULL in those is
+                    // allowed and reads as null.
                     result.Title = sdr.GetString(1);
                     result.SubTitle = sdr.GetString(2);
-                    result.Note = sdr.GetSqlString(3).ToString();
-                    result.Description = sdr.GetSqlString(4).ToString();
+                    result.Note = sdr[3] as string;
+                    result.Description = sdr[4] as string;
                     result.VPrice = sdr.GetDecimal(5);
                     result.Price = sdr.GetDecimal(6);
                     result.StartTime = sdr.GetDateTime(7);
@@ -192,9 +192,9 @@ namespace RALDATIA.DAO
                     result.SaleCount = sdr.GetInt32(9);
                     result.MaxCount = sdr.GetInt32(10);
                     result.DefaultCount = sdr.GetInt32(11);
-                    result.SmallImg = sdr.GetSqlValue(12).ToString();
-                    result.BigImg = sdr.GetSqlValue(13).ToString();
-                    result.ProductID = sdr.GetSqlString(14).ToString();
+                    result.SmallImg = sdr[12] as string;
+                    result.BigImg = sdr[13] as string;
+                    result.ProductID = sdr[14] as string;
 
                     // A NULL sort becomes 0. A NULL COMMENTS leaves Comments at its default value.
                     if (sdr.IsDBNull(15))

@@ -112,9 +112,9 @@ namespace RALDATIA.DAO
                     toptic = new Model.Toptic();
                     toptic.Title = dr.GetString(0);
                     toptic.TopContent = dr.GetString(1);
-                    toptic.StartTime = dr.GetDateTime(3);
-                    toptic.EndTime = dr.GetDateTime(4);
-                    toptic.CreateTime = dr.GetDateTime(5);
+                    if (!dr.IsDBNull(3)) toptic.StartTime = dr.GetDateTime(3);
+                    if (!dr.IsDBNull(4)) toptic.EndTime = dr.GetDateTime(4);
+                    if (!dr.IsDBNull(5)) toptic.CreateTime = dr.GetDateTime(5);
                     if (!(dr.IsDBNull(2)))
                     {
                         var json = dr.GetString(2);
