@@ -162,7 +162,9 @@ namespace RALDATIA.Tests
             Assert.True(AdminUser.ResetPassword(id, "pw2", "pw3"));
             Assert.Equal(id, AdminUser.UserLogin(name, "pw3"));
 
+            Shop.Exec("UPDATE ADMIN_USERS SET USER_CREATE_TIME='2012-01-02' WHERE USER_ID=@i", "i", id);
             Assert.True(AdminUser.UpdateUser(id, name, "新名", 8, false));
+            Assert.Equal(new DateTime(2012, 1, 2), Shop.Scalar("SELECT USER_CREATE_TIME FROM ADMIN_USERS WHERE USER_ID=@i", "i", id));
             u = AdminUser.GetUser(id);
             Assert.Equal(name + "|新名|8|False", string.Join("|", u.LoginName, u.RealName, u.GroupID, u.Forbidden));
             Assert.True(AdminUser.DeleteUser(id));

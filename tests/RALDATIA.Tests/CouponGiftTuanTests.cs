@@ -254,6 +254,8 @@ namespace RALDATIA.Tests
             Assert.False(GiftCardOp.ActivateGirfCart(user, cards[0][0], "WRONG12345"));
             Assert.False(GiftCardOp.ActivateGirfCart(user, expired[0], expired[1]));
             Assert.True(GiftCardOp.ActivateGirfCart(user, cards[0][0], cards[0][1].ToLower()));
+            // an activated card stays its owner's
+            Assert.False(GiftCardOp.ActivateGirfCart(499906, cards[0][0], cards[0][1]));
 
             Assert.Equal(new[] { cards[0][0] }, GiftCardOp.GetGriftCardByUser(user).Rows.Cast<DataRow>().Select(r => (string)r["GIFTCARD_ID"]));
             GiftCard card = GiftCardOp.GetGriftCard(cards[0][0], cards[0][1]);
@@ -330,6 +332,7 @@ namespace RALDATIA.Tests
             Assert.Contains(past.ToString(), history);
             Assert.DoesNotContain(now.ToString(), history);
             Assert.Equal(history.Count, count);
+            Assert.Contains(GroupBuyDao.GetProductList(), t => t.ID == past && t.Title == "h8b已结束");
             Assert.Equal(history.Skip(1).Take(1), TuanOP.GetTuanListHistoryFromCache(1, 1, out count));
             Assert.Null(TuanOP.GetTuanListHistory(-1, 10, out count));
 

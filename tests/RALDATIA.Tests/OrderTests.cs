@@ -270,6 +270,11 @@ namespace RALDATIA.Tests
             ShopCartV2.AddProductToCart(session, "3001499", 1);
             Assert.Equal(new ArrayList { "ERROR", "无法获取商品信息：3001499" }, Order.CreateOrder(NewOrder(session, ShopCartV2.GetShopCart(session))));
             Assert.Single(Shop.Query("SELECT ORDER_ID FROM WEB_ORDER WHERE USER_ID=@u", "u", session.UserID).Rows);
+            // A line without promotion (empty DISCOUNT_ID) is written with promotion 0.
+            OrderInfo plain = NewOrder(session, new DataTable { Columns = { "ITEM_VALUE", "PRODUCT_NAME", { "COUNT", typeof(int) }, { "PRICE", typeof(decimal) }, "DISCOUNT_ID" } });
+            plain.ProductTable.Rows.Add("3001402", "t8面包", 1, 30m, "");
+            Assert.True(RALDATIA.Dao.OrderDao.AddOrder(plain));
+            Assert.Equal(0, Shop.Scalar("SELECT PROMOTION_ID FROM WEB_ORDER_DETAIL WHERE ORDER_ID=@id", "id", plain.OrderID));
 
             // A product picked in a bundle (count 1) and again on its own (count 2) is one line of 3.
             Shop.Exec("DELETE FROM WEB_UNIFORM_PRODUCT WHERE NAME='t8订单组合'");
@@ -348,6 +353,7 @@ namespace RALDATIA.Tests
 
             Assert.Equal(0, Order.GetOrderStatus(id));
             Assert.Equal(-2, Order.GetOrderStatus("1x"));
+            Assert.Equal(-2, Order.GetOrderStatus("0"));
             Assert.True(Order.CheckOrderStatus(id));
             // Paid online and shipped (status 2): no longer open.
             Order.UpdateOrderByID(id, "PAY_TYPE_ID", "02");

@@ -45,6 +45,7 @@ namespace RALDATIA.Tests
             Assert.True(Promotion.AddProductPromotion("4000001", Now.AddDays(-1), Now.AddDays(1), 8m, "h8b", 0));
             Assert.False(Promotion.AddProductPromotion("4000001", Now.AddDays(-1), Now.AddDays(1), 6m, "h8b", 0));
             Assert.True(Promotion.EditPromotion("4000001", Now.AddDays(-1), Now.AddDays(1), 7m, "h8b2", 0));
+            Assert.False(Promotion.EditPromotion("4000001", Now, Now.AddDays(-1), 5m, "h8b3", 0));
             Assert.True(Promotion.EditPromotion("4000002", Now.AddHours(-1), Now.AddDays(1), 15m, "h8b", 1));
             Assert.True(Promotion.AddProductPromotion("4000003", Now.AddDays(-1), Now.AddDays(1), 35m, "h8b", 0));
             Assert.False(Promotion.UpdateProductPromotion("4000004", Now, Now.AddDays(1), 5m, "h8b", 0));

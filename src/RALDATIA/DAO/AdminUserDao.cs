@@ -96,9 +96,9 @@ namespace RALDATIA.DAO
 		/// </summary>
 		public static int UpdateUser(int userID,string loginName, string userName,int groupID,bool bidden)
 		{
-			// An update also resets USER_CREATE_TIME to now and never touches USER_PASSWORD.
+			// An update never touches USER_PASSWORD or USER_CREATE_TIME.
 			// Passwords change only through ResetPwd.
-			SqlParameter[] paramArray=new SqlParameter[]{new SqlParameter("USER_NAME",loginName),new SqlParameter("USER_REALNAME",userName),new SqlParameter("USER_GROUP_ID",groupID),new SqlParameter("USER_FORBIDDEN",bidden),new SqlParameter("USER_CREATE_TIME",DateTime.Now)};
+			SqlParameter[] paramArray=new SqlParameter[]{new SqlParameter("USER_NAME",loginName),new SqlParameter("USER_REALNAME",userName),new SqlParameter("USER_GROUP_ID",groupID),new SqlParameter("USER_FORBIDDEN",bidden)};
 			return SqlHelper.ExecuteUpdate(TABLE_NAME,paramArray,"USER_ID="+userID);
 		}
 

@@ -182,9 +182,9 @@ namespace RALDATIA.DAO
             RALDATIA.Model.GiftCard card = GetGriftCard(gifeCardID,  password);
             if (card != null)
             {
-                //并不在使用时期
+                //并不在使用时期，或已被激活
                 DateTime now = DateTime.Now;
-                if( now >card.EndTime || now < card.StartTime)
+                if( now >card.EndTime || now < card.StartTime || card.IsActivated)
 
                     return false;
                 if (!UpdateActivated(userID,now, card.CardID))

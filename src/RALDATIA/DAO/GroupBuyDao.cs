@@ -121,8 +121,7 @@ namespace RALDATIA.DAO
             }
 
 
-            // The return value is always null, whatever rows were read.
-            return null;
+            return dict.Values.ToList();
         }
 
         /// <summary>

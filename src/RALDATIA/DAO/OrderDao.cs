@@ -223,9 +223,8 @@ namespace RALDATIA.Dao
                     decimal vPrice = (decimal)getValue[1];
                     decimal price = (decimal)getValue[2];
                     int cout = (int)getValue[3];
-                    // An empty DISCOUNT_ID string makes Convert.ToInt32 throw FormatException, and
-                    // the order header is then never written.
-                    int promID = Convert.ToInt32(getValue[4].ToString());
+                    // An empty DISCOUNT_ID, as for a product without promotion, is written as 0.
+                    int promID = getValue[4].ToString() == "" ? 0 : Convert.ToInt32(getValue[4].ToString());
                     string prodID = getValue[5].ToString();
                     // Detail rows are inserted before the header and their results are ignored. If
                     // the header insert below fails, the detail rows stay in WEB_ORDER_DETAIL.
@@ -440,13 +439,12 @@ namespace RALDATIA.Dao
         }
         public static int GetOrderStatus(string orderID)
         {
-            // -2 marks a non-numeric ID. An unknown order makes ExecuteScalar return null, and the
-            // int cast then throws.
+            // -2 marks a non-numeric ID or an unknown order.
             if (!Verify.IsNumber(orderID))
                 return -2;
             string sql = "select STATUS from WEB_ORDER  where ORDER_ID='" + orderID + "'";
             object orderStatus= SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
-            return (int)orderStatus;
+            return orderStatus == null ? -2 : (int)orderStatus;
         }
         public static bool UpdateOrderOByID(string orderID,string fieldName,object value)
         {

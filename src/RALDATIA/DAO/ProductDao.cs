@@ -160,13 +160,12 @@ namespace RALDATIA.DAO
 
                     product.Stock = (int)table.Rows[index]["stock"];
                     product.Price = (decimal)table.Rows[index]["xsprice"];
-                    // These tests compare against null, not DBNull.Value, so a NULL show or
-                    // click_count column reaches the cast.
-                    if (table.Rows[index]["show"] != null)
+                    // A NULL show or click_count column leaves the default.
+                    if (table.Rows[index]["show"] != DBNull.Value)
                     {
                         product.IsShow = (bool)table.Rows[index]["show"];
                     }
-                    if (table.Rows[index]["click_count"] != null)
+                    if (table.Rows[index]["click_count"] != DBNull.Value)
                     {
                         product.ClickCount = (int)table.Rows[index]["click_count"];
                     }

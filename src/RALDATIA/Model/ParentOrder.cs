@@ -62,7 +62,7 @@ namespace RALDATIA.Model
         /// <summary>
         /// 商品总额，含运费
         /// </summary>
-        public string sumPay { get { try { return (Convert.ToDouble(_order_total_price)+ Convert.ToDouble(_freight_price)).ToString("f2"); } catch { return Convert.ToDouble(_order_total_price).ToString("f2"); } } set { _sumPay = value; } }
+        public string sumPay { get { try { return (Convert.ToDouble(_order_total_price)+ Convert.ToDouble(_freight_price)).ToString("f2"); } catch { return order_total_price; } } set { _sumPay = value; } }
 
         /// <summary>
         /// 商家优惠金额
