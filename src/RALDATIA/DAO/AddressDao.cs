@@ -217,8 +217,7 @@ namespace RALDATIA.DAO
             string sqlUpdateOld = "UPDATE WEB_ADDRESS SET IS_DEFAULT=0 WHERE USER_ID=" + userID;
             string sql = "UPDATE WEB_ADDRESS  SET IS_DEFAULT=1  WHERE USER_ID=" + userID + " AND ADDRESS_ID=" + addressID;
             SqlHelper.ExecuteNonQuery(SqlHelper.SHOP_CONN_STR, CommandType.Text, sqlUpdateOld);
-            SqlHelper.ExecuteNonQuery(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
-            return true;
+            return SqlHelper.ExecuteNonQuery(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql) > 0;
         }
 
     }

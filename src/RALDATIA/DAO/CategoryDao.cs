@@ -17,9 +17,8 @@ namespace RALDATIA.Dao
             SqlParameter[] ParmSqlparameters = {
                                                    new SqlParameter("@categoryId",categoryId)
                                                };
-            // ExecuteScalar gives null when no row matches the id, so ToString here throws for an
-            // unknown category.
-            return SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, CommandType.Text, strSql, ParmSqlparameters).ToString();
+            // An unknown category gives an empty name.
+            return Convert.ToString(SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, CommandType.Text, strSql, ParmSqlparameters));
 
         }
         public static DataTable getCategoryInfo(string categoryId)

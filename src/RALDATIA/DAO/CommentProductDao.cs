@@ -353,13 +353,13 @@ namespace RALDATIA.DAO
                     string value = table.Rows[j][i].ToString().Replace("'", "''");
                     // Columns 1, 2, 3, 7, 11 and 12 are always quoted as text. Other columns go in
                     // bare when they parse as decimal, otherwise quoted. For example, "4.5" is
-                    // written as 4.5 and "n/a" as 'n/a'.
+                    // written as 4.5, "1,234" as 1234 and "n/a" as 'n/a'.
                     if (i == 1 || i == 2 || i == 3 || i == 7 || i == 11 || i == 12)
                         sql += "'" + value + "',";
                     else
                     {
                         decimal number;
-                        sql += (decimal.TryParse(value, out number) ? value : "'" + value + "'") + ",";
+                        sql += (decimal.TryParse(value, out number) ? number.ToString(System.Globalization.CultureInfo.InvariantCulture) : "'" + value + "'") + ",";
                     }
                 }
                 //去掉最后的逗号

@@ -82,7 +82,7 @@ namespace RALDATIA.DAO
         {
             //创建批号
             string batchID = RALDATIA.Common.Utility.GetRandomNum(6);
-            if (batchID == null)
+            if (batchID == null || SqlHelper.CheckExist("WEB_COUPON_BATCH", new SqlParameter[] { new SqlParameter("BATCH_ID", batchID) }))
                 return null;
             //创建batch 记录
             string key = RALDATIA.Common.Utility.GetRandomNum(12);

@@ -160,7 +160,7 @@ namespace RALDATIA.DAO
 
             if (sb.Length < length)
             {
-                for (int i = 0; i < length - sb.Length; i++)
+                for (int i = sb.Length; i < length; i++)
                 {
                     sb.Append("N");
                 }
@@ -238,7 +238,7 @@ namespace RALDATIA.DAO
         //返回某个礼品卡的使用历史
         public static DataTable GetUsedGiftCard(string cardID)
         {
-            if (!Verify.IsNumber(cardID) && cardID.Length != 16)
+            if (!Verify.IsNumber(cardID) || cardID.Length != 16)
                 return null;
             String SQL = "select ID, GIFT_CARD_ID, ORDER_ID, VALUE, CRATE_TIME, DELETED from  WEB_GIFTCARD_USED_HISTORY where DELETED=0 and GIFT_CARD_ID=@gift_card_id";
             return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, SQL, new SqlParameter("@gift_card_id", cardID));

@@ -453,7 +453,7 @@ namespace RALDATIA.DAO
                 string subID = prod.FullSortID;
                 if (!hashSort.Contains(subID))
                 {
-                    list.Add(new ProdProperty(subID, prod.SortSubName));
+                    list.Add(new ProdProperty(subID, prod.SortName));
                     hashSort.Add(subID);
                 }
             }
