@@ -295,8 +295,10 @@ namespace RALDATIA.Tests
             Assert.Contains(CategoryOp.getAllCateFullName().Rows.Cast<DataRow>(), x => (string)x["FullRoute"] == (string)full[0] && (string)x["FullName"] == (string)full[1]);
             Assert.True(CategoryOp.IsExitCategory(childName));
 
-            Assert.True(CategoryOp.delCategoryInfo(child));
             Assert.True(CategoryOp.delCategoryInfo(root));
+            // a parent whose row is gone ends the route
+            Assert.Equal(new object[] { child, childName }, CategoryOp.getFullName(child).ToArray());
+            Assert.True(CategoryOp.delCategoryInfo(child));
             Assert.False(CategoryOp.delCategoryInfo(child));
             Assert.False(CategoryOp.updateCategory(new Category { Id = int.Parse(child), Name = "x" }));
         }

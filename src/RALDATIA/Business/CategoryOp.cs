@@ -94,8 +94,8 @@ namespace RALDATIA.Business
            return CategoryDao.IsExitCategory(name);
        }
        /// <summary>
-       /// Walks from id up through ParentId until a parent is empty. Returns [ids route, names
-       /// route], both with the root first; for example, 12 under 5 under 1 gives
+       /// Walks from id up through ParentId until a parent is empty or has no row. Returns [ids
+       /// route, names route], both with the root first; for example, 12 under 5 under 1 gives
        /// "1&gt;&gt;5&gt;&gt;12".
        /// </summary>
        public static ArrayList getFullName(string id)
@@ -108,6 +108,7 @@ namespace RALDATIA.Business
            do
             {
                 DataTable dt = CategoryDao.getCategoryInfo(id);
+                fatherId = "";
                 if (dt.Rows.Count > 0)
                 {
                     fatherId = Convert.ToString(dt.Rows[0]["ParentId"]);
