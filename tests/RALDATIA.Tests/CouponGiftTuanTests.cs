@@ -189,6 +189,11 @@ namespace RALDATIA.Tests
             Assert.Equal(2, Coupon.GetCouponBatch(weighted).Rows[0]["COUPON_GENERATE_COUNT"]);
             Assert.Null(Coupon.GetCouponByBatchID(batch));
             Assert.Null(Coupon.GetCouponListByBatchID(weighted));
+            // the 10000th code of a sub-batch keeps a four-digit serial, 0000
+            string big = Coupon.CreateCouponBatch("h8b权重满", (int)CouponType.SumLimitedWeight, 10000, Now.AddDays(-1), Now.AddDays(1), 5m, 0m, null, null, "n");
+            Shop.Exec("UPDATE WEB_COUPON_BATCH SET COUPON_GENERATE_COUNT=9999 WHERE BATCH_ID=@b", "b", big);
+            string last = Coupon.GetCouponByBatchID(big).CouponID;
+            Assert.Equal("0000", last.Substring(3, 2) + last.Substring(8, 2));
 
             Assert.Null(Coupon.GetCouponBatch("12a"));
             Assert.False(Coupon.UpdateCouponBatch("12a", "h8b", Now, Now));

@@ -11,6 +11,7 @@ using RALDATIA.DAO;
 using RALDATIA.Model;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -93,6 +94,7 @@ namespace RALDATIA.Business
         /// </summary>
         /// <param name="batchID"></param>
         /// <returns></returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static CouponInfo GetCouponByBatchID(string batchID)
         {
 
@@ -142,7 +144,8 @@ namespace RALDATIA.Business
             //更新优惠券批次
             CouponDao.UpdateCouponBatchInfo(batchID, "COUPON_GENERATE_COUNT", count + 1);
             //生成优惠券
-            string couponID = GenerateCoupon(batchID, subID, key, count + 1);
+            // The serial keeps four digits: the 10000th code of a sub-batch takes 0000.
+            string couponID = GenerateCoupon(batchID, subID, key, (count + 1) % 10000);
 
             return new CouponInfo
             {
