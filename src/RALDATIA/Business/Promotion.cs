@@ -246,9 +246,10 @@ namespace RALDATIA.Business
         /// </summary>
         public static void LoadProductPromotion()
         {
-            // Every reload replaces both tables entirely.
-            PRODUCT_PROMOTION_LIST = new Dictionary<string, decimal>();
-            PRODUCT_LIMITED_TIME_LIST = new Dictionary<string, ArrayList>();
+            // Every reload builds both tables afresh and puts them in place only once they are
+            // full, so readers meanwhile keep the previous tables.
+            Dictionary<string, decimal> promotionList = new Dictionary<string, decimal>();
+            Dictionary<string, ArrayList> limitedTimeList = new Dictionary<string, ArrayList>();
             // Argument 0 loads the plain discount prices, and argument 1 below loads the timed
             // ones with START_TIME and END_TIME.
             DataTable dt = PromotionDao.GetPromotionPrice(0);
@@ -260,11 +261,11 @@ namespace RALDATIA.Business
                     decimal val = (decimal)dt.Rows[i]["PROMOTION_VALUE"];
                     // When a product has several rows, the first row in query order wins and later
                     // ones are skipped.
-                    if (PRODUCT_PROMOTION_LIST.ContainsKey(prodID))
+                    if (promotionList.ContainsKey(prodID))
                     {
                         continue;
                     }
-                    PRODUCT_PROMOTION_LIST.Add(prodID, val);
+                    promotionList.Add(prodID, val);
                 }
             }
             DataTable dt2 = PromotionDao.GetPromotionPrice(1);
@@ -277,7 +278,7 @@ namespace RALDATIA.Business
                     DateTime startTime = (DateTime)dt2.Rows[i]["START_TIME"];
                     DateTime endTime = (DateTime)dt2.Rows[i]["END_TIME"];
                     // Same first-row-wins rule as for the plain discounts.
-                    if (PRODUCT_LIMITED_TIME_LIST.ContainsKey(prodID))
+                    if (limitedTimeList.ContainsKey(prodID))
                     {
                         continue;
                     }
@@ -287,10 +288,12 @@ namespace RALDATIA.Business
                         item.Add(val);
                         item.Add(startTime);
                         item.Add(endTime);
-                        PRODUCT_LIMITED_TIME_LIST.Add(prodID, item);
+                        limitedTimeList.Add(prodID, item);
                     }
                 }
             }
+            PRODUCT_PROMOTION_LIST = promotionList;
+            PRODUCT_LIMITED_TIME_LIST = limitedTimeList;
         }
         /// <summary>
         /// 加载后台设置的换购促销（WEB_PROD_PROMOTION），每次加载替换先前加载的换购促销
