@@ -128,7 +128,7 @@ namespace RALDATIA.Tests
             ProductInfo p = Product.GetProductFromCache("4000021");
             Assert.Equal(0m, PromotionOp.GetProductDiscount(p, 2));
             Assert.Equal(1m, PromotionOp.GetProductDiscount(p, 3));
-            Assert.Equal(3m, PromotionOp.GetProductDiscount(p, 10));
+            Assert.Equal(2m, PromotionOp.GetProductDiscount(p, 10));   // the best tier alone, not 1 + 2
             Assert.Equal(0m, PromotionOp.GetProductDiscount(Product.GetProductFromCache("4000022"), 10));
 
             Web.Request();
@@ -153,7 +153,7 @@ namespace RALDATIA.Tests
             // The built-in 2012 tiers are over, so only the tier prices of 4000021 count.
             ArrayList order = Promotion.GetOrderDiscout(cart);
             Assert.Equal("", order[0]);
-            Assert.Equal(3m, order[1]);
+            Assert.Equal(2m, order[1]);
             Assert.Null(Promotion.GetGift(49.9m));
         }
 

@@ -49,7 +49,7 @@ namespace RALDATIA.Business
                     continue;
                 }
 
-                ret += (discountPrice - tierPrice.Price);
+                ret = System.Math.Max(ret, discountPrice - tierPrice.Price); //只取最优的一档
             }
             return ret;
         }
