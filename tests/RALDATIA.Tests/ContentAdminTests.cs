@@ -255,6 +255,7 @@ namespace RALDATIA.Tests
             Assert.True(Business.Subscription.AddMagazineSubscription(name, mail, "7001", "7002", "7003", "长安街1号", new DateTime(2026, 5, 6), "13812345678", "100000"));
             DataRow row = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, "SELECT TYPE,EMAIL,CITY,Postalcode FROM WEB_SUBSCRIPTION WHERE CONSIGNEE=@n", new SqlParameter("@n", name)).Rows[0];
             Assert.Equal("0|" + mail + "|7002|100000", string.Join("|", row.ItemArray));
+            Assert.Equal(1, Convert.ToInt32(Shop.Scalar("SELECT COUNT(*) FROM WEB_SUBSCRIPTION WHERE EMAIL=@m", "@m", mail)));
             Assert.Contains(Business.Subscription.GetAllProvince().Rows.Cast<DataRow>(), r => Convert.ToInt32(r["RegionId"]) == 7001);
             Assert.DoesNotContain(Business.Subscription.GetAllProvince().Rows.Cast<DataRow>(), r => Convert.ToInt32(r["RegionId"]) == 7002);
         }

@@ -54,9 +54,8 @@ namespace RALDATIA.Business
             string province, string city, string area, string address, DateTime createtime,
             string mobile, string postalcode)
         {
-            // This check goes through the e-mail existence lookup, passing the consignee name as
-            // the value.
-            if (!CheckIsExist(consignee))
+            // An e-mail already on file has its record updated; a new one is added.
+            if (!CheckIsExist(email))
             {
                 // type holds whatever was last assigned, which is 0 only once AddEmailSubscription
                 // has run in this process.

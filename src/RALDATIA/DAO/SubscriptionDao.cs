@@ -104,7 +104,7 @@ namespace RALDATIA.DAO
             string postalcode)
         {
             // There is no TYPE here, so an update keeps the type the row was added with, and
-            // CONSIGNEE is written back unchanged.
+            // EMAIL is written back unchanged.
             SqlParameter[] dp = new SqlParameter[] {             
 			new SqlParameter( "CONSIGNEE", consignee),
 			new SqlParameter( "EMAIL", email ), 
@@ -116,10 +116,9 @@ namespace RALDATIA.DAO
 			new SqlParameter( "Mobile", mobile),
 			new SqlParameter( "Postalcode",postalcode),
 		};
-            // The row is matched on CONSIGNEE, the same value being written, so every subscription
-            // with that name gets the new details. A null name becomes an empty string, and single
-            // quotes are doubled so the name stays inside its literal.
-            return SqlHelper.ExecuteUpdate("WEB_SUBSCRIPTION", dp, "CONSIGNEE='" + (consignee ?? "").Replace("'", "''") + "'") > 0 ? true : false;
+            // The row is matched on EMAIL, the same value being written, so the subscription of
+            // that address gets the new details.
+            return SqlHelper.ExecuteUpdate("WEB_SUBSCRIPTION", dp, "EMAIL=@EMAIL") > 0 ? true : false;
         }
         /// <summary>
         /// 用户是否存在订阅信息
