@@ -101,8 +101,7 @@ namespace RALDATIA.Tests
             Assert.Equal(1, Business.User.UpdatePwd(id, "old1", "new1"));
             Assert.Equal(id, Business.User.Login(name, "new1"));
             Assert.Equal(-2, Business.User.Login(name, "old1"));
-            // the two-argument form stores what it is given, so its callers hash the password
-            Assert.True(Business.User.UpdatePwd(id, Utility.GetMd5String("new2")));
+            Assert.True(Business.User.UpdatePwd(id, "new2"));
             Assert.Equal(id, Business.User.Login(name, "new2"));
 
             Assert.Equal(-1, Business.User.UpdatePwd(-7, "a", "b"));

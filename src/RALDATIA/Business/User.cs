@@ -101,6 +101,7 @@ namespace RALDATIA.Business
         /// </summary>
         public static bool UpdatePwd(int userID, string newPwd)
         {
+            newPwd = Utility.GetMd5String(newPwd);
             return UserDao.UpdatePwd(userID, newPwd) > 0;
         }
     }
