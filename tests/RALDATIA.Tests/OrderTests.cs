@@ -165,6 +165,8 @@ namespace RALDATIA.Tests
             // 642), amount due, gift-card figures.
             Assert.Equal(new ArrayList { 150m, 0m, 20m, 12, 142m, 0m, 0m }, Order.GetOrderPayInfo(cart, mini, coupon[0], coupon[1], "", "", "8101"));
             Assert.Equal(new ArrayList { 150m, 5m, 0m, 0, 145m, 0m, 0m }, Order.GetOrderPayInfo(cart, mini, "", "", "", "", "642"));
+            // a card of 50, below the goods, pays 50 of the 142 due
+            Assert.Equal(new ArrayList { 150m, 0m, 20m, 12, 92m, 50m, 50m }, Order.GetOrderPayInfo(cart, mini, coupon[0], coupon[1], card[0], card[1], "8101"));
             Assert.Equal(new ArrayList { 150m, 0m, 20m, 12, 142m }, Order.GetOrderPayInfo(cart, mini, RALDATIA.Business.Coupon.GetCoupon(coupon[0], coupon[1]), "8101"));
 
             Assert.Equal(PayType.NoLimit, Order.GetOrderPayType(ShopCart.GetShopCart(session)));

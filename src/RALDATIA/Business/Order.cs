@@ -494,7 +494,8 @@ namespace RALDATIA.Business
                 if (giftCard.Banlance <= payment)
                 {
                     //礼品卡余额小于订单总额
-                    useGiftCardValue = giftCard.Banlance - couponValue + freight;
+                    useGiftCardValue = giftCard.Banlance;
+                    sumPaymentGiftCard = giftCard.Banlance;
                 }
                 else
                 {
