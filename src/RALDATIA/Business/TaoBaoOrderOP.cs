@@ -26,9 +26,7 @@ namespace RALDATIA.Business
             msg = string.Empty;
             Dictionary<string, string> param = new Dictionary<string, string>()
             {   
-                { "fields", "seller_nick,buyer_nick,title,type,created,sid,tid,seller_rate,buyer_rate,status,payment,discount_fee,adjust_fee,post_fee,total_fee,pay_time,end_time,modified,consign_time,buyer_obtain_point_fee,point_fee,real_point_fee,received_payment,commission_fee,buyer_memo,seller_memo,alipay_no,buyer_message,pic_path,iid,num,price,buyer_alipay_no,receiver_name,receiver_state,receiver_city,receiver_district,receiver_address,receiver_zip,receiver_mobile,receiver_phone,buyer_email,seller_alipay_no,seller_mobile,seller_phone,seller_name,seller_email,available_confirm_fee,has_post_fee,timeout_action_time,snapshot_url,cod_fee,cod_status,shipping_type,trade_memo,is_3D,orders.title,orders.pic_path,orders.price,orders.num,orders.iid,orders.sku_id,orders.refund_status,orders.status,orders.oid,orders.total_fee,orders.payment,orders.discount_fee,orders.adjust_fee,orders.snapshot_url,orders.timeout_action_time,orders.sku_properties_name,orders.item_meal_name,item_memo,orders.buyer_rate,orders.seller_rate,orders.seller_type,orders" },
-                { "nick", "sample_seller_01" },
-                { "tids", "27282890" }
+                { "fields", "seller_nick,buyer_nick,title,type,created,sid,tid,seller_rate,buyer_rate,status,payment,discount_fee,adjust_fee,post_fee,total_fee,pay_time,end_time,modified,consign_time,buyer_obtain_point_fee,point_fee,real_point_fee,received_payment,commission_fee,buyer_memo,seller_memo,alipay_no,buyer_message,pic_path,iid,num,price,buyer_alipay_no,receiver_name,receiver_state,receiver_city,receiver_district,receiver_address,receiver_zip,receiver_mobile,receiver_phone,buyer_email,seller_alipay_no,seller_mobile,seller_phone,seller_name,seller_email,available_confirm_fee,has_post_fee,timeout_action_time,snapshot_url,cod_fee,cod_status,shipping_type,trade_memo,is_3D,orders.title,orders.pic_path,orders.price,orders.num,orders.iid,orders.sku_id,orders.refund_status,orders.status,orders.oid,orders.total_fee,orders.payment,orders.discount_fee,orders.adjust_fee,orders.snapshot_url,orders.timeout_action_time,orders.sku_properties_name,orders.item_meal_name,item_memo,orders.buyer_rate,orders.seller_rate,orders.seller_type,orders" }
             };
 
             string response = TopAPI.Post("taobao.trades.sold.get", session, param);
@@ -71,7 +69,7 @@ namespace RALDATIA.Business
                             {
                                 if (!RALDATIA.Business.User.CheckTaoBaoUserExist(tradeList[i].buyer_nick))
                                 {
-                                    int userID = RALDATIA.Business.User.RegisterTaoBaoUser(tradeList[i].receiver_mobile, "888888", "taobao", tradeList[i].buyer_nick);
+                                    int userID = RALDATIA.Business.User.RegisterTaoBaoUser(tradeList[i].receiver_mobile, System.Configuration.ConfigurationManager.AppSettings["MemberDefaultPwd"], "taobao", tradeList[i].buyer_nick);
                                 }
                                 OrderDao.AddTaoBaoOrder(tradeList[i]);
                             }

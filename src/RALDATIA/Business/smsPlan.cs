@@ -15,7 +15,7 @@ namespace RALDATIA.Business
         /// check. Each send happens in turn, and each result is ignored.
         /// </summary>
         public static void smsSend() {
-            string content = "尊敬的会员，您的手机号即您的网站登录用户名，密码为888888，请尽快修改密码更改送货地址，更多促销www.shop.example";
+            string content = "尊敬的会员，您的手机号即您的网站登录用户名，密码为" + System.Configuration.ConfigurationManager.AppSettings["MemberDefaultPwd"] + "，请尽快修改密码更改送货地址，更多促销www.shop.example";
             DataTable dt= GetVipMoblie();
             if (dt != null && dt.Rows.Count != 0)
             {
