@@ -6,8 +6,8 @@ public class config
 
     public string sendAndReceive(string sendMsg)
     {
-        // Opens a new connection for every message, writes the UTF-8 bytes and makes a single
-        // read.
+        // Opens a new connection for every message, writes the UTF-8 bytes and reads the reply
+        // until the peer closes the connection.
         System.Net.Sockets.TcpClient tcpClient = new System.Net.Sockets.TcpClient(ip, port);
         System.Net.Sockets.NetworkStream ns = tcpClient.GetStream();
         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(sendMsg.ToString());
@@ -17,10 +17,13 @@ public class config
         bytes = new byte[1024 * 50];
 
         string receiveMsg = string.Empty;
-        // One Read returns whatever has arrived, up to 50 KB. A reply split across several packets
-        // comes back only partly.
-        int count = ns.Read(bytes, 0, bytes.Length);
-        receiveMsg = System.Text.Encoding.UTF8.GetString(bytes, 0, count);
+        // A reply may arrive in several packets: each read adds what has arrived, and the whole
+        // is decoded at once, so no character is cut between two reads.
+        System.IO.MemoryStream reply = new System.IO.MemoryStream();
+        int count;
+        while ((count = ns.Read(bytes, 0, bytes.Length)) > 0)
+            reply.Write(bytes, 0, count);
+        receiveMsg = System.Text.Encoding.UTF8.GetString(reply.ToArray());
 
 
         ns.Close();

@@ -475,8 +475,8 @@ class JdGateway : SeededGateway
 
 /// <summary>
 /// The merchant's TCP peer. config.sendAndReceive opens a connection, writes one UTF-8 message and
-/// makes one read for the reply; so the peer takes what arrives until the sender pauses (200 ms),
-/// and answers in one write "ACK n message" (n the bytes it received, then the message).
+/// reads the reply until the peer closes; so the peer takes what arrives until the sender pauses
+/// (200 ms), answers "ACK n message" (n the bytes it received, then the message) and closes.
 /// </summary>
 static class MerchantPeer
 {

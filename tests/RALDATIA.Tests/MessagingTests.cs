@@ -293,6 +293,9 @@ namespace RALDATIA.Tests
             string reply = new config().sendAndReceive(message);
 
             Assert.Equal("ACK " + Encoding.UTF8.GetByteCount(message) + " " + message, reply);
+            // a reply longer than one read returns comes back whole
+            message += new string('茶', 20000);
+            Assert.Equal("ACK " + Encoding.UTF8.GetByteCount(message) + " " + message, new config().sendAndReceive(message));
         }
 
         // ---- helpers ----
