@@ -184,6 +184,10 @@ namespace RALDATIA.Tests
             Assert.False(JDAPI.JsonParseOrder(rsp, orders, out total, out code));
             Assert.Equal("签名无效", code);
             Assert.Empty(orders);
+            // no gateway there: the call fails with the reason as the code
+            rsp = JDAPI.Post("http://127.0.0.1:9/", JDConfig.Appkey, JDConfig.AppSecret, JDConfig.Method, JDConfig.Access_token, new Dictionary<string, string>());
+            Assert.False(JDAPI.JsonParseOrder(rsp, orders, out total, out code));
+            Assert.NotEmpty(code);
         }
 
         [Fact]

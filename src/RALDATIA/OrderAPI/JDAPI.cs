@@ -322,7 +322,8 @@ namespace RALDATIA.OrderAPI
            
             // The system parameters are added to the caller's dictionary. Passing one that already
             // holds any of these keys, or reusing it for a second call, makes Add throw. Any
-            // exception is caught, and its message is returned in place of the response body.
+            // exception is caught, and its message is returned as the gateway's own error reply
+            // (error_response.zh_desc), which the parsers report as a failure with that code.
             try
             {
                 //组装系统参数
@@ -372,7 +373,7 @@ namespace RALDATIA.OrderAPI
             }
             catch (Exception ex)
             {
-                return ex.Message;
+                return new JavaScriptSerializer().Serialize(new Dictionary<string, object> { { "error_response", new Dictionary<string, object> { { "zh_desc", ex.Message } } } });
             }
            
             
