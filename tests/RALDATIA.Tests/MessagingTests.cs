@@ -385,9 +385,9 @@ namespace RALDATIA.Tests
         static string JdOrderJson(string id, string state, string buyer)
         {
             return "{\"order_id\":\"" + id + "\",\"order_state\":\"" + state + "\",\"order_total_price\":\"115.00\",\"freight_price\":\"10\","
-                + "\"seller_discount\":\"0\",\"delivery_type\":\"只工作日送货(双休日、假日不用送)\",\"invoice_info\":\"不需要发票\",\"order_remark\":\"\","
+                + "\"seller_discount\":\"0\",\"delivery_type\":\"只工作日送货(双休日、假日不用送)\",\"invoice_info\":\"不需要发票\",\"order_remark\":null,"
                 + "\"order_start_time\":\"2013-05-02 10:20:30\",\"consignee_info\":{\"fullname\":\"" + buyer + "\",\"full_address\":\"北京 朝阳区 2号\","
-                + "\"telephone\":\"010-12345678\",\"mobile\":\"13500000000\",\"province\":\"北京\",\"city\":\"北京市\",\"county\":\"朝阳区\"},"
+                + "\"telephone\":null,\"mobile\":\"13500000000\",\"province\":\"北京\",\"city\":\"北京市\",\"county\":\"朝阳区\"},"
                 + "\"item_info_list\":[{\"sku_id\":\"SKU-" + Run + "\",\"sku_name\":\"茶杯\",\"jd_price\":\"57.50\",\"item_total\":\"2\"}]}";
         }
 

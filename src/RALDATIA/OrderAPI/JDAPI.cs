@@ -47,13 +47,13 @@ namespace RALDATIA.OrderAPI
             if (!jsonDic.ContainsKey("order_search_response"))            
             {
                 sd = (Dictionary<string, object>)jsonDic["error_response"];
-                code = sd["zh_desc"].ToString();
+                code = sd["zh_desc"]?.ToString();
                 return false;
             }
             else
             {
                 sd = (Dictionary<string, object>)jsonDic["order_search_response"];
-                code = sd["code"].ToString();
+                code = sd["code"]?.ToString();
                 // The code is already set at this point, so a false result with a non-empty code
                 // can still come from a successful call that found no orders.
                 if (!sd.ContainsKey("order_search"))
@@ -82,7 +82,7 @@ namespace RALDATIA.OrderAPI
             {
                 return false;
             }
-            if (string.IsNullOrEmpty(sd["order_info_list"].ToString()))
+            if (string.IsNullOrEmpty(sd["order_info_list"]?.ToString()))
             {
                 return false;
             }
@@ -90,7 +90,7 @@ namespace RALDATIA.OrderAPI
 			// order_info_list must be a JSON array, and order_total must be present, or this
 			// throws.
 			object[] items = (object[])sd["order_info_list"];
-			ordertotal = sd["order_total"].ToString();
+			ordertotal = sd["order_total"]?.ToString();
 			
 			for (int i = 0; i < items.Length; i++)
             {
@@ -103,7 +103,7 @@ namespace RALDATIA.OrderAPI
                     if (opair.Key == "item_info_list")
                     {
                         List<RALDATIA.Model.OrderItem> orderitemList = new List<RALDATIA.Model.OrderItem>();
-                        object[] itemsd = (object[])opair.Value;
+                        object[] itemsd = (object[])opair.Value ?? new object[0];
                         for (int j = 0; j < itemsd.Length; j++)
                         {
                             RALDATIA.Model.OrderItem item = new RALDATIA.Model.OrderItem();
@@ -122,12 +122,12 @@ namespace RALDATIA.OrderAPI
                         // 03. Any other value is passed on as its string form. The code goes to
                         // whichever property the key names.
                         string dValue = string.Empty;
-                        if (opair.Value.ToString() == "只工作日送货(双休日、假日不用送)") dValue = "01";
-                        if (opair.Value.ToString() == "工作日、双休日与假日均可送货") dValue = "02";
-                        if (opair.Value.ToString() == "只双休日、假日送货(工作日不用送)") dValue = "03";
+                        if (opair.Value?.ToString() == "只工作日送货(双休日、假日不用送)") dValue = "01";
+                        if (opair.Value?.ToString() == "工作日、双休日与假日均可送货") dValue = "02";
+                        if (opair.Value?.ToString() == "只双休日、假日送货(工作日不用送)") dValue = "03";
                         if (!string.IsNullOrEmpty(dValue)) JsonToObject(obj, opair.Key, dValue);
                         else
-                            JsonToObject(obj, opair.Key, opair.Value.ToString());
+                            JsonToObject(obj, opair.Key, opair.Value?.ToString());
                     }
                 }
                 // The object is added even if none of its keys matched a property.
@@ -152,13 +152,13 @@ namespace RALDATIA.OrderAPI
             if (!jsonDic.ContainsKey("order_get_response"))
             {
                 sd = (Dictionary<string, object>)jsonDic["error_response"];
-                code = sd["zh_desc"].ToString();
+                code = sd["zh_desc"]?.ToString();
                 return false;
             }
             else
             {
                 sd = (Dictionary<string, object>)jsonDic["order_get_response"];
-                code = sd["code"].ToString();
+                code = sd["code"]?.ToString();
                 if (!sd.ContainsKey("order"))
                 {
                     return false;
@@ -190,7 +190,7 @@ namespace RALDATIA.OrderAPI
             {
                 return null;
             }
-            if (string.IsNullOrEmpty(sd["orderInfo"].ToString()))
+            if (string.IsNullOrEmpty(sd["orderInfo"]?.ToString()))
             {
                 return null;
             }
@@ -201,7 +201,7 @@ namespace RALDATIA.OrderAPI
                 if (opair.Key == "item_info_list")
                 {
                     List<RALDATIA.Model.OrderItem> orderitemList = new List<RALDATIA.Model.OrderItem>();
-                    object[] itemsd = (object[])opair.Value;
+                    object[] itemsd = (object[])opair.Value ?? new object[0];
                     for (int j = 0; j < itemsd.Length; j++)
                     {
                         RALDATIA.Model.OrderItem item = new RALDATIA.Model.OrderItem();
@@ -217,12 +217,12 @@ namespace RALDATIA.OrderAPI
                 else
                 {
                     string dValue = string.Empty;
-                    if (opair.Value.ToString() == "只工作日送货(双休日、假日不用送)") dValue = "01";
-                    if (opair.Value.ToString() == "工作日、双休日与假日均可送货") dValue = "02";
-                    if (opair.Value.ToString() == "只双休日、假日送货(工作日不用送)") dValue = "03";
+                    if (opair.Value?.ToString() == "只工作日送货(双休日、假日不用送)") dValue = "01";
+                    if (opair.Value?.ToString() == "工作日、双休日与假日均可送货") dValue = "02";
+                    if (opair.Value?.ToString() == "只双休日、假日送货(工作日不用送)") dValue = "03";
                     if(!string.IsNullOrEmpty(dValue))   JsonToObject(obj, opair.Key, dValue);
                     else
-                        JsonToObject(obj, opair.Key, opair.Value.ToString());
+                        JsonToObject(obj, opair.Key, opair.Value?.ToString());
                 }
             }
 
@@ -237,12 +237,12 @@ namespace RALDATIA.OrderAPI
         /// <returns></returns>
         public static Dictionary<string, object> JsonToDictionary(object obj, object jsonvalue)
         {
-            // jsonvalue must be a JSON object. Every value is handed over as its ToString() text,
-            // and the same dictionary is returned.
-            Dictionary<string, object> item = (Dictionary<string, object>)jsonvalue;
+            // jsonvalue must be a JSON object or null (no fields). Every value is handed over as
+            // its ToString() text, a JSON null as null, and the same dictionary is returned.
+            Dictionary<string, object> item = (Dictionary<string, object>)jsonvalue ?? new Dictionary<string, object>();
             foreach (KeyValuePair<string, object> oPair in item)
             {
-                JsonToObject(obj, oPair.Key, oPair.Value.ToString());
+                JsonToObject(obj, oPair.Key, oPair.Value?.ToString());
             }
             return item;
         }
