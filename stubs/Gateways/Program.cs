@@ -177,10 +177,11 @@ static class Http
 
 /// <summary>
 /// The SMS gateway. GET /send?username=&amp;password=&amp;mobile=&amp;content=&amp;dstime=&amp;productid=
-/// answers "code,message id" and records the request; GET /log lists every request received, one
-/// line each: code, mobile, content, tab-separated. The code follows from the request: -1 wrong
-/// account or password, 11 wrong product id, 7 empty content, 10 more than 100 numbers, 6 no valid
-/// mobile number (11 digits starting with 1) among the comma-separated ones, else 1 (sent).
+/// answers "code,message id" for a message sent and the code alone otherwise, and records the
+/// request; GET /log lists every request received, one line each: code, mobile, content,
+/// tab-separated. The code follows from the request: -1 wrong account or password, 11 wrong
+/// product id, 7 empty content, 10 more than 100 numbers, 6 no valid mobile number (11 digits
+/// starting with 1) among the comma-separated ones, else 1 (sent).
 /// </summary>
 class SmsGateway
 {
@@ -215,7 +216,7 @@ class SmsGateway
                 id = ++lastId;
             log.Add(code + "\t" + mobile + "\t" + content.Replace("\t", " ").Replace("\n", " "));
         }
-        return Reply.Text(code + "," + id);
+        return Reply.Text(code == "1" ? code + "," + id : code);
     }
 
     string Decide(Request request, string mobile, string content)

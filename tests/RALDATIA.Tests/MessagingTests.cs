@@ -60,7 +60,7 @@ namespace RALDATIA.Tests
             string mobile = "139" + Run.Substring(Run.Length - 8);
 
             Assert.Equal("短信成功", smsPlan.SmsPost(mobile, "您的订单已发货 A&B"));
-            // the gateway decides by the number: not a mobile number gives code 6
+            // the gateway decides by the number: not a mobile number gives code 6, answered alone
             Assert.Equal("有效号码为空", SMSMessage.SendSMS("12345" + Run, "验证码 1234"));
 
             Assert.Contains("1\t" + mobile + "\t您的订单已发货 A&B", GatewayGet(SMSConfig.SMSAPI, "/log"));

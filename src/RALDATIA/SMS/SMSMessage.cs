@@ -37,13 +37,16 @@ namespace RALDATIA.SMS
 
                 Stream stream = httpWebRes.GetResponseStream();
                 byte[] buffer = new byte[1024];
-                stream.Read(buffer, 0, 1024);
+                // A reply may come in more than one read; count is the bytes it holds.
+                int count = 0, read;
+                while ((read = stream.Read(buffer, count, buffer.Length - count)) > 0)
+                    count += read;
                 // Closing the response frees its connection: left open, every reply kept one of the
                 // two connections allowed to a host, and the third message waited out the timeout.
                 httpWebRes.Close();
 
-                string sData = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length).ToString();
-                status = sData.IndexOf(",") < 0 ? sData.Substring(0, 2) : sData.Substring(0, sData.IndexOf(","));
+                string sData = System.Text.Encoding.UTF8.GetString(buffer, 0, count).ToString();
+                status = sData.IndexOf(",") < 0 ? sData.Trim() : sData.Substring(0, sData.IndexOf(","));
                 SmsDao.UpdateStatus(ID, status);
             }
             catch (Exception ex)
