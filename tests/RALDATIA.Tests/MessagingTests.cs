@@ -203,6 +203,8 @@ namespace RALDATIA.Tests
                 z.PutNextEntry(new ZipEntry("side/"));
                 z.PutNextEntry(new ZipEntry("side/back.png"));
                 z.Write(new byte[] { 4, 5 }, 0, 2);
+                for (int i = 0; i < 1500; i++)
+                    z.PutNextEntry(new ZipEntry("bulk/" + i + ".jpg"));
             }
             List<Dictionary<string, string>> files;
             string full, sized;
@@ -217,7 +219,9 @@ namespace RALDATIA.Tests
                 AppDomain.Unload(domain);
             }
 
-            Assert.Equal(new[] { "front.jpg", "back.png" }, files.Select(f => f["orig_name"]));
+            Assert.Equal(new[] { "front.jpg", "back.png" }, files.Take(2).Select(f => f["orig_name"]));
+            // among many uploads each gets a name of its own, none overwrites another
+            Assert.Equal(1502, files.Select(f => f["new_name"]).Distinct().Count());
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(site, "upload", files[0]["new_name"])));
             Assert.Equal(new byte[] { 4, 5 }, File.ReadAllBytes(Path.Combine(site, "upload", files[1]["new_name"])));
             Assert.EndsWith(".png", files[1]["new_name"]);

@@ -86,6 +86,9 @@ namespace RALDATIA.Common
                 else
                 {
                     string new_name = Utility.GetRandomNum(5) + Path.GetExtension(fileName);
+                    // A name already taken in the folder is drawn again, so no file is overwritten.
+                    while (File.Exists(HttpContext.Current.Server.MapPath(outputFolder) + "\\" + new_name))
+                        new_name = Utility.GetRandomNum(5) + Path.GetExtension(fileName);
                     dic.Add("orig_name", fileName);
                     dic.Add("new_name", new_name);
                     list.Add(dic);
