@@ -150,6 +150,11 @@ namespace RALDATIA.Tests
             Assert.Equal("01", order.delivery_type);
             Assert.Equal("SKU-" + Run, order.item_info_list.Single().sku_id);
             Assert.Equal("125.00", order.sumPay);
+            // a model's time and number fields are read as such
+            List<JdOrderTimes> times = new List<JdOrderTimes>();
+            Assert.True(JDAPI.JsonParseOrder(rsp, times, out total, out code));
+            Assert.Equal(new DateTime(2013, 5, 2, 10, 20, 30), times.Single().order_start_time);
+            Assert.Equal(10d, times.Single().freight_price);
 
             rsp = JDAPI.Post(JDConfig.Url, JDConfig.Appkey, JDConfig.AppSecret, "360buy.order.get", JDConfig.Access_token,
                 new Dictionary<string, string> { { "360buy_param_json", "{\"order_id\":\"" + finished + "\"}" } });
@@ -307,6 +312,12 @@ namespace RALDATIA.Tests
         }
 
         // ---- helpers ----
+
+        public class JdOrderTimes
+        {
+            public DateTime order_start_time { get; set; }
+            public double freight_price { get; set; }
+        }
 
         static string Setting(string key)
         {

@@ -261,10 +261,10 @@ namespace RALDATIA.OrderAPI
             // without error.
             if (descriptor != null)
             {
-                // Convert parses int, long, bool and decimal properties from the string text. An
-                // empty or non-numeric string throws FormatException, which aborts the whole
-                // parse.
-                if (descriptor.PropertyType == typeof(int) || descriptor.PropertyType == typeof(long) || descriptor.PropertyType == typeof(string) || descriptor.PropertyType == typeof(DateTime) || descriptor.PropertyType == typeof(bool) || descriptor.PropertyType == typeof(decimal))
+                // Convert parses int, long, double, DateTime, bool and decimal properties from the
+                // string text. An empty or non-numeric string throws FormatException, which aborts
+                // the whole parse.
+                if (descriptor.PropertyType == typeof(int) || descriptor.PropertyType == typeof(long) || descriptor.PropertyType == typeof(double) || descriptor.PropertyType == typeof(string) || descriptor.PropertyType == typeof(DateTime) || descriptor.PropertyType == typeof(bool) || descriptor.PropertyType == typeof(decimal))
                 {
                     if (descriptor.PropertyType == typeof(int))
                     {
@@ -285,6 +285,10 @@ namespace RALDATIA.OrderAPI
                     else if (descriptor.PropertyType == typeof(decimal))
                     {
                         descriptor.SetValue(oPut, Convert.ToDecimal(value));
+                    }
+                    else if (descriptor.PropertyType == typeof(DateTime))
+                    {
+                        descriptor.SetValue(oPut, Convert.ToDateTime(value));
                     }
                     else
                     {
