@@ -138,8 +138,9 @@ namespace RALDATIA.Tests
             string waiting = "3" + Run, finished = "4" + Run, buyer = "jdbuyer" + Run;
             SeedJd("[" + JdOrderJson(waiting, "WAIT_SELLER_STOCK_OUT", buyer) + "," + JdOrderJson(finished, "FINISHED_L", buyer) + "]");
 
+            // the '+' of the time's offset reaches the gateway as sent, so the signature holds
             string rsp = JDAPI.Post(JDConfig.Url, JDConfig.Appkey, JDConfig.AppSecret, JDConfig.Method, JDConfig.Access_token,
-                new Dictionary<string, string> { { "360buy_param_json", "{\"order_state\":\"WAIT_SELLER_STOCK_OUT\",\"page\":\"1\",\"page_size\":\"10\"}" } });
+                new Dictionary<string, string> { { "360buy_param_json", "{\"order_state\":\"WAIT_SELLER_STOCK_OUT\",\"page\":\"1\",\"page_size\":\"10\",\"start_date\":\"2013-05-01T00:00:00+08:00\"}" } });
             List<ParentOrder> orders = new List<ParentOrder>();
             string total, code;
             Assert.True(JDAPI.JsonParseOrder(rsp, orders, out total, out code));

@@ -394,7 +394,7 @@ namespace RALDATIA.OrderAPI
         protected static string PostData(IDictionary<string, string> parameters)
         {
             // Pairs with an empty key or value are left out. CreateSign uses the same rule, so the
-            // pairs sent and the pairs signed stay the same.
+            // pairs sent and the pairs signed stay the same. Values are URL-encoded as UTF-8.
             IEnumerator<KeyValuePair<string, string>> dem = parameters.GetEnumerator();
             StringBuilder query = new StringBuilder();
             while (dem.MoveNext())
@@ -404,7 +404,7 @@ namespace RALDATIA.OrderAPI
                 if (!string.IsNullOrEmpty(key) && !string.IsNullOrEmpty(value))
                 {
 
-                    query.Append("&" + key).Append("=").Append(value);
+                    query.Append("&" + key).Append("=").Append(System.Web.HttpUtility.UrlEncode(value, Encoding.UTF8));
                 }
             }
             // This drops the leading '&'. If every pair was left out, the builder is empty and
