@@ -48,6 +48,8 @@ namespace RALDATIA.Common
         public static bool SetSession(string sessionID,string key, Object value)
         {
             if (string.IsNullOrEmpty(sessionID) || key==null) return false;            
+            // A value set without expiry drops any expiry an earlier value left.
+            Redis.DeleteEntryFromHash("SESSION", sessionID, EXPIRE_PREFIX + key);
             return Redis.SetEntryInHash("SESSION",sessionID, key, value);
         }
         public static bool SetSession(string sessionID, string key, Object value, DateTime expireTime)
