@@ -314,6 +314,7 @@ namespace RALDATIA.Tests
 
         // ---- helpers ----
 
+        /// <summary>A caller's order model with a time and a number field.</summary>
         public class JdOrderTimes
         {
             public DateTime order_start_time { get; set; }
@@ -398,6 +399,7 @@ namespace RALDATIA.Tests
                 + "\"outer_iid\":\"" + sku + "\",\"status\":\"" + status + "\"}";
         }
 
+        /// <summary>A JD order as the gateway gives it; order_remark and telephone are JSON null.</summary>
         static string JdOrderJson(string id, string state, string buyer)
         {
             return "{\"order_id\":\"" + id + "\",\"order_state\":\"" + state + "\",\"order_total_price\":\"115.00\",\"freight_price\":\"10\","
