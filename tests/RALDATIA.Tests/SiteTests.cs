@@ -43,6 +43,7 @@ namespace RALDATIA.Tests
             Assert.DoesNotContain("1099999", page);
             Assert.Contains("<div class=\"foot-about\">", page);
             Assert.EndsWith("</script></body>\n</html>\n", page);
+            DraftMenu("MENU_SX", "/");
         }
 
         [Fact]
@@ -54,6 +55,17 @@ namespace RALDATIA.Tests
             Assert.Contains("<a href=\"/user/login.aspx\">登录</a>", page);
             Assert.Contains("<a href=\"/order/my_cart.aspx\">购物车0件</a>", page);
             Assert.Contains("<div class=\"foot-title\">", page);
+            DraftMenu("MENU_CF", "/list.aspx");
+        }
+
+        /// <summary>A category menu with a draft only shows in review mode (?rw) alone.</summary>
+        static void DraftMenu(string menu, string path)
+        {
+            Shop.Exec("DELETE FROM WEB_USER_CMS WHERE CMS_TITLE=@t", "t", menu);
+            Shop.Exec("INSERT INTO WEB_USER_CMS(CMS_TITLE,CMS_DESC,CMS_PAGE,CMS_CONTENT) VALUES(@t,N'草稿',N'/',@c)",
+                "t", menu, "c", "[{\"Sort\":\"1\",\"ItemID\":\"1\",\"Desciption\":\"草稿菜单\",\"Href\":\"/draft\"}]");
+            Assert.Contains("草稿菜单", SiteHttp.Get(new CookieContainer(), path + "?rw=1").Body);
+            Assert.DoesNotContain("草稿菜单", SiteHttp.Get(new CookieContainer(), path).Body);
         }
 
         [Fact]
@@ -105,6 +117,8 @@ namespace RALDATIA.Tests
             Assert.Equal(200, error.Status);
             Assert.Contains("no_access", error.Body);
             Assert.Equal(200, SiteHttp.Get(jar, "/admin/index.aspx").Status);
+            // a page with no controls of its own is checked the same way
+            Assert.Equal("/admin/error.htm", AdminPage.Run(DateTime.Now, "Order").Response.RedirectLocation);
         }
 
         [Fact]
@@ -118,6 +132,7 @@ namespace RALDATIA.Tests
             Assert.Null(late.Session["LAST_ACCESS_TIME"]);
             Assert.Equal("admin", late.Session["USER_NAME"]);
             Assert.Equal(-1, late.UserID);
+            Assert.Equal("/admin/index.aspx", AdminPage.Run(DateTime.Now.AddHours(-6), query: "back=/admin/index.aspx").Response.RedirectLocation);
 
             AdminPage inTime = AdminPage.Run(DateTime.Now.AddHours(-5).AddMinutes(1));
             Assert.Null(inTime.Response.RedirectLocation);
@@ -144,9 +159,10 @@ namespace RALDATIA.Tests
         /// <summary>A module page run in the test with an admin's session values.</summary>
         class AdminPage : ErpBase
         {
-            public static AdminPage Run(DateTime loginTime)
+            public static AdminPage Run(DateTime loginTime, string module = "Product", string query = "")
             {
-                HttpContext context = Web.Request();
+                Web.Request();
+                HttpContext context = HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/admin/product.aspx?" + query, query), new HttpResponse(new StringWriter()));
                 HttpSessionStateContainer session = new HttpSessionStateContainer("h11", new SessionStateItemCollection(),
                     new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false);
                 SessionStateUtility.AddHttpSessionStateToContext(context, session);
@@ -154,7 +170,7 @@ namespace RALDATIA.Tests
                 context.Session["USER_NAME"] = "admin";
                 context.Session["LAST_ACCESS_TIME"] = loginTime;
                 context.Session["Access"] = new HashSet<string> { "Product" };
-                AdminPage page = new AdminPage { ModuleName = "Product" };
+                AdminPage page = new AdminPage { ModuleName = module };
                 page.ProcessRequest(context);
                 return page;
             }

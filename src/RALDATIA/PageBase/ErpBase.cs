@@ -18,9 +18,9 @@ namespace RALDATIA.PageBase
         public ErpSessionBase() { }
         protected override void OnLoad(EventArgs e)
         {
-            // Pages whose URL contains index.aspx skip the session check, so the redirect target
-            // can load without a login.
-            if (Request.Url.ToString().IndexOf("index.aspx") < 0)
+            // Pages whose file path contains index.aspx skip the session check, so the redirect
+            // target can load without a login; the query string does not count.
+            if (Request.FilePath.IndexOf("index.aspx") < 0)
             {
                 // LAST_ACCESS_TIME is written only in SetUserAuth, so the five hours run from
                 // login and are not extended by later requests.
@@ -151,8 +151,8 @@ namespace RALDATIA.PageBase
                         }
                     }
                 }
-                base.OnPreRender(e);
             }
+            base.OnPreRender(e);
         }
     }
 }

@@ -711,13 +711,13 @@ namespace RALDATIA.PageBase
 
         /// <summary>
         /// Builds the category drop-down from six CMS menus and caches the HTML locally under a
-        /// fixed name with 25 passed to SetLocalCache. While that cache entry exists it is returned
-        /// whatever isReview is.
+        /// fixed name with 25 passed to SetLocalCache. Review mode neither reads nor writes that
+        /// entry, so drafts are never cached and reviewers always see them.
         /// </summary>
         protected static string GetCategories(bool isReview)
         {
             string cacheName = "FW_COMMENT_EMNU_SORT";
-            string result = LocalCache.GetLocalCache<string>(cacheName);
+            string result = isReview ? null : LocalCache.GetLocalCache<string>(cacheName);
             // The cache is trusted only when it holds non-empty text. Anything else rebuilds the
             // menu and stores it again.
             if (!string.IsNullOrEmpty(result))
@@ -773,7 +773,7 @@ namespace RALDATIA.PageBase
             result = sb.ToString();
             // result and the returned string are equal, so the first render and cached renders
             // produce the same markup.
-            LocalCache.SetLocalCache(cacheName, result, 25);
+            if (!isReview) LocalCache.SetLocalCache(cacheName, result, 25);
             return sb.ToString();
        }
 

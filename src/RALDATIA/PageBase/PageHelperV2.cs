@@ -399,10 +399,10 @@ namespace RALDATIA.PageBase
         /// <returns></returns>
         protected static string GetCategories(bool isReview)
         {
-            // The finished menu is cached under one key for both review and live modes, so
-            // whichever mode builds it first is served to both until the entry expires.
+            // Only the live menu is cached; review mode builds the drafts afresh each time and
+            // leaves the cached live menu alone.
             var localCacheKey = "FW_COMMENT_EMNU_SORT_V2";
-            string localCacheData = LocalCache.GetLocalCache<string>(localCacheKey);
+            string localCacheData = isReview ? null : LocalCache.GetLocalCache<string>(localCacheKey);
             // An empty cached value counts as a miss and causes the menu to be rebuilt.
             if (!string.IsNullOrEmpty(localCacheData))
             {
@@ -502,7 +502,7 @@ namespace RALDATIA.PageBase
             localCacheData = sb.ToString();
 
             // The menu is cached for 25 units of LocalCache's expiry.
-            LocalCache.SetLocalCache(localCacheKey, localCacheData, 25);
+            if (!isReview) LocalCache.SetLocalCache(localCacheKey, localCacheData, 25);
             return sb.ToString();
         }
 
