@@ -7,7 +7,7 @@ using RALDATIA.Common;
 
 public class GridResult
 {
-    private int pageSize;
+    private int pageSize = 20;
 
     public GridResult()
     {
@@ -21,8 +21,7 @@ public class GridResult
     public int Page { get; set; }
 
     /// <summary>
-    /// DefaultValue is only metadata. The field stays 0 until it is set, and ToString then divides
-    /// by zero.
+    /// 20 until it is set, as DefaultValue tells.
     /// </summary>
     [System.ComponentModel.DefaultValue(20)]
     public int PageSize
@@ -41,8 +40,8 @@ public class GridResult
 
     public static string GetErrorResult(string message)
     {
-        // The message goes in without escaping, so a quote or backslash in it breaks the JSON.
-        return "{\"msg\":\"" + message + "\",\"page\":0,\"records\":0,\"total\":0,\"rows\":[]}";
+        // The message is written as a JSON string, so a quote or backslash in it is escaped.
+        return "{\"msg\":" + Json.Obj2JSON(message) + ",\"page\":0,\"records\":0,\"total\":0,\"rows\":[]}";
     }
 
     public override string ToString()

@@ -86,6 +86,7 @@ namespace RALDATIA.Tests
 
             GridResult none = new GridResult { PageSize = 20, RowsCount = 40, Page = 1 };
             Assert.Equal("{\"page\":1,\"records\":40,\"total\":2,\"rows\":[]}", none.ToString());
+            Assert.Equal("{\"page\":1,\"records\":45,\"total\":3,\"rows\":[]}", new GridResult { RowsCount = 45, Page = 1 }.ToString());
 
             Assert.Throws<IndexOutOfRangeException>(() => new GridResult { PageSize = 0 });
             Assert.Equal("{\"msg\":\"boom\",\"page\":0,\"records\":0,\"total\":0,\"rows\":[]}", GridResult.GetErrorResult("boom"));
