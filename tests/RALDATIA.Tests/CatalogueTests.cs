@@ -267,6 +267,10 @@ namespace RALDATIA.Tests
             SysLog.LogProdClick(p[0]);
             Assert.Equal(16, clicks());   // added to the stored count, and counting starts again
             Assert.False(Redis.Exists("TEMP", "PRODUCT_CLICK_" + p[0]));
+            // clicks at the same time are each written or still counted, once
+            System.Threading.Tasks.Task.WaitAll(Enumerable.Range(0, 4).Select(t => System.Threading.Tasks.Task.Factory.StartNew(() =>
+                { for (int i = 0; i < 50; i++) SysLog.LogProdClick(p[0]); }, System.Threading.Tasks.TaskCreationOptions.LongRunning)).ToArray());
+            Assert.Equal(216, clicks() + Redis.Increment("TEMP", "PRODUCT_CLICK_" + p[0]) - 1);
 
             // clicks on an id that is no product id are counted and then dropped
             for (int i = 0; i < 11; i++) SysLog.LogProdClick("t7_x");

@@ -26,11 +26,16 @@ namespace RALDATIA.User
 		{
             string clickKey = GetProdClickKey(prodID);
             
-			var cnt = Redis.Increment("TEMP", clickKey);
-            if (cnt > 10)
+            // The count is taken and sent under one lock, so within this process each click is
+            // sent once and none made between the send and the removal is lost.
+            lock (lockObj)
             {
-				WriteToServer(prodID, cnt);
-			}
+				var cnt = Redis.Increment("TEMP", clickKey);
+                if (cnt > 10)
+                {
+					WriteToServer(prodID, cnt);
+				}
+            }
 		}
 
         private static void WriteToServer(string prodID, long count)
