@@ -67,7 +67,7 @@ public class GroupBuy
         get
         {
             DateTime dt = DateTime.Now;//当前时间
-            if (StartTime > dt || dt > EndTime || MaxCount < SaleCount)
+            if (StartTime > dt || dt > EndTime || MaxCount <= SaleCount)
                 return false;
             return true;
         }

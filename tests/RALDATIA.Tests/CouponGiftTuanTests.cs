@@ -351,6 +351,7 @@ namespace RALDATIA.Tests
             Assert.False(GroupBuying.GetGroupBuyPro(past).IsValid);
             Assert.False(GroupBuying.GetGroupBuyPro(later).IsValid);
             Assert.False(new GroupBuy { StartTime = Now.AddDays(-1), EndTime = Now.AddDays(1), MaxCount = 5, SaleCount = 6 }.IsValid);
+            Assert.False(new GroupBuy { StartTime = Now.AddDays(-1), EndTime = Now.AddDays(1), MaxCount = 5, SaleCount = 5 }.IsValid);
             Assert.Null(TuanOP.GetTuanInfo("12a"));
             Assert.Null(GroupBuying.GetGroupBuyPro(-1));
 
