@@ -161,7 +161,7 @@ public class ListRequest
     /// <returns></returns>
     private string[] GetSearchUrl(string keyword)
     {
-        string sortUrl = string.Format(urlFormate, NullParamter, NullParamter, NullParamter, NullParamter, NullParamter, keyword, 1);
+        string sortUrl = string.Format(urlFormate, NullParamter, NullParamter, NullParamter, NullParamter, NullParamter, SortIndex, BrandID, PriceSection, keyword, 1);
         return new string[] { keyword, sortUrl };
     }
 
@@ -240,7 +240,7 @@ public class ListRequest
     /// <returns></returns>
     private string FormatUrl(string navID, string branchID, string deptID, string sortID, string subsortID, string keyWord, int page)
     {
-        return string.Format(urlFormate, navID, branchID, deptID, sortID, subsortID, keyWord, page);
+        return string.Format(urlFormate, navID, branchID, deptID, sortID, subsortID, SortIndex, BrandID, PriceSection, keyWord, page);
     }
 
     /// <summary>

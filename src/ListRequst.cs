@@ -192,7 +192,8 @@ public class ListRequst
         if (SortID != "n")
         {
             // Builds cumulative IDs for the breadcrumb, "12" then "12.34". Every level except the
-            // last is a link, and all those links use the nav-only href.
+            // last is a link, and all those links use the nav-only href. "&gt;" goes only between
+            // two levels.
             string[] SortFilterIDArr = SortID.Split('.');
             string id = string.Empty;
             for (int i = 0; i < SortFilterIDArr.Length; i++)
@@ -201,11 +202,11 @@ public class ListRequst
                 string str = ProductProperty.GetPropertyName(id);
                 if (i < SortFilterIDArr.Length - 1)
                 {
-                    html = html + "&gt;<a href=\"" + href + "\">" + str + "</a>&gt;";
+                    html = html + (html.Length > 0 ? "&gt;" : "") + "<a href=\"" + href + "\">" + str + "</a>";
                 }
                 else
                 {
-                    html = html + str;
+                    html = html + (html.Length > 0 ? "&gt;" : "") + str;
                 }
 
                 id = id + ".";

@@ -402,6 +402,7 @@ public class NavReqest
                 string _Name = RALDATIA.DAO.ProductProperty.GetPropertyName(_ID);
                 if (string.IsNullOrEmpty(_Name))
                 {
+                    _ID += ".";
                     continue;
                 }
                 category += "'" + _Name + "',";

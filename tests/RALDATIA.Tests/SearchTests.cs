@@ -106,7 +106,7 @@ namespace RALDATIA.Tests
             ListRequst list = new ListRequst(HttpContext.Current.Request);
             Assert.Equal("/list.aspx?&sort=50.51&brand=54", list.PageHref);
             Assert.Equal(1, list.Page);
-            Assert.Equal("&gt;<a href=\"/list.aspx?\">馆50</a>&gt;部51", list.GetNavHtml());
+            Assert.Equal("<a href=\"/list.aspx?\">馆50</a>&gt;部51", list.GetNavHtml());
             Assert.Equal("list.aspx?&sort=50.51", list.GetExclueHref("brand"));
             ProductSearch search = list.GetProductSearch();
             search.ExcuteSearch();

@@ -450,9 +450,9 @@ namespace RALDATIA.User
 
                 htmlstr.Append("<tr>");
                 htmlstr.Append("<td width=\"7%\"><a href=\"" + prod.ProdUrl + "\"><img src=\"" + prod.GetImage(0, 3) + "\"></a></td>");
-                // The warning appears when stock is not above the count, so a count exactly equal
-                // to stock also warns.
-                if (prod.Stock <= count)
+                // The warning appears when the count is above stock; a count equal to stock can
+                // still be bought.
+                if (prod.Stock < count)
                 {
                     htmlstr.Append("<td class=\"txt-left\" ><a title=\"" + prod.ProductName + "\" href=\"" + prod.ProdUrl + "\">" + prod.ProductName + "</a><<br/><span style=\"color:red;\">目前此商品最多可购买" + prod.Stock + "件,请修改购物车！</span></td>");
                 }
@@ -799,8 +799,8 @@ namespace RALDATIA.User
             StringBuilder htmlstr = new StringBuilder();
             htmlstr.Append("<tr>");
             htmlstr.Append("<td class=\"prod-id\" width=\"10%\">" + HttpUtility.HtmlEncode(prod.ProductID) + "</td>");
-            // The warning appears when stock is equal to or below the count.
-            if (prod.Stock <= count)
+            // The warning appears when stock is below the count.
+            if (prod.Stock < count)
             {
                 htmlstr.Append("<td class=\"txt-left\" ><a href=\"" + prod.ProdUrl + "\"><img  src=\"" + prod.GetImage(0, 3) + "\"></a><a title=\"" + prod.ProductName + "\" href=\"" + prod.ProdUrl + "\">" + prod.ProductName + "</a><br/><span style=\"color:red;\">目前此商品最多可购买" + prod.Stock + "件,请修改购物车！</span></td>");
             }
@@ -825,7 +825,7 @@ namespace RALDATIA.User
             // showGroup find and toggle the hidden tbody of member rows.
             htmlstr.Append("<tr id=\"gt_" +HttpUtility.HtmlAttributeEncode(product.ProductID) +"\" class=\"group-title\">");
             htmlstr.Append("<td class=\"prod-id\" width=\"10%\">-</a></td>");
-            if (product.Stock <= count)
+            if (product.Stock < count)
             {
                 htmlstr.Append("<td class=\"txt-left\" ><span><img style=\"cursor:pointer; margin-right:5px;\" id=\"gm_" + HttpUtility.HtmlAttributeEncode(product.ProductID) + "\" onclick=\"showGroup('" + JsArg(product.ProductID) + "')\" src=\"/order/images/shoppingCart_Add.gif\"/>[组合价]<span>&nbsp;<a title=\"" + product.ProductName + "\" href=\"" + product.ProductUrl + "\">" + product.ProductName + "</a><br/><span style=\"color:red;\">目前此商品最多可购买" + product.Stock + "件,请修改购物车！</span></td>");
             }

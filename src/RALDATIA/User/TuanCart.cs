@@ -197,11 +197,11 @@ namespace RALDATIA.User
 
                     strbu.Append("<tr>");
                     strbu.Append("<td width=\"7%\"><a href=\"" + productInfo.ProdUrl + "\"><img src=\"" + productInfo.GetImage(0,3) + "\"></a></td>");
-                    // The warning shows once the cart count reaches the deal's MaxCount, while the
-                    // text quotes the product's stock.
+                    // The warning shows once the cart count reaches the deal's MaxCount, and the
+                    // text quotes that limit.
                     if (tuanInfo.MaxCount <= prodCount)
                     {
-                        strbu.Append("<td class=\"txt-left\" ><a title=\"" + productInfo.ProductName + "\" href=\"" + productInfo.ProdUrl + "\">" + productInfo.ProductName + "</a><br/><span style=\"color:red;\">目前此商品最多可购买"+productInfo.Stock+"件,请修改购物车！</span></td>");
+                        strbu.Append("<td class=\"txt-left\" ><a title=\"" + productInfo.ProductName + "\" href=\"" + productInfo.ProdUrl + "\">" + productInfo.ProductName + "</a><br/><span style=\"color:red;\">目前此商品最多可购买"+tuanInfo.MaxCount+"件,请修改购物车！</span></td>");
                     }
                     else
                     {
