@@ -12,7 +12,7 @@ using Xunit;
 namespace RALDATIA.Tests
 {
     /// <summary>
-    /// Customer accounts: login, register, password, address book and regions, favourites (E2-E6).
+    /// Customer accounts: login, register, password, address book and regions, favourites.
     /// Login names t7_*, regions 7001-7003, user ids 7xxxxxx, products 2000000-2099999.
     /// </summary>
     public class AccountTests
@@ -39,7 +39,7 @@ namespace RALDATIA.Tests
                     "id", r[0], "n", r[1], "p", r[2], "d", r[3]);
         }
 
-        // ---- E2 login and logout ----
+        // ---- login and logout ----
 
         [Fact]
         public void LoginKeepsTheVisitorSignedInUntilLogout()
@@ -70,7 +70,7 @@ namespace RALDATIA.Tests
             Assert.Null(after.LoginName);
         }
 
-        // ---- E3 register ----
+        // ---- register ----
 
         [Fact]
         public void RegisterStoresTheHashedPasswordAndRefusesTakenOrInvalidNames()
@@ -90,7 +90,7 @@ namespace RALDATIA.Tests
             Assert.False(Verify.IsValidUserName("1381234567"));
         }
 
-        // ---- E4 change password ----
+        // ---- change password ----
 
         [Fact]
         public void ChangingThePasswordNeedsTheOldOne()
@@ -108,7 +108,7 @@ namespace RALDATIA.Tests
             Assert.False(Business.User.UpdatePwd(-7, "x"));
         }
 
-        // ---- E5 address book and regions ----
+        // ---- address book and regions ----
 
         [Fact]
         public void AddressBookAddsEditsListsDefaultsAndDeletes()
@@ -181,7 +181,7 @@ namespace RALDATIA.Tests
             Assert.Null(MyHtml.GetAddress(user + 1, a));
         }
 
-        // ---- E6 favourites ----
+        // ---- favourites ----
 
         [Fact]
         public void FavouritesAreListedWithTheirProductsAndRemoved()

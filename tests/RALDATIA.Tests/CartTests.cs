@@ -14,7 +14,7 @@ using Xunit;
 namespace RALDATIA.Tests
 {
     /// <summary>
-    /// The carts (issue 8, B1-B7): the visitor session from a request, the catalogue loaded as the
+    /// The carts: the visitor session from a request, the catalogue loaded as the
     /// site's start loads it. Product ids 3000100-3000799, branch/department/sort/brand 30.
     /// </summary>
     public class CartTests

@@ -14,7 +14,7 @@ namespace RALDATIA.Tests
 {
     /// <summary>
     /// Catalogue, product page, navigation, product upkeep, click counter, category table and
-    /// reviews (A1, A2, A6, A7-A10, A12, A15). Products 2000000-2099999, lookup ids 20-29.
+    /// reviews. Products 2000000-2099999, lookup ids 20-29.
     /// </summary>
     public class CatalogueTests
     {
@@ -65,7 +65,7 @@ namespace RALDATIA.Tests
             return dt.Rows.Cast<DataRow>().Select(r => r[name].ToString()).OrderBy(s => s).ToArray();
         }
 
-        // ---- A1 load the catalogue ----
+        // ---- load the catalogue ----
 
         [Fact]
         public void LoadCatalogueIndexesProductsByPropertyPriceBrandAndSort()
@@ -109,7 +109,7 @@ namespace RALDATIA.Tests
             Assert.Equal("品牌24", ProductProperty.GetBrandName("24"));
         }
 
-        // ---- A2 show one product ----
+        // ---- show one product ----
 
         [Fact]
         public void ProductPageShowsImagesPricesDescriptionNavAndRelatedSorts()
@@ -162,7 +162,7 @@ namespace RALDATIA.Tests
             Assert.Null(Product.GetNavList("abc"));
         }
 
-        // ---- A6 navigation ----
+        // ---- navigation ----
 
         [Fact]
         public void NavigationListsDepartmentsAndSortsOfTheChosenProducts()
@@ -217,7 +217,7 @@ namespace RALDATIA.Tests
             Assert.Empty(Test.GetSortSub(27, 22).Rows);
         }
 
-        // ---- A10 product upkeep, A12 click counter ----
+        // ---- product upkeep, click counter ----
 
         [Fact]
         public void AdminEditsProductFieldsDescriptionAndImages()
@@ -277,7 +277,7 @@ namespace RALDATIA.Tests
             Assert.False(Redis.Exists("TEMP", "PRODUCT_CLICK_t7_x"));
         }
 
-        // ---- A15 Catagory table ----
+        // ---- Catagory table ----
 
         [Fact]
         public void CategoriesNestAndGetTheirFullNames()
@@ -307,7 +307,7 @@ namespace RALDATIA.Tests
             Assert.False(CategoryOp.updateCategory(new Category { Id = int.Parse(child), Name = "x" }));
         }
 
-        // ---- A7 read reviews ----
+        // ---- read reviews ----
 
         [Fact]
         public void ReviewsCountOnlyApprovedOnesAndRateByScore()
@@ -335,7 +335,7 @@ namespace RALDATIA.Tests
             Assert.Null(CommentProduct.GetCommentList("abc", 2, 2));
         }
 
-        // ---- A8 post a review ----
+        // ---- post a review ----
 
         [Fact]
         public void PostingAReviewNeedsARecentOpenPurchaseAndClosesIt()
@@ -371,7 +371,7 @@ namespace RALDATIA.Tests
             Assert.Null(CommentProduct.GetCommentUserAllPageList(user, 0, -1, out pages));
         }
 
-        // ---- A9 moderate and import reviews ----
+        // ---- moderate and import reviews ----
 
         [Fact]
         public void ModeratorApprovesRepliesAndSendsBackAReview()

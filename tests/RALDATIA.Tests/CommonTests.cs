@@ -30,7 +30,7 @@ namespace RALDATIA.Tests
             return dt.Rows.Cast<DataRow>().Select(r => (int)r["N"]).ToArray();
         }
 
-        // ---- J3 JSON results ----
+        // ---- JSON results ----
 
         [Fact]
         public void JsonRoundTripsArrayListAndDataTable()
@@ -92,7 +92,7 @@ namespace RALDATIA.Tests
             Assert.Equal("{\"msg\":\"boom\",\"page\":0,\"records\":0,\"total\":0,\"rows\":[]}", GridResult.GetErrorResult("boom"));
         }
 
-        // ---- J2 pager, E7 left menu, E8 share links ----
+        // ---- pager, left menu, share links ----
 
         [Fact]
         public void GetPagesOnFirstPageMovesUnusedSlotsRight()
@@ -148,7 +148,7 @@ namespace RALDATIA.Tests
             Assert.Equal("", Share.GetShareUrl("other", "U", "T", "I"));
         }
 
-        // ---- J5 Verify, string cleaning ----
+        // ---- Verify, string cleaning ----
 
         [Fact]
         public void VerifyAcceptsValidContactDetails()
@@ -205,7 +205,7 @@ namespace RALDATIA.Tests
             Assert.Equal("a&quot;b&lt;c&amp;d", "a\"b<c&d".HtmlAttributeEncode());
         }
 
-        // ---- J6 Utility ----
+        // ---- Utility ----
 
         [Fact]
         public void GetRandomNumGivesDigitsOfTheAskedLength()
@@ -335,7 +335,7 @@ namespace RALDATIA.Tests
             Assert.Equal("abc***@*******.com", Utility.EncryptUserName("abcdef@example.com"));
         }
 
-        // ---- J4 local cache, enum-driven cart type ----
+        // ---- local cache, enum-driven cart type ----
 
         [Fact]
         public void LocalCacheStoresTypedValuesAndRemovesThem()

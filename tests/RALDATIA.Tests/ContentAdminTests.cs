@@ -14,8 +14,7 @@ namespace RALDATIA.Tests
 {
     /// <summary>
     /// CMS articles, item lists and topics, admin users and menu, freight, subscriptions, e-mail
-    /// campaign counter and paged queries (F1-F3, G2, G3, G5, I4, I5, J1). Titles and names t7_*,
-    /// regions 7001-7003, other keys 7*.
+    /// campaign counter and paged queries. Titles and names t7_*, regions 7001-7003, other keys 7*.
     /// </summary>
     public class ContentAdminTests
     {
@@ -38,7 +37,7 @@ namespace RALDATIA.Tests
                     "id", r[0], "n", r[1], "p", r[2], "d", r[3]);
         }
 
-        // ---- F1 CMS articles ----
+        // ---- CMS articles ----
 
         [Fact]
         public void ArticlesAreEditedAsDraftsAndPublished()
@@ -64,7 +63,7 @@ namespace RALDATIA.Tests
             Assert.Null(Business.Cms.GetUserCms(-7));
         }
 
-        // ---- F2 CMS item lists ----
+        // ---- CMS item lists ----
 
         [Fact]
         public void ItemListsAreEditedAsDraftAndShownOncePublished()
@@ -104,7 +103,7 @@ namespace RALDATIA.Tests
             Assert.False(Business.UserCms.AddCmsItem(id, null));
         }
 
-        // ---- F3 topic pages ----
+        // ---- topic pages ----
 
         [Fact]
         public void TopicPagesKeepTheirHeadAndSortedItems()
@@ -143,7 +142,7 @@ namespace RALDATIA.Tests
             Assert.False(Business.Toptic.DeleteTopticItem(id, "t2"));
         }
 
-        // ---- G2 admin users ----
+        // ---- admin users ----
 
         [Fact]
         public void AdminUsersAreAddedChangedAndRemoved()
@@ -173,7 +172,7 @@ namespace RALDATIA.Tests
             Assert.False(AdminUser.ResetPassword(id, "pw3", "x"));
         }
 
-        // ---- G3 admin menu ----
+        // ---- admin menu ----
 
         [Fact]
         public void AdminMenuTreeShowsVisibleChildren()
@@ -204,7 +203,7 @@ namespace RALDATIA.Tests
             Assert.False(AddMenuOP.DelMenuItem(order));
         }
 
-        // ---- G5 freight and carriers ----
+        // ---- freight and carriers ----
 
         [Fact]
         public void FreightRatesPerRegionAndCarrierPriceTheWeight()
@@ -239,7 +238,7 @@ namespace RALDATIA.Tests
             Assert.Null(FreightDao.GetFreightRate(7002, cid));
         }
 
-        // ---- I4 subscriptions, I5 e-mail campaign counter ----
+        // ---- subscriptions, e-mail campaign counter ----
 
         [Fact]
         public void SubscriptionsAreStoredOncePerEmail()
@@ -273,7 +272,7 @@ namespace RALDATIA.Tests
             Shop.Exec("DELETE FROM WEB_EDM WHERE EDM_ID=@e", "e", edm);
         }
 
-        // ---- J1 paged queries ----
+        // ---- paged queries ----
 
         [Fact]
         public void DataQueryFiltersSortsAndPages()

@@ -12,7 +12,7 @@ using Xunit;
 namespace RALDATIA.Tests
 {
     /// <summary>
-    /// Coupon, gift-card and group-buy jobs D8-D16: products 40001xx-40002xx, users 4999xx, orders
+    /// Coupons, gift cards and group buys: products 40001xx-40002xx, users 4999xx, orders
     /// 48000000xx, coupon batches and deals named "h8b...".
     /// </summary>
     public class CouponGiftTuanTests

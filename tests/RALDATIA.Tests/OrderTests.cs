@@ -14,8 +14,8 @@ using Order = RALDATIA.Business.Order;
 namespace RALDATIA.Tests
 {
     /// <summary>
-    /// Checkout and orders (issue 8, C1 and C3-C8) for a logged-in customer. Product ids
-    /// 3001100-3001899, regions 8100-8899, coupon and gift-card batches 80xxxx.
+    /// Checkout and orders for a logged-in customer. Product ids 3001100-3001899, regions
+    /// 8100-8899, coupon and gift-card batches 80xxxx.
     /// </summary>
     public class OrderTests
     {

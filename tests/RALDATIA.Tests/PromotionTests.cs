@@ -11,7 +11,7 @@ using Xunit;
 namespace RALDATIA.Tests
 {
     /// <summary>
-    /// Promotion jobs D1-D7 on the shop database: products 40000xx, titles and names starting "h8b".
+    /// Promotions on the shop database: products 40000xx, titles and names starting "h8b".
     /// </summary>
     public class PromotionTests
     {

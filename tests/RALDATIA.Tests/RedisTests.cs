@@ -10,7 +10,7 @@ using Xunit;
 namespace RALDATIA.Tests
 {
     /// <summary>
-    /// Jobs that keep their state in Redis (redis-server on 127.0.0.1, stores from App.config).
+    /// Parts of the shop that keep their state in Redis (redis-server on 127.0.0.1, stores from App.config).
     /// </summary>
     public class RedisTests
     {
