@@ -120,8 +120,7 @@ namespace RALDATIA.Common
         /// </summary>
         public static int ExecuteInsert(string table, SqlParameter[] parms)
         {
-            object id = ExecuteScalar(SHOP_CONN_STR, CommandType.Text, InsertSql(table, parms) + ";SELECT SCOPE_IDENTITY()", parms);
-            return Convert.ToInt32(id);
+            return Convert.ToInt32(ExecuteScalar(SHOP_CONN_STR, CommandType.Text, InsertSql(table, parms) + ";SELECT SCOPE_IDENTITY()", parms));
         }
 
         /// <summary>
@@ -147,8 +146,7 @@ namespace RALDATIA.Common
         public static bool CheckExist(string table, SqlParameter[] parms)
         {
             string where = string.Join(" AND ", parms.Select(p => Name(p) + "=@" + Name(p)));
-            object count = ExecuteScalar(SHOP_CONN_STR, CommandType.Text, "SELECT COUNT(*) FROM " + table + " WHERE " + where, parms);
-            return Convert.ToInt32(count) > 0;
+            return Convert.ToInt32(ExecuteScalar(SHOP_CONN_STR, CommandType.Text, "SELECT COUNT(*) FROM " + table + " WHERE " + where, parms)) > 0;
         }
 
         private static string InsertSql(string table, SqlParameter[] parms)
