@@ -51,7 +51,7 @@ namespace RALDATIA.Common
                 return -1;
 
             if (sharpen_level > 0)
-                CSharpFilters.BitmapFilter.Sharpen((System.Drawing.Bitmap)dstImage, sharpen_level);
+                CSharpFilters.BitmapFilter.Sharpen(dstImage, sharpen_level);
 
             dstImage.Save(strNewImgPath, myImageCodecInfo, myEncoderParameters);
             dstImage.Dispose();
@@ -167,7 +167,7 @@ namespace RALDATIA.Common
             Bitmap dstImage = new Bitmap(imgNewImage);
 
             if (sharpen_level > 0)
-                CSharpFilters.BitmapFilter.Sharpen((System.Drawing.Bitmap)dstImage, sharpen_level);
+                CSharpFilters.BitmapFilter.Sharpen(dstImage, sharpen_level);
             imgNewImage.Dispose();
             return dstImage;
         }
