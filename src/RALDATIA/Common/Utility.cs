@@ -128,9 +128,7 @@ namespace RALDATIA.Common
             MD5 md5 = MD5.Create();
             byte[] bytes = md5.ComputeHash(userPwdArray);
             md5.Clear();
-            string resultString = Convert.ToBase64String(bytes);
-
-            return resultString;
+            return Convert.ToBase64String(bytes);
         }
         /// <summary>
         /// 计算总页数 

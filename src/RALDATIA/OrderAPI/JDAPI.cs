@@ -28,9 +28,7 @@ namespace RALDATIA.OrderAPI
         {
             JavaScriptSerializer json = new JavaScriptSerializer();
 
-            Dictionary<string, object> dic = (Dictionary<string, object>)json.DeserializeObject(strjson);
-
-            return dic;
+            return (Dictionary<string, object>)json.DeserializeObject(strjson);
         }
 
 
@@ -468,8 +466,7 @@ namespace RALDATIA.OrderAPI
             for (int i = 0; i < data.Length; i++)
             {
                 // "X2" gives two uppercase hex digits per byte, so 16 bytes make 32 characters.
-                string str_item = data[i].ToString("X2"); 
-                sBuilder.Append(str_item);
+                sBuilder.Append(data[i].ToString("X2"));
             }
             // Return the hexadecimal string.
             return sBuilder.ToString();
