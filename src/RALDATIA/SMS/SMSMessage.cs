@@ -45,7 +45,7 @@ namespace RALDATIA.SMS
                 // two connections allowed to a host, and the third message waited out the timeout.
                 httpWebRes.Close();
 
-                string sData = System.Text.Encoding.UTF8.GetString(buffer, 0, count).ToString();
+                string sData = System.Text.Encoding.UTF8.GetString(buffer, 0, count);
                 status = sData.IndexOf(",") < 0 ? sData.Trim() : sData.Substring(0, sData.IndexOf(","));
                 SmsDao.UpdateStatus(ID, status);
             }
