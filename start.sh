@@ -1,8 +1,8 @@
 #!/bin/bash
 # The README's start command: builds the library, its stand-ins and the site's bin/, creates the
 # shop database (db/schema.sql with the sample rows of db/sample.sql), starts on 127.0.0.1 the SQL
-# Server stand-in, redis-server, searchd (services.sh) and the site web/ on port 18080, prints
-# the address and waits; Ctrl-C stops everything.
+# Server stand-in, redis-server, the gateways stand-in, searchd (services.sh) and the site web/ on
+# port 18080, prints the address and waits; Ctrl-C stops everything.
 set -e
 cd "$(dirname "$0")"
 . ./services.sh
