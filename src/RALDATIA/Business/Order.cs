@@ -382,7 +382,7 @@ namespace RALDATIA.Business
                         int promID = (int)pay[0];
                         decimal promPrice = (decimal)pay[1];
                         payment += cnt * promPrice;
-                        // A cart holding this product ID gets nothing from a type-10 coupon.
+                        // A cart holding this product ID gets nothing from a product coupon.
                         if (pid == "1001126")
                         {
                             containsFreeCard = true;
@@ -426,10 +426,10 @@ namespace RALDATIA.Business
 
             if (coupon != null && coupon.IsValid && !isGroupPromotion)//优惠券生效
             {
-                // A type-10 coupon is worth the current promotion price of its own product,
+                // A product coupon is worth the current promotion price of its own product,
                 // counted once, if that product is in the cart. Other coupons give their fixed
                 // value once payment reaches SumLimited.
-                if (coupon.Type == 10)
+                if (coupon.Type == (int)CouponType.Product)
                 {
                     if (!containsFreeCard)
                     {
@@ -603,7 +603,7 @@ namespace RALDATIA.Business
 
             if (coupon != null && coupon.IsValid && !isGroupPromotion)//优惠券生效
             {
-                if (coupon.Type == 10)
+                if (coupon.Type == (int)CouponType.Product)
                 {
                     if (!containsFreeCard)
                     {
@@ -666,7 +666,7 @@ namespace RALDATIA.Business
         /// <summary>
         /// Group-buy order. Each cart row names a group-buy by TUAN_ID, and the cast throws if that
         /// column is not a string. A missing or invalid group-buy aborts the order. No coupon or
-        /// gift card applies, and OrderType is set to 10.
+        /// gift card applies, and OrderType is set to Tuan.
         /// </summary>
         public static ArrayList CreateTuanOrder(OrderInfo orderInfo)
         {
@@ -720,7 +720,7 @@ namespace RALDATIA.Business
             orderInfo.Freight = orderPayInfo.Freight;
 
             orderInfo.GiftCardID = string.Empty;
-            orderInfo.OrderType = 10;
+            orderInfo.OrderType = (int)OrderType.Tuan;
             if (orderInfo.SumPay < 0)
             {
                 orderInfo.SumPay = 0;
