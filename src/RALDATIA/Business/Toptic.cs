@@ -56,33 +56,33 @@ namespace RALDATIA.Business
 
         public static List<TopticItem> GetTopticItemList(int topticID)
         {
-            string sReview = TopticDao.GetTopticContent(topticID);
+            string content = TopticDao.GetTopticContent(topticID);
             // Null content returns null; an empty stored array returns an empty list.
-            if (sReview != null)
+            if (content != null)
             {
                 JavaScriptSerializer sr = new JavaScriptSerializer();
-                List<TopticItem> listReview = sr.Deserialize(sReview, typeof(List<TopticItem>)) as List<TopticItem>;
-                if (listReview != null)
+                List<TopticItem> itemList = sr.Deserialize(content, typeof(List<TopticItem>)) as List<TopticItem>;
+                if (itemList != null)
                 {
-                    listReview.Sort((a, b) => a.Sort.CompareTo(b.Sort));
+                    itemList.Sort((a, b) => a.Sort.CompareTo(b.Sort));
                 }
-                return listReview;
+                return itemList;
             }
             return null;
         }
 
         public static List<TopticItem> GetTopticItemList(string topticKey)
         {
-            string sReview = TopticDao.GetTopticContentByKey(topticKey);
-            if (sReview != null)
+            string content = TopticDao.GetTopticContentByKey(topticKey);
+            if (content != null)
             {
                 JavaScriptSerializer sr = new JavaScriptSerializer();
-                List<TopticItem> listReview = sr.Deserialize(sReview, typeof(List<TopticItem>)) as List<TopticItem>;
-                if (listReview != null)
+                List<TopticItem> itemList = sr.Deserialize(content, typeof(List<TopticItem>)) as List<TopticItem>;
+                if (itemList != null)
                 {
-                    listReview.Sort((a, b) => a.Sort.CompareTo(b.Sort));
+                    itemList.Sort((a, b) => a.Sort.CompareTo(b.Sort));
                 }
-                return listReview;
+                return itemList;
             }
             return null;
         }
@@ -102,9 +102,9 @@ namespace RALDATIA.Business
                     return result;
                 }
             }
-            var result2 = GetTopticItemList(topticKey);
-            LocalCache.SetLocalCache("WEB_TOPTICITEM_" + topticKey, result2, cacheMinute);
-            return result2;
+            var itemList = GetTopticItemList(topticKey);
+            LocalCache.SetLocalCache("WEB_TOPTICITEM_" + topticKey, itemList, cacheMinute);
+            return itemList;
 
 
         }

@@ -40,20 +40,20 @@ namespace RALDATIA.Business
         {
             // Null means no stored list yet; an empty list is treated the same and replaced so the
             // new item can be appended.
-            ArrayList reviewList = GetUniformItemList(ID);
-            if (reviewList == null || reviewList.Count == 0)
+            ArrayList itemlist = GetUniformItemList(ID);
+            if (itemlist == null || itemlist.Count == 0)
             {
-                reviewList = new ArrayList();
+                itemlist = new ArrayList();
             }
             // Duplicates are rejected by string comparison, so adding a product already in the
             // group returns false without writing.
-            for (int i = 0; i < reviewList.Count; i++)
+            for (int i = 0; i < itemlist.Count; i++)
             {
-                if (productID == reviewList[i].ToString())
+                if (productID == itemlist[i].ToString())
                     return false;
             }
-            reviewList.Add(productID);
-            return SaveContent(ID, reviewList);
+            itemlist.Add(productID);
+            return SaveContent(ID, itemlist);
         }
 
         //删除统一定价列表里的一个商品
@@ -91,21 +91,21 @@ namespace RALDATIA.Business
         //获取所有统一定价列表
         public static List<ProductVariant> GetAllGroupProduct()
         {
-            System.Data.DataTable list =UniformDao.GetAllProductGroup();
-            if (list == null)
+            System.Data.DataTable dt =UniformDao.GetAllProductGroup();
+            if (dt == null)
                 return null;
             List<ProductVariant> collection = new List<ProductVariant>();
-            for (int i = 0; i < list.Rows.Count; i++)
+            for (int i = 0; i < dt.Rows.Count; i++)
             {
-                decimal price = (decimal)list.Rows[i]["VALUE"];
-                int maxCount = (int)list.Rows[i]["LIMITED_COUNT"];
-                string name = list.Rows[i]["NAME"].ToString();
-                DateTime start= (DateTime)list.Rows[i]["START_TIME"];
-                DateTime end = (DateTime)list.Rows[i]["END_TIME"];
+                decimal price = (decimal)dt.Rows[i]["VALUE"];
+                int maxCount = (int)dt.Rows[i]["LIMITED_COUNT"];
+                string name = dt.Rows[i]["NAME"].ToString();
+                DateTime start= (DateTime)dt.Rows[i]["START_TIME"];
+                DateTime end = (DateTime)dt.Rows[i]["END_TIME"];
                 // PRODUCT_LIST may be DBNull, in which case "as string" gives null before it is
                 // parsed.
-                string listId =list.Rows[i]["PRODUCT_LIST"] as string;
-                int ID = (int)list.Rows[i]["ID"];
+                string listId =dt.Rows[i]["PRODUCT_LIST"] as string;
+                int ID = (int)dt.Rows[i]["ID"];
                 // ProductID carries the group row ID here, not a product's ID.
                 ProductVariant pv = new ProductVariant() { StartTime = start, EndTime = end, ProductName = name, MaxNumberOfGroup = maxCount, Price = price, ProductID = ID.ToString() };
                 ArrayList itemlist = (ArrayList)Json.fromJSON(listId);

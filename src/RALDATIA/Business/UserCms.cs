@@ -19,32 +19,32 @@ namespace RALDATIA.Business
         {
             if (cmsItem == null)
                 return false;
-            List<CmsItem> reviewList = GetCmsItemList(cmsID);
-            if (reviewList == null)
+            List<CmsItem> itemList = GetCmsItemList(cmsID);
+            if (itemList == null)
             {
-                reviewList = new List<CmsItem>();
+                itemList = new List<CmsItem>();
             }
-            reviewList.Add(cmsItem);
-            return SaveCmsContent(cmsID, reviewList);
+            itemList.Add(cmsItem);
+            return SaveCmsContent(cmsID, itemList);
         }
 
         public static bool EditCmsItem(int cmsID, CmsItem cmsItem)
         {
             if (cmsItem == null)
                 return false;
-            List<CmsItem> reviewList = GetCmsItemList(cmsID);
-            if (reviewList == null)
+            List<CmsItem> itemList = GetCmsItemList(cmsID);
+            if (itemList == null)
             {
                 return false;
             }
             // Items are matched by ItemID; only the first match is replaced, and the edited item
             // is appended at the end, so position is restored by Sort on the next read.
-            var find = reviewList.Find(item => item.ItemID == cmsItem.ItemID);
+            var find = itemList.Find(item => item.ItemID == cmsItem.ItemID);
             if (find == null)
                 return false;
-            reviewList.Remove(find);
-            reviewList.Add(cmsItem);
-            return SaveCmsContent(cmsID, reviewList);
+            itemList.Remove(find);
+            itemList.Add(cmsItem);
+            return SaveCmsContent(cmsID, itemList);
         }
 
         public static bool SaveCmsContent(int cmsID, List<CmsItem> itemList)
@@ -64,51 +64,51 @@ namespace RALDATIA.Business
 
         public static List<CmsItem> GetCmsItemList(int cmsID)
         {
-            string sReview = UserCmsDao.GetCmsContent(cmsID);
+            string content = UserCmsDao.GetCmsContent(cmsID);
             // Null content gives null; a stored empty array gives an empty list. Callers tell "no
             // record" apart from "no items" this way.
-            if (sReview != null)
+            if (content != null)
             {
                 JavaScriptSerializer sr = new JavaScriptSerializer();
-                List<CmsItem> listReview = sr.Deserialize(sReview, typeof(List<CmsItem>)) as List<CmsItem>;
-                if (listReview != null)
+                List<CmsItem> itemList = sr.Deserialize(content, typeof(List<CmsItem>)) as List<CmsItem>;
+                if (itemList != null)
                 {
                     // Items come back ordered by their Sort value, not by insertion order.
-                    listReview.Sort((a, b) => a.Sort.CompareTo(b.Sort));
+                    itemList.Sort((a, b) => a.Sort.CompareTo(b.Sort));
                 }
-                return listReview;
+                return itemList;
             }
             return null;
         }
 
         public static List<CmsItem> GetCmsItemList(string cmsKey)
         {
-            string sReview = UserCmsDao.GetCmsContentByKey(cmsKey);
-            if (sReview != null)
+            string content = UserCmsDao.GetCmsContentByKey(cmsKey);
+            if (content != null)
             {
                 JavaScriptSerializer sr = new JavaScriptSerializer();
-                List<CmsItem> listReview = sr.Deserialize(sReview, typeof(List<CmsItem>)) as List<CmsItem>;
-                if (listReview != null)
+                List<CmsItem> itemList = sr.Deserialize(content, typeof(List<CmsItem>)) as List<CmsItem>;
+                if (itemList != null)
                 {
-                    listReview.Sort((a, b) => a.Sort.CompareTo(b.Sort));
+                    itemList.Sort((a, b) => a.Sort.CompareTo(b.Sort));
                 }
-                return listReview;
+                return itemList;
             }
             return null;
         }
 
         public static List<CmsItem> GetCmsItemPublishList(string cmsKey)
         {
-            string sReview = UserCmsDao.GetCmsContentPublishByKey(cmsKey);
-            if (sReview != null)
+            string content = UserCmsDao.GetCmsContentPublishByKey(cmsKey);
+            if (content != null)
             {
                 JavaScriptSerializer sr = new JavaScriptSerializer();
-                List<CmsItem> listReview = sr.Deserialize(sReview, typeof(List<CmsItem>)) as List<CmsItem>;
-                if (listReview != null)
+                List<CmsItem> itemList = sr.Deserialize(content, typeof(List<CmsItem>)) as List<CmsItem>;
+                if (itemList != null)
                 {
-                    listReview.Sort((a, b) => a.Sort.CompareTo(b.Sort));
+                    itemList.Sort((a, b) => a.Sort.CompareTo(b.Sort));
                 }
-                return listReview;
+                return itemList;
             }
             return null;
         }
@@ -135,11 +135,11 @@ namespace RALDATIA.Business
                         return result;
                     }
                 }
-                var result2 = GetCmsItemPublishList(cmsKey);
+                var itemList = GetCmsItemPublishList(cmsKey);
                 // The result is stored even when it is null or cacheMinute is zero or negative; a
                 // null result is never returned from the cache because of the check above.
-                LocalCache.SetLocalCache("WEB_CMSITEM_" + cmsKey, result2, cacheMinute);
-                return result2;
+                LocalCache.SetLocalCache("WEB_CMSITEM_" + cmsKey, itemList, cacheMinute);
+                return itemList;
             }
         }
 
@@ -162,15 +162,15 @@ namespace RALDATIA.Business
         }
         public static bool DeleteCmsItem(int cmsID, string itemID)
         {
-            List<CmsItem> reviewList = GetCmsItemList(cmsID);
-            if (reviewList == null || reviewList.Count == 0)
+            List<CmsItem> itemList = GetCmsItemList(cmsID);
+            if (itemList == null || itemList.Count == 0)
             {
                 return false;
             }
             // Every item with the given ItemID is removed; saving still happens when nothing
             // matched.
-            reviewList.RemoveAll(item => item.ItemID == itemID);
-            return SaveCmsContent(cmsID, reviewList);
+            itemList.RemoveAll(item => item.ItemID == itemID);
+            return SaveCmsContent(cmsID, itemList);
         }
 
         public static bool DeleteUserCms(int cmsID)
@@ -181,21 +181,21 @@ namespace RALDATIA.Business
         public static bool PublishUserCms(int cmsID)
         {
             // A stored empty list still publishes, clearing the published content.
-            List<CmsItem> reviewList = GetCmsItemList(cmsID);
-            if (reviewList == null)
+            List<CmsItem> itemList = GetCmsItemList(cmsID);
+            if (itemList == null)
             {
                 return false;
             }
-            for (int i = 0; i < reviewList.Count; i++)
+            for (int i = 0; i < itemList.Count; i++)
             {
-                reviewList[i].IsPublish = true;
+                itemList[i].IsPublish = true;
             }
             // The draft is saved with IsPublish set first; the published copy is written only if
             // that save succeeds, so a failure between the two writes leaves the draft marked
             // published while the published list is unchanged.
-            if (SaveCmsContent(cmsID, reviewList))
+            if (SaveCmsContent(cmsID, itemList))
             {
-                return (SaveCmsContentPublish(cmsID, reviewList));
+                return (SaveCmsContentPublish(cmsID, itemList));
             }
             return false;
         }
