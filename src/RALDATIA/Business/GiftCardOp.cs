@@ -77,21 +77,21 @@ namespace RALDATIA.Business
             // A zero amount due, or a card owned by a different user, is rejected.
             if (money == 0 || userId != giftCard.UserID)
                 return false;
-            decimal userBalance = 0;
+            decimal giftCardValue = 0;
             // The card covers the order up to its balance. With 100 due and a balance of 30, it
             // uses 30 and leaves 70 due. With a balance of 150, it uses 100 and leaves 0 due.
             if (giftCard.Banlance > money)
             {
-                userBalance = money;
+                giftCardValue = money;
                 money = 0;
             }
             else
             {
-                userBalance = giftCard.Banlance;
-                money -= userBalance;
+                giftCardValue = giftCard.Banlance;
+                money -= giftCardValue;
             }
             //更新数据库
-            return GirfCardDao.UseGiftCard(giftCardID, orderID, userId, money, userBalance);
+            return GirfCardDao.UseGiftCard(giftCardID, orderID, userId, money, giftCardValue);
         }
 
     }

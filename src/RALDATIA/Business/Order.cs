@@ -179,9 +179,9 @@ namespace RALDATIA.Business
                         }
                         // GetPromotionPrice returns [promotion ID as int, price as decimal]; only
                         // the price is stored on the line.
-                        ArrayList payInfo2 = Promotion.GetPromotionPrice(pinfo);
-                        int promID = (int)payInfo2[0];
-                        decimal promPrice = (decimal)payInfo2[1];
+                        ArrayList pay = Promotion.GetPromotionPrice(pinfo);
+                        int promID = (int)pay[0];
+                        decimal promPrice = (decimal)pay[1];
                         DataRow dr = dt.NewRow();
                         dr["ITEM_VALUE"] = pid;
                         dr["PRODUCT_NAME"] = pinfo.ProductName;
@@ -201,9 +201,9 @@ namespace RALDATIA.Business
                         return ReturnMessage("ERROR", "无法获取商品信息：" + pid);
                     }
 
-                    ArrayList payInfo2 = Promotion.GetPromotionPrice(productInfo);
-                    int promID = (int)payInfo2[0];
-                    decimal promPrice = (decimal)payInfo2[1];
+                    ArrayList pay = Promotion.GetPromotionPrice(productInfo);
+                    int promID = (int)pay[0];
+                    decimal promPrice = (decimal)pay[1];
                     cnt = (int)orderInfo.ProductTable.Rows[i]["COUNT"];
                     DataRow dr = dt.NewRow();
                     dr["ITEM_VALUE"] = pid;
