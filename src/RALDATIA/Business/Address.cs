@@ -16,8 +16,7 @@ namespace RALDATIA.Business
 
         public static DataTable GetRegion(int parentID)
         {
-            DataTable dt = DAO.AddressDao.GetRegionByPid(parentID);
-            return dt;
+            return DAO.AddressDao.GetRegionByPid(parentID);
         }
 
         /// <summary>

@@ -39,13 +39,11 @@ namespace RALDATIA.Business
                {
                    // RemoveEmptyEntries drops gaps, so "1>>>>5>>" gives ["1", "5"].
                    strs = fullRoute.Split(new string[] { ">>" }, StringSplitOptions.RemoveEmptyEntries);
-                   string temp;
                    string fullName = String.Empty;
                    for (int j = 0; j < strs.Length; j++)
                    {
                        // One CategoryDao lookup per segment of every row.
-                       temp = CategoryDao.getName(strs[j]);
-                       fullName += ">>" + temp;
+                       fullName += ">>" + CategoryDao.getName(strs[j]);
                    };
                    DataRow newRow = res.NewRow();
                    newRow["FullRoute"] = fullRoute;

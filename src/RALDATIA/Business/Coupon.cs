@@ -226,8 +226,7 @@ namespace RALDATIA.Business
 
             if (couponID.Length == 11)
             {
-                CouponInfo cci = GetProdCoupon(couponID, pwd);
-                return cci;
+                return GetProdCoupon(couponID, pwd);
             }
             else
             {
@@ -430,9 +429,7 @@ namespace RALDATIA.Business
             StringBuilder result = new StringBuilder(str.Length);
             for (int i = 0; i < str.Length && len < length; i++)
             {
-                char tmp = str[i];
-
-                if (char.IsLetterOrDigit(tmp))
+                if (char.IsLetterOrDigit(str[i]))
                 {
                     result.Append(str[i]);
                     len++;
@@ -448,8 +445,7 @@ namespace RALDATIA.Business
         /// <returns></returns>
         public static string CreateCouponBatch(string name, int couponType, int maxCount, DateTime startTime, DateTime endTime, decimal couponValue, decimal limitPrice, string prodID, string categoryID, string note)
         {
-            string result = CouponDao.CreateCouponBatch(name, couponType, maxCount, startTime, endTime, couponValue, limitPrice, prodID, categoryID, note);
-            return result;
+            return CouponDao.CreateCouponBatch(name, couponType, maxCount, startTime, endTime, couponValue, limitPrice, prodID, categoryID, note);
         }
 
         /// <summary>

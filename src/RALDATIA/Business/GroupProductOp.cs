@@ -85,7 +85,7 @@ namespace RALDATIA.Business
                 productPrice += (decimal)prices[1];
             }
 
-            ProductVariant retProduct = new ProductVariant
+            return new ProductVariant
             {
                 ProductName = product.ProductName,
                 Stock = stock,
@@ -93,7 +93,6 @@ namespace RALDATIA.Business
                 SpecialPrice = product.Price,
                 ProductUrl = "/market/group.aspx?gid=" + groupProductID
             };
-            return retProduct;
         }
 
         /// <summary>

@@ -870,10 +870,7 @@ namespace RALDATIA.Business
             {
                 return null;
             }
-            DataTable dt = OrderDao.GetOrderDetail(orderID);
-
-
-            return dt;
+            return OrderDao.GetOrderDetail(orderID);
         }
         /// <summary>
         /// 取消订单

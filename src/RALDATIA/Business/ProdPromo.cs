@@ -46,8 +46,7 @@ namespace RALDATIA.Business
         /// <returns></returns>
         public static DataTable GetProductList(int promoID)
         {
-            DataTable result = ProdPromoDao.GetProductList(promoID);
-            return result;
+            return ProdPromoDao.GetProductList(promoID);
         }
 
         public static bool DelPromProduct(string productID)

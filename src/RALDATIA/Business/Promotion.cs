@@ -499,9 +499,7 @@ namespace RALDATIA.Business
         /// <returns></returns>
         public static DataTable GetLimitedTimePrice()
         {
-            DataTable table = PromotionDao.GetAllLimitedTime();
-
-            return table;
+            return PromotionDao.GetAllLimitedTime();
         }
         public static bool DelPromProduct(string productID)
         {

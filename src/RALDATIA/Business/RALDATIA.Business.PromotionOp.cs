@@ -87,8 +87,7 @@ namespace RALDATIA.Business
             if (string.IsNullOrEmpty(value))
                 return null;
             JavaScriptSerializer jsonSerializer = new JavaScriptSerializer();
-            List<TierPrice> tierPriceList = jsonSerializer.Deserialize(value, typeof(List<TierPrice>)) as List<TierPrice>;
-            return tierPriceList;
+            return jsonSerializer.Deserialize(value, typeof(List<TierPrice>)) as List<TierPrice>;
         }
     }
 

@@ -17,9 +17,7 @@ namespace RALDATIA.Business
         public static ShoppingCart GetShoppingCart(Session session)
         {
             // Each call makes a new ShoppingCart over the given session and does not cache it.
-            ShoppingCart shoppingCart = new ShoppingCart(session);
-
-            return shoppingCart;
+            return new ShoppingCart(session);
         }
         /// <summary>
         /// 生成新购物车

@@ -143,8 +143,7 @@ namespace RALDATIA.Business
                 return null;
             }
 
-            GroupBuy info = new GroupBuy(htInfo);
-            return info;
+            return new GroupBuy(htInfo);
         }
         private static Hashtable ConverTuanFromEntry(GroupBuy tuanInfo)
         {

@@ -85,8 +85,7 @@ namespace RALDATIA.Business
             // Null or empty stored content yields null, not an empty list; callers must check.
             if (string.IsNullOrEmpty(jsonString))
                 return null;
-            ArrayList list = (ArrayList)Json.fromJSON(jsonString);
-            return list;
+            return (ArrayList)Json.fromJSON(jsonString);
         }
         //获取所有统一定价列表
         public static List<ProductVariant> GetAllGroupProduct()

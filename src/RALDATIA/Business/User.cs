@@ -41,8 +41,7 @@ namespace RALDATIA.Business
             password = Utility.GetMd5String(password);
             if (source == null)
                 source = "";
-            int result = UserDao.RegisterUser(loginName, password, source);
-            return result;
+            return UserDao.RegisterUser(loginName, password, source);
         }
 
         public static int RegisterTaoBaoUser(string loginName, string password, string source, string userName)
@@ -51,8 +50,7 @@ namespace RALDATIA.Business
             if (source == null)
                 source = "";
 
-            int result = UserDao.RegisterTaoBaoUser(loginName, password, source, userName);
-            return result;
+            return UserDao.RegisterTaoBaoUser(loginName, password, source, userName);
         }
 
         /// <summary>
