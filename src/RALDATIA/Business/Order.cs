@@ -169,7 +169,7 @@ namespace RALDATIA.Business
                     string[] items = groupID.Split(',');
                     for (int j = 0; j < items.Length; j++)
                     {
-                        string pid = items[j].ToString();
+                        string pid = items[j];
                         ProductInfo pinfo = Product.GetProductFromCache(pid, true);
                         if (pinfo == null)
                         {
