@@ -214,15 +214,15 @@ public class NavReqest
     /// </summary>
     public string GetNavHtml()
     {
-        string sql = string.Empty;
+        string html = string.Empty;
         string href = "/nav.aspx?";
 
         if (KeyWord != "n")
         {
             href += "&s=" + HttpUtility.UrlEncode(KeyWord);
 
-            sql += "<a href=\"" + href + "\">" + HttpUtility.HtmlEncode(KeyWord) + "</a>";
-            return sql;
+            html += "<a href=\"" + href + "\">" + HttpUtility.HtmlEncode(KeyWord) + "</a>";
+            return html;
         }
 
         if (NavID == "n" && SortID == "n")
@@ -236,7 +236,7 @@ public class NavReqest
         if (NavID != "n")
         {
             href += GetPropertyUrl("nav", NavID);
-            sql += "<a href=\"" + href + "\">" + navName + "</a>&nbsp;&gt;&nbsp;";
+            html += "<a href=\"" + href + "\">" + navName + "</a>&nbsp;&gt;&nbsp;";
         }
 
         string[] ids = SortID.Split('.');
@@ -248,15 +248,15 @@ public class NavReqest
             string _Name = RALDATIA.DAO.ProductProperty.GetPropertyName(_ID);
             if (i < ids.Length - 1 && i < 2)
             {
-                sql += "<a href=\"" + href + "&sort=" + HttpUtility.UrlEncode(_ID) + "\">" + _Name + "</a>&nbsp;&gt;&nbsp;";
+                html += "<a href=\"" + href + "&sort=" + HttpUtility.UrlEncode(_ID) + "\">" + _Name + "</a>&nbsp;&gt;&nbsp;";
             }
             else
             {
-                sql += "&nbsp;" + _Name;
+                html += "&nbsp;" + _Name;
             }
             _ID += ".";
         }
-        return sql;
+        return html;
     }
 
     public string GetPageHrefFormat()

@@ -208,21 +208,21 @@ namespace RALDATIA.PageBase
         /// </summary>
         public static string GetMiniCart(PageBase basePage, out int totalCount)
         {
-            DataTable has2Buys = RALDATIA.User.ShopCartV2.GetShopCart(basePage.webSession);
+            DataTable cartData = RALDATIA.User.ShopCartV2.GetShopCart(basePage.webSession);
             decimal result = new decimal();
             totalCount = 0;
             // A missing or empty cart returns only the message, and totalCount stays 0. If every
             // row is skipped, the loop leaves only the total line showing 0 pieces and ￥0.00
             // instead of this message.
-            if ((has2Buys == null) || (has2Buys.Rows.Count == 0))
+            if ((cartData == null) || (cartData.Rows.Count == 0))
             {
                 return "您的购物车暂无商品！";
             }
             StringBuilder miniCard = new StringBuilder();
-            for (int i = 0; i < has2Buys.Rows.Count; i++)
+            for (int i = 0; i < cartData.Rows.Count; i++)
             {
-                int count = (int)has2Buys.Rows[i]["COUNT"];
-                string itemId = (string)has2Buys.Rows[i]["ITEM_ID"];
+                int count = (int)cartData.Rows[i]["COUNT"];
+                string itemId = (string)cartData.Rows[i]["ITEM_ID"];
                 string productName = string.Empty;
                 string productUrl = string.Empty;
                 string img = string.Empty;
@@ -230,10 +230,10 @@ namespace RALDATIA.PageBase
                 string cartItemId = string.Empty;
                 // Group-buy rows are priced from the discount variant's special price. All other
                 // rows are priced from the promotion lookup on the cached product.
-                if (((ShoppingCartType)has2Buys.Rows[i]["CART_ITEM_TYPE"]) == ShoppingCartType.ProductGroup)
+                if (((ShoppingCartType)cartData.Rows[i]["CART_ITEM_TYPE"]) == ShoppingCartType.ProductGroup)
                 {
-                    string itemValue = (string)has2Buys.Rows[i]["ITEM_VALUE"];
-                    string discountId = has2Buys.Rows[i]["DISCOUNT_ID"].ToString();
+                    string itemValue = (string)cartData.Rows[i]["ITEM_VALUE"];
+                    string discountId = cartData.Rows[i]["DISCOUNT_ID"].ToString();
                     // The variant is looked up by both the discount id and the row's ITEM_VALUE.
                     ProductVariant product = GroupProductOp.GetGroupProduct(discountId, itemValue);
                     if (product == null)

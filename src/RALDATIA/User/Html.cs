@@ -134,13 +134,13 @@ namespace RALDATIA.User
                     sb.Append("<dl>");
                     sb.Append("<dt>" + HttpUtility.HtmlEncode(sortDic["DEPT"][i].PropertyValue) + "</dt>");
                     sb.Append("<dd>");
-                    List<RALDATIA.Model.ProdProperty> prodDic = sortDic["DEPT:" + sortDic["DEPT"][i].PropertyID];
-                    for (int j = 0; j < prodDic.Count; j++)
+                    List<RALDATIA.Model.ProdProperty> deptProps = sortDic["DEPT:" + sortDic["DEPT"][i].PropertyID];
+                    for (int j = 0; j < deptProps.Count; j++)
                     {
-                        if (curSortID == prodDic[j].PropertyID)
-                            sb.Append("<a class=\"sel\" href=\"" + url + "&sort=" + HttpUtility.UrlEncode(prodDic[j].PropertyID) + "\">" + HttpUtility.HtmlEncode(prodDic[j].PropertyValue) + "</a>");
+                        if (curSortID == deptProps[j].PropertyID)
+                            sb.Append("<a class=\"sel\" href=\"" + url + "&sort=" + HttpUtility.UrlEncode(deptProps[j].PropertyID) + "\">" + HttpUtility.HtmlEncode(deptProps[j].PropertyValue) + "</a>");
                         else
-                            sb.Append("<a href=\"" + url + "&sort=" + HttpUtility.UrlEncode(prodDic[j].PropertyID) + "\">" + HttpUtility.HtmlEncode(prodDic[j].PropertyValue) + "</a>");
+                            sb.Append("<a href=\"" + url + "&sort=" + HttpUtility.UrlEncode(deptProps[j].PropertyID) + "\">" + HttpUtility.HtmlEncode(deptProps[j].PropertyValue) + "</a>");
                     }
                     sb.Append("<br class=\"clear\" />");
                     sb.Append("</dd>");
@@ -181,10 +181,10 @@ namespace RALDATIA.User
                     sb.Append("<dl>");
                     sb.Append("<dt>" + HttpUtility.HtmlEncode(sortDic["DEPT"][i].PropertyValue) + "</dt>");
                     sb.Append("<dd>");
-                    List<RALDATIA.Model.ProdProperty> prodDic = sortDic["DEPT:" + sortDic["DEPT"][i].PropertyID];
-                    for (int j = 0; j < prodDic.Count; j++)
+                    List<RALDATIA.Model.ProdProperty> deptProps = sortDic["DEPT:" + sortDic["DEPT"][i].PropertyID];
+                    for (int j = 0; j < deptProps.Count; j++)
                     {
-                        sb.Append("<a href=\"" + baseUrl + "&sort=" + HttpUtility.UrlEncode(prodDic[j].PropertyID) + "\">" + HttpUtility.HtmlEncode(prodDic[j].PropertyValue) + "</a>");
+                        sb.Append("<a href=\"" + baseUrl + "&sort=" + HttpUtility.UrlEncode(deptProps[j].PropertyID) + "\">" + HttpUtility.HtmlEncode(deptProps[j].PropertyValue) + "</a>");
                     }
                     sb.Append("</dd>");
                     sb.Append("</dl>");

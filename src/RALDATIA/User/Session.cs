@@ -228,13 +228,13 @@ namespace RALDATIA.User
             {
                 return false;
             }
-            string tokenInCookie = GetLoginToken(userID, loginTime);
+            string storedToken = GetLoginToken(userID, loginTime);
             // A missing or empty stored token counts as logged out.
-            if (string.IsNullOrEmpty(tokenInCookie))
+            if (string.IsNullOrEmpty(storedToken))
             {
                 return false;
             }
-            return tokenCookie.Value == tokenInCookie;
+            return tokenCookie.Value == storedToken;
         }
         /// <summary>
         /// 获取登录验证token

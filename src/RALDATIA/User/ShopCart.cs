@@ -755,14 +755,14 @@ namespace RALDATIA.User
             // In this view the order amount and discount come from OrderHelper, not from the rows
             // rendered above. Only the item count, pamount, is summed here.
             RALDATIA.Model.OrderPayInfo orderPay = OrderHelper.GetOrderPay(session); 
-            decimal secondAmount = orderPay.OrderAmount;
+            decimal orderAmount = orderPay.OrderAmount;
 
             decimal discountAmount = orderPay.DiscountAmount;
 
 
             // Example: OrderAmount 300.00 and DiscountAmount 25.00 show 275.00 as the goods
             // amount.
-            decimal ttAmount = secondAmount - discountAmount;
+            decimal ttAmount = orderAmount - discountAmount;
             htmlstr.Append("</tbody>");
             htmlstr.Append("<tfoot>");
             htmlstr.Append("<tr>");
@@ -772,7 +772,7 @@ namespace RALDATIA.User
             htmlstr.Append(pamount);
             htmlstr.Append("件</span>");
             htmlstr.Append("<span><em>原始金额：</em>￥");
-            htmlstr.Append(secondAmount.ToString("f2"));
+            htmlstr.Append(orderAmount.ToString("f2"));
             htmlstr.Append("元</span>");
             htmlstr.Append("<span><em>优惠金额：</em>￥");
             htmlstr.Append(discountAmount.ToString("f2"));

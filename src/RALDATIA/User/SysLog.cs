@@ -57,7 +57,7 @@ namespace RALDATIA.User
 		{
 
 			// Every row of one cart gets the same timestamp score.
-			double count = Common.Utility.GetUnixTimeStamp(DateTime.Now);
+			double score = Common.Utility.GetUnixTimeStamp(DateTime.Now);
 			string listKey = "SYS_BUY_LOG_LIST";
             for (int i = 0; i < shopCart.Rows.Count; i++)
             {
@@ -67,7 +67,7 @@ namespace RALDATIA.User
 				{
 					continue;
 				}
-				Redis.AddItemToSortedSet("SESSION", listKey,prodID, count);
+				Redis.AddItemToSortedSet("SESSION", listKey,prodID, score);
             }
 			// The trim runs only when the clock's millisecond is below 100, which happens on
 			// roughly one call in ten.
