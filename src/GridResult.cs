@@ -46,21 +46,21 @@ public class GridResult
 
     public override string ToString()
     {
-        int temp = 0;
+        int pageCount = 0;
         // Ceiling of RowsCount / PageSize: 45 rows at 20 per page give 3 pages, 40 give 2, and 0
         // give 0.
         if (RowsCount%PageSize == 0)
         {
-            temp = RowsCount/PageSize;
+            pageCount = RowsCount/PageSize;
         }
         else
         {
-            temp = RowsCount/PageSize + 1;
+            pageCount = RowsCount/PageSize + 1;
         }
         StringBuilder gridString = new StringBuilder();
 
         gridString.Append("{");
-        gridString.Append("\"page\":" + Page + ",\"records\":" + RowsCount + ",\"total\":" + temp + ",\"rows\":");
+        gridString.Append("\"page\":" + Page + ",\"records\":" + RowsCount + ",\"total\":" + pageCount + ",\"rows\":");
         gridString.Append("[");
         if (ResultDataTable != null)
         {

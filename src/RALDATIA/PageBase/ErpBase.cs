@@ -107,8 +107,8 @@ namespace RALDATIA.PageBase
                 for (int index = 0; index < list.Length; index++)
                 {
                     NameValueCollection acc = (NameValueCollection)ConfigurationManager.GetSection("AccessGroup/AccessAll");
-                    string[] sss = acc.AllKeys;
-                    foreach (string s in sss)
+                    string[] keys = acc.AllKeys;
+                    foreach (string s in keys)
                     {
                         if (s == list[index]){access.Add(acc[s]);break;}
                     }

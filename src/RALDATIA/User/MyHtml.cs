@@ -173,15 +173,15 @@ namespace RALDATIA.User
 
 
             //查找并显示所有的收藏商品信息
-            StringBuilder sb1 = new StringBuilder();
-            sb1.Append("<tr>");
-            sb1.Append("<th>商品编号</th>");
-            sb1.Append("<th>商品信息</th>");
-            sb1.Append("<th>价格</th>");
-            sb1.Append("<th>操作</th>");
-            sb1.Append("</tr>");
+            StringBuilder head = new StringBuilder();
+            head.Append("<tr>");
+            head.Append("<th>商品编号</th>");
+            head.Append("<th>商品信息</th>");
+            head.Append("<th>价格</th>");
+            head.Append("<th>操作</th>");
+            head.Append("</tr>");
 
-            StringBuilder sb2 = new StringBuilder();
+            StringBuilder rows = new StringBuilder();
             if (dt != null)
             {
                 for (int i = 0; i < dt.Rows.Count; i++)
@@ -195,37 +195,37 @@ namespace RALDATIA.User
                     {
                         continue;
                     }
-                    sb2.Append("<tr id=tr" + proinfo.ProductID + "><td>" + proinfo.ProductID + "</td>");
-                    sb2.Append("<td id=\"td-proinfo\"><img src=\"" + proinfo.GetImage(0, 4) + "\"/>&nbsp;&nbsp;&nbsp;");
-                    sb2.Append("<a href=\"../product.aspx?pid=" + proinfo.ProductID + "\">" + proinfo.ProductName + "</a></td>");
-                    sb2.Append("<td>￥" + proinfo.Price.ToString("0.00") + "&nbsp;</td>");
-                    sb2.Append("<td id=\"td-operate\"><a href=\"javascript:void(0)\" onclick=\"buyProduct("+proinfo.ProductID+")\" class=\"a-btn-info\" >立即购买</a>&nbsp;<a href=\"javascript:void(0)\" onclick=\"delCollectProduct("+proinfo.ProductID+")\">删除收藏</a></td></tr>");
+                    rows.Append("<tr id=tr" + proinfo.ProductID + "><td>" + proinfo.ProductID + "</td>");
+                    rows.Append("<td id=\"td-proinfo\"><img src=\"" + proinfo.GetImage(0, 4) + "\"/>&nbsp;&nbsp;&nbsp;");
+                    rows.Append("<a href=\"../product.aspx?pid=" + proinfo.ProductID + "\">" + proinfo.ProductName + "</a></td>");
+                    rows.Append("<td>￥" + proinfo.Price.ToString("0.00") + "&nbsp;</td>");
+                    rows.Append("<td id=\"td-operate\"><a href=\"javascript:void(0)\" onclick=\"buyProduct("+proinfo.ProductID+")\" class=\"a-btn-info\" >立即购买</a>&nbsp;<a href=\"javascript:void(0)\" onclick=\"delCollectProduct("+proinfo.ProductID+")\">删除收藏</a></td></tr>");
                 }
             }
             // Testing the built rows rather than dt also covers a page where every product was
             // dropped.
-            if (sb2.Length == 0)
+            if (rows.Length == 0)
             {
-                sb1.Append("<tr ><td colspan=\"5\" style=\"text-align:center;height:50px;\">收藏夹里还未添加有收藏商品</td></tr>");
-                info[0] = sb1.ToString();
+                head.Append("<tr ><td colspan=\"5\" style=\"text-align:center;height:50px;\">收藏夹里还未添加有收藏商品</td></tr>");
+                info[0] = head.ToString();
             }
             else
             {
-                info[0] = sb1.ToString() + sb2.ToString();
+                info[0] = head.ToString() + rows.ToString();
             }
 
             //分页
             string queryStringFormat = "/my/collect.aspx?page={0}";
             // GetPages receives the page minus one, so page 1 is passed as 0.
             string pagerHtml = Html.GetPages(pageCount, page - 1, 5, 3, queryStringFormat);
-            StringBuilder sb3 = new StringBuilder();
-            sb3.Append("<div class=\"globalPage\">");
-            sb3.Append("<ul>");
-            sb3.Append(pagerHtml);
-            sb3.Append("</ul>");
-            sb3.Append("</div>");
+            StringBuilder pager = new StringBuilder();
+            pager.Append("<div class=\"globalPage\">");
+            pager.Append("<ul>");
+            pager.Append(pagerHtml);
+            pager.Append("</ul>");
+            pager.Append("</div>");
 
-            info[1] = sb3.ToString();
+            info[1] = pager.ToString();
             return info;
         }
 
