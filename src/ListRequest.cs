@@ -401,7 +401,6 @@ public class ListRequest
         if (html == null)
         {
             string name = string.Empty;
-            string relaryHref = "nav.aspx?nav=" + value;
             if (sort == "n")
             {
                 name = ProductPropertyV2.GetNavName(value);

@@ -314,9 +314,9 @@ namespace RALDATIA.PageBase
             // kept.
             if (sourceFile.IndexOf('?') >= 0)
             {
-                return (sourceFile = sourceFile + "&ver=" + WebCfg.CssVersion);
+                return sourceFile + "&ver=" + WebCfg.CssVersion;
             }
-            return (sourceFile = sourceFile + "?ver=" + WebCfg.CssVersion);
+            return sourceFile + "?ver=" + WebCfg.CssVersion;
         }
         
         /// <summary>

@@ -267,8 +267,8 @@ namespace RALDATIA.PageBase
             // with "?". For example "/a.css?x=1" becomes "/a.css?x=1&ver=N" and "/a.css" becomes
             // "/a.css?ver=N". CssVersion is used for scripts as well as stylesheets.
             if (sourceFile.IndexOf('?') >= 0)
-                return sourceFile += "&ver=" + WebCfg.CssVersion;
-            return sourceFile += "?ver=" + WebCfg.CssVersion;
+                return sourceFile + "&ver=" + WebCfg.CssVersion;
+            return sourceFile + "?ver=" + WebCfg.CssVersion;
         }
 
         /// <summary>

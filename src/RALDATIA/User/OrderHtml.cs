@@ -273,7 +273,6 @@ namespace RALDATIA.User
         /// </summary>
         public static string GetPayTypeDetail(int userID)
         {
-            StringBuilder sb = new StringBuilder();
             //支付及配送方式
             Model.OrderPayType payType = Business.OrderCache.GetOrderPayType(userID);
             // The cached province defaults to 0 when the entry is missing, so a missing province

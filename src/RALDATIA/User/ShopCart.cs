@@ -252,7 +252,6 @@ namespace RALDATIA.User
             {
                 if (shopCart.Rows[i]["PRODUCT_ID"].ToString() == prodID)
                 {
-                    int nowAmount = (int)shopCart.Rows[i]["COUNT"];
                     shopCart.Rows[i]["COUNT"] = count;
                     exist = true;
                     break;
@@ -310,7 +309,6 @@ namespace RALDATIA.User
         }
         public static string GetUserShopCartHtml2(Session session)
         {
-            string temp = string.Empty;
             StringBuilder htmlstr = new StringBuilder();
             htmlstr.Append("<div class=\"gwc\"> 我的购物车</div>");
             htmlstr.Append("<table  width=\"100%\" border=\"1\" cellpadding=\"10\"cellspacing=\"0\" class=\"table_a\">");
@@ -844,10 +842,9 @@ namespace RALDATIA.User
             htmlstr.Append("</tr>");
             // The member rows start hidden and are shown by the group toggle image.
             htmlstr.Append("<tbody id=\"g_" + HttpUtility.HtmlAttributeEncode(product.ProductID) + "\" style=\"display:none;\">");
-            List<string> listProductId = new List<string>();
             // ITEM_VALUE is a comma-separated list of product IDs. Empty entries are dropped, and
             // IDs not found in the cache are skipped without a row.
-            listProductId = pIDs.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            List<string> listProductId = pIDs.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
             foreach (var item in listProductId)
             {
                 ProductInfo prod = RALDATIA.Business.Product.GetProductFromCache(item, true);

@@ -255,7 +255,6 @@ namespace RALDATIA.User
             {
                 if (cart.Rows[i]["TUAN_ID"].ToString() == tuanID)
                 {
-                    int temp = (int)cart.Rows[i]["COUNT"];
                     cart.Rows[i]["COUNT"] = count;
                     hasProduct = true;
                     break;
