@@ -25,8 +25,7 @@ namespace RALDATIA.DAO
         public static DataTable GetRegionByPid(int parentID)
         {
             string sql = "select RegionID,RegionName from [WEB_REGIONS] where parentid=" + parentID + " order by sort";
-            DataTable dt = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
-            return dt;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
         }
 
         /// <summary>
@@ -137,8 +136,7 @@ namespace RALDATIA.DAO
             if (!Verify.IsNumber(regionID))
             { return null; }
             string sql = "select RegionID,RegionName,IS_PAY_ONLINE from [WEB_REGIONS] where RegionId=" + regionID;
-            DataTable dt = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
-            return dt;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
 
         }
 
@@ -200,8 +198,7 @@ namespace RALDATIA.DAO
         public static DataTable GetAllRegion()
         {
             string sql = "select RegionID,RegionName,ParentID,IS_PAY_ONLINE from [WEB_REGIONS] order by ParentId, Sort";
-            DataTable dt = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
-            return dt;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
         }
 
         /// <summary>

@@ -56,8 +56,7 @@ namespace RALDATIA.DAO
 			// handle both null and an empty table.
 			if(userName.IndexOf("'")>=0)return null;
 			string strSQL = "select USER_ID,USER_NAME,USER_PASSWORD,USER_FORBIDDEN from ADMIN_USERS where USER_NAME='" + userName + "'";
-			DataTable dt = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, strSQL);
-			return dt;
+			return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, strSQL);
 		}
 		
 		
@@ -68,8 +67,7 @@ namespace RALDATIA.DAO
 		public static DataTable GetUserInfoByID(int userID)
 		{
 			string strSQL = "select USER_ID,USER_NAME,USER_PASSWORD,USER_FORBIDDEN from ADMIN_USERS where USER_ID=" + userID;
-			DataTable dt = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, strSQL);
-			return dt;
+			return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, strSQL);
 		}
 		
 		

@@ -40,9 +40,7 @@ namespace RALDATIA.DAO
             string query = @"select BATCH_ID,COUPON_NAME,COUPON_KEY,COUPON_VALUE,COUPON_MAX_COUNT";
             query +=",COUPON_GENERATE_COUNT,CREATE_USER,CREATE_TIME,COUPON_SUM_LIMIT,START_TIME ,END_TIME,COUPON_TYPE,PRODUCT_ID,Note";
             query = query + " FROM WEB_COUPON_BATCH WHERE BATCH_ID=" + batchID;
-            DataTable dt = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, query);
-          
-            return dt;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, query);
         }
 
         public static DataTable GetSubBatchInfo(string batchID)
@@ -54,9 +52,7 @@ namespace RALDATIA.DAO
             }
             string query = @"select BATCH_SUB_ID,BATCH_ID";
             query = query + " FROM WEB_COUPON_SUB_BATCH WHERE BATCH_ID=" + batchID;
-            DataTable dt = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, query);
-
-            return dt;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, query);
         }
 
 
@@ -68,9 +64,7 @@ namespace RALDATIA.DAO
             }
             string query = @"select BATCH_SUB_ID,BATCH_ID";
             query = query + " FROM WEB_COUPON_SUB_BATCH WHERE BATCH_SUB_ID=" + subID;
-            DataTable dt = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, query);
-
-            return dt;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, query);
         }
 
         /// <summary>
@@ -233,17 +227,13 @@ namespace RALDATIA.DAO
         public static DataTable GetUserCoupon(int userID)
         {
             string query = "select COUPON_ID,USER_ID from WEB_COUPON_USER where user_id=" + userID;
-            DataTable dt = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, query);
-
-            return dt;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, query);
         }
 
         public static DataTable GetAllUserCoupon()
         {
             string query = "select COUPON_ID,USER_ID from WEB_COUPON_USER ";
-            DataTable dt = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, query);
-
-            return dt;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, query);
         }
 
         public static DataTable GetCouponOrder(string couponID)
@@ -255,9 +245,7 @@ namespace RALDATIA.DAO
             }
 
             string query = "select COUPON_ID,BATCH_ID,ORDER_ID,USED_VALUE,USED_TIME from WEB_COUPON_ORDER where COUPON_ID='"+couponID+"'";
-            DataTable dt = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, query);
-
-            return dt;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, query);
         }
 
         public static bool BindCouponUser(string couponID,int userID)
@@ -267,8 +255,7 @@ namespace RALDATIA.DAO
                                        new SqlParameter("USER_ID",userID),
                                    };
 
-            bool bln = SqlHelper.ExecuteInsertNoIdentity("WEB_COUPON_USER", parms) > 0;
-            return bln;
+            return SqlHelper.ExecuteInsertNoIdentity("WEB_COUPON_USER", parms) > 0;
         }
 
         public static bool BindCouponOrder(CouponInfo couponInfo, string orderID)
@@ -288,8 +275,7 @@ namespace RALDATIA.DAO
                                        new SqlParameter("USED_TIME",DateTime.Now),
                                    };
 
-            bool bln = SqlHelper.ExecuteInsertNoIdentity("WEB_COUPON_ORDER", parms) > 0;
-            return bln;
+            return SqlHelper.ExecuteInsertNoIdentity("WEB_COUPON_ORDER", parms) > 0;
         }
 
         /// <summary>

@@ -45,12 +45,10 @@ namespace RALDATIA.Dao
 
         public static DataTable getProvs()
         {
-            DataTable dt;
             // The join with FreihtRates keeps only regions that have a rate, and a region appears
             // once for each rate row it has.
             string sql = "select WEB_REGIONS.RegionId,WEB_REGIONS.RegionName from WEB_REGIONS inner join FreihtRates on WEB_REGIONS.RegionId=FreihtRates.RegionID where AreaId is not null";
-            dt= SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
-            return dt;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
         }
 
         public static DataTable getCitys(int provId)
@@ -157,7 +155,7 @@ namespace RALDATIA.Dao
                 // GetInt32 or GetDecimal throws if that column is NULL.
                 if (rs.Read())
                 {
-                    FreightRate freightRate = new FreightRate
+                    return new FreightRate
                     {
                         Id = rs.GetInt32(0),
                         RegionId = rs.GetInt32(1),
@@ -166,8 +164,6 @@ namespace RALDATIA.Dao
                         OriginalPrice = rs.GetDecimal(4),
                         SubsequentPrice = rs.GetDecimal(5)
                     };
-                    return freightRate;
-
                 }
                 return null;
             }

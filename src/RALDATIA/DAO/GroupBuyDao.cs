@@ -34,8 +34,7 @@ namespace RALDATIA.DAO
         public static DataTable GetAllProduct()
         {
             string sqlStr = @"select ID,TITLE,SUBTITLE,NOTE,DESCRIPTION,VPRICE,PRICE,START_TIME,END_TIME,SALE_COUNT,MAX_COUNT,DEFAULT_COUNT ,IMAGE ,DETAIL_IMAGE ,PRODUCT_ID from WEB_TUAN ";
-            DataTable groupBuyObject = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, System.Data.CommandType.Text, sqlStr);
-            return groupBuyObject;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, System.Data.CommandType.Text, sqlStr);
         }
         /// <summary>
         /// 获取团购产品列表
@@ -56,8 +55,7 @@ namespace RALDATIA.DAO
             // rows in no set order.
             sqlStr += " order BY SORT";
 
-            DataTable groupBuyObject = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, System.Data.CommandType.Text, sqlStr);
-            return groupBuyObject;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, System.Data.CommandType.Text, sqlStr);
         }
         /// <summary>
         /// 获取团购产品历史列表
@@ -74,8 +72,7 @@ namespace RALDATIA.DAO
                           sqlStr+=",MAX_COUNT,DEFAULT_COUNT ,IMAGE ,DETAIL_IMAGE,PRODUCT_ID"
                          + " from WEB_TUAN where  END_TIME<'" + dt.AddDays(1).ToString("yyyy-MM-dd") + "'";
 
-            DataTable groupBuyObject = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, System.Data.CommandType.Text, sqlStr);
-            return groupBuyObject;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, System.Data.CommandType.Text, sqlStr);
         }
 
         /// <summary>

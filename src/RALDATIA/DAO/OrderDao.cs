@@ -295,8 +295,7 @@ namespace RALDATIA.Dao
         {
             // userID is an int, so only digits (and a minus sign) reach the SQL text.
             string sqlGetAddress = "select CONSIGNEE,ADDRESS,TELPHONE,MOBILE from WEB_ADDRESS where USER_ID=" + userID;
-            DataTable dtAddrView = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sqlGetAddress);
-            return dtAddrView;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sqlGetAddress);
         }
 
         /// <summary>
@@ -313,8 +312,7 @@ namespace RALDATIA.Dao
                 return null;
             }
             string sql = " select ORDER_ID,USER_ID,SUM_MONEY,SUM_PAY ,SUM_PAIED,PAY_TYPE_ID,PAY_TYPE,STATUS,CONSIGNEE,USER_NAME,ADDRESS,TELPHONE,MOBILE,FREIGHT,COUPON_ID,GIFT_CARD_ID FROM WEB_ORDER WHERE ORDER_ID='" + orderID + "'";
-            DataTable dtOrder = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
-            return dtOrder;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
         }
 
         public static DataTable GetOrderInfo(string orderID, int orderType)
@@ -326,14 +324,12 @@ namespace RALDATIA.Dao
             // orderType is an int, and orderID has passed the numeric check before being placed in
             // quotes.
             string sql = " select ORDER_ID,USER_ID,SUM_MONEY,SUM_PAY ,SUM_PAIED,PAY_TYPE_ID,PAY_TYPE,STATUS,CONSIGNEE,USER_NAME,ADDRESS,TELPHONE,MOBILE,FREIGHT,COUPON_ID,GIFT_CARD_ID FROM WEB_ORDER WHERE   ORDER_TYPE=" + orderType + " and ORDER_ID='" + orderID + "'";
-            DataTable dtOrder = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
-            return dtOrder;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
         }
         public static DataTable GetOrderInfo(int userID,int orderType)
         {
             string sql = " select ORDER_ID,USER_ID,SUM_MONEY,SUM_PAY ,SUM_PAIED,PAY_TYPE_ID,PAY_TYPE,STATUS,CONSIGNEE,USER_NAME,ADDRESS,TELPHONE,MOBILE,FREIGHT,COUPON_ID,GIFT_CARD_ID FROM WEB_ORDER WHERE   ORDER_TYPE=" + orderType + " and USER_ID='" + userID + "'";
-            DataTable dtOrder = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
-            return dtOrder;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
         }
         /// <summary>
         /// 获取订单详细信息
@@ -347,8 +343,7 @@ namespace RALDATIA.Dao
                 return null;
             }
             string sql = " select ORDER_ID,PRODUCT_ID,PRODUCT_NAME,VPRICE,PRICE,COUNT FROM WEB_ORDER_DETAIL WHERE ORDER_ID='" + orderID + "'";
-            DataTable dtOrderDetail = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
-            return dtOrderDetail;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
         }
         /// <summary>
         /// 获取订单详细信息
@@ -364,8 +359,7 @@ namespace RALDATIA.Dao
             // Reads every column of the v_order view, unlike GetOrderDetail, which returns a fixed
             // column list.
             string sql = " select * FROM v_order WHERE ORDER_ID='" + orderID + "'";
-            DataTable dtOrderDetail = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
-            return dtOrderDetail;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
         }
         /// <summary>
         /// 插入订单日志信息

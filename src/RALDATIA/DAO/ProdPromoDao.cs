@@ -125,11 +125,10 @@ namespace RALDATIA.DAO
         /// <returns></returns>
         static DataTable GetEmptyProdDt()
         {
-            var dt = new DataTable
+            return new DataTable
             {
                 Columns = { { "PRODUCT_ID", typeof(string) }, { "PRICE", typeof(decimal) }, { "SORT", typeof(int) } }
             };
-            return dt;
         }
     }
 }

@@ -24,8 +24,7 @@ namespace RALDATIA.DAO
             {
                 sql += " where show=1";
             }
-            DataTable table = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
-            return table;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
         }
 
         /// <summary>
@@ -243,8 +242,7 @@ namespace RALDATIA.DAO
                 return null;
             }
             string sql = "select PRODUCT_ID,IMAGE,SORT FROM WEB_IMAGE WHERE PRODUCT_ID=" + prodID;
-            DataTable table = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
-            return table;      
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
         }
 
         public static string GetProductDesc(string prodID)
@@ -340,8 +338,7 @@ namespace RALDATIA.DAO
         public static DataTable GetBranch()
         {
             string sql = "SELECT  [BRANCHID] ,[BRANCH] FROM [ERP_BRANCH] ";
-            DataTable table = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
-            return table;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
         }
 
         /// <summary>
@@ -351,8 +348,7 @@ namespace RALDATIA.DAO
         public static DataTable GetBrand()
         {
             string sql = "SELECT  [BRANDID] ,[BRAND] FROM [ERP_BRAND] ";
-            DataTable table = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
-            return table;            
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
         }
 
         /// <summary>
@@ -364,8 +360,7 @@ namespace RALDATIA.DAO
             // Single quotes are doubled so the ID can sit inside a quoted SQL literal. A null ID
             // is treated as an empty string.
             string sql = "SELECT PROPERTY_ID,PROPERTY_VALUE FROM ERP_PRODUCT_EXTENTSION WHERE  PROPERTY_NAME ='NAV' AND   PRODUCT_ID='" + (productID ?? "").Replace("'", "''") + "'";
-            DataTable table = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
-            return table;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
         }
 
         /// <summary>

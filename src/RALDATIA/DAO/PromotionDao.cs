@@ -162,8 +162,7 @@ namespace RALDATIA.DAO
             string sql = @"SELECT PRODUCT_ID, PROMOTION_VALUE,START_TIME,END_TIME FROM WEB_PROMOTION ";            
             // The type is an int, so its text in the SQL can only be a number.
             sql = sql + "where promotion_type=" + type +" and start_time<='"+DateTime.Now.ToString("yyy-MM-dd HH:mm") +"' and end_time>='"+DateTime.Now.ToString("yyy-MM-dd HH:mm")+"'";
-            DataTable dt = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
-            return dt;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
         }
         /// <summary>
         /// 获取全部的促销价格
@@ -213,8 +212,7 @@ namespace RALDATIA.DAO
             SqlParameter[] parm ={
                                      new SqlParameter("@prodID",prodID ?? string.Empty)
                                  };
-            DataTable dt = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql, parm);
-            return dt;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql, parm);
         }
 
         /// <summary>
@@ -236,8 +234,7 @@ namespace RALDATIA.DAO
             // today plus 14 days, ordered by total duration, shortest first.
             sql = sql + " and start_time<'" + curTime.ToString("yyyy-MM-dd") + "' and  end_time<'" + curTime.AddDays(14).ToString("yyyy-MM-dd") + "'" +
             "and  END_TIME>'" + curTime.ToString("yyyy-MM-dd") + "' order by datediff(second,START_TIME,END_TIME) asc";
-            DataTable dt = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
-            return dt;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
         }
     }
 }

@@ -156,8 +156,7 @@ namespace RALDATIA.DAO
             // Depth=1 selects the top level of WEB_REGIONS, which this method returns as the
             // provinces.
             string sql = "select RegionId,RegionName from dbo.WEB_REGIONS where Depth=1";
-            DataTable dt = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
-            return dt;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
         }
     }
 }

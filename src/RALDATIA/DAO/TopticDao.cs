@@ -34,8 +34,7 @@ namespace RALDATIA.DAO
         public static string GetTopticData(int topticID)
         {
             string sql = "select data from web_toptic where TOPTIC_ID=" + topticID;
-            var strData = SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql) as string;
-            return strData;
+            return SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql) as string;
         }
         /// <summary>
         /// 根据Title(专题Key)获得Data。
@@ -46,8 +45,7 @@ namespace RALDATIA.DAO
         {
             topticKey = Verify.GetSafeString(topticKey);
             string sql = "select data from web_toptic where title=@title";
-            var strData = SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql, new SqlParameter("@title", (object)topticKey ?? DBNull.Value)) as string;
-            return strData;
+            return SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql, new SqlParameter("@title", (object)topticKey ?? DBNull.Value)) as string;
         }
         /// <summary>
         /// 保存专题内容。
@@ -146,14 +144,12 @@ namespace RALDATIA.DAO
         public static string GetTopContent(int topticID)
         {
             string sql = "select top_content from web_toptic where toptic_id=" + topticID;
-            var content = SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql) as string;
-            return content;
+            return SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql) as string;
         }
         public static string GetTopticContent(int topticID)
         {
             string sql = "select data from web_toptic where toptic_id=" + topticID;
-            var list = SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql) as string;
-            return list;
+            return SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql) as string;
         }
     }
 }

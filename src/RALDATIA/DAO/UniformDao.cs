@@ -55,8 +55,7 @@ namespace RALDATIA.DAO
         public static string GetContentList(int ID)
         {
             string sql = "select PRODUCT_LIST from WEB_UNIFORM_PRODUCT where id= " + ID;
-            string list = SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql) as string;
-            return list;
+            return SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql) as string;
         }
 
         /// <summary>

@@ -106,8 +106,7 @@ namespace RALDATIA.DAO
 
             string sql = "select UserID,LoginName,Password from WEB_USER where"
                 + " LoginName=@LoginName";
-            DataTable userInfo = QueryUserTable(sql, "@LoginName", loginName);
-            return userInfo;
+            return QueryUserTable(sql, "@LoginName", loginName);
 
         }
 
@@ -120,8 +119,7 @@ namespace RALDATIA.DAO
             // userID is an int, so the quoted literal holds only digits.
             string sql = "select UserID,LoginName,Password from WEB_USER where"
                 + " UserID='" + userID + "'";
-            DataTable userInfo = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
-            return userInfo;
+            return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
 
         }
 
@@ -138,8 +136,7 @@ namespace RALDATIA.DAO
 
             string sql = "select UserID,LoginName,Password,UserName from WEB_USER where"
                 + " UserName=@UserName";
-            DataTable userInfo = QueryUserTable(sql, "@UserName", userName);
-            return userInfo;
+            return QueryUserTable(sql, "@UserName", userName);
 
         }
 
