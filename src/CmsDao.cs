@@ -50,16 +50,13 @@ public class CmsDao
     public static string GetCmsContent(int cmsID)
     {
         string sql = "select cms_content from web_cms where CMS_ID=" + cmsID;
-        string result = SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql) as string;
-        
-        return result;
+        return SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql) as string;
     }
 
     public static DataTable GetCmsContentDT(int cmsID)
     {
         string sql = "SELECT CMS_TITLE,CMS_KEYWORD,CMS_DESCRIPTION,CMS_CONTENT FROM WEB_CMS WHERE CMS_ID=" + cmsID;
-        DataTable dt = SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
-        return dt;
+        return SqlHelper.ExecuteDataTable(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
     }
     /*
 	 * 获取一篇文章的信息

@@ -26,8 +26,7 @@ public class UserCmsDao
     {
         string sql = "select cms_content from web_user_cms where CMS_ID=" + cmsID;
         // The as cast turns any non-string result, including DBNull, into null.
-        string cmsContent = SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql) as string;
-        return cmsContent;
+        return SqlHelper.ExecuteScalar(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql) as string;
     }
 
     public static string GetCmsContentByKey(string cmsKey)
@@ -35,8 +34,7 @@ public class UserCmsDao
         string sql = "select cms_content from web_user_cms where cms_title=@CmsTitle";
         // Null when no row has this title or its content is NULL. If several rows share a title,
         // the first row's value is returned.
-        string cmsContent = QueryScalarByTitle(sql, cmsKey) as string;
-        return cmsContent;
+        return QueryScalarByTitle(sql, cmsKey) as string;
     }
     /// <summary>
     /// Reads CMS_CONTENT_PUBLISH, which is stored apart from CMS_CONTENT and written only by
@@ -45,8 +43,7 @@ public class UserCmsDao
     public static string GetCmsContentPublishByKey(string cmsKey)
     {
         string sql = "select CMS_CONTENT_PUBLISH from web_user_cms where cms_title=@CmsTitle";
-        string cmsContent = QueryScalarByTitle(sql, cmsKey) as string;
-        return cmsContent;
+        return QueryScalarByTitle(sql, cmsKey) as string;
     }
 
     private static object QueryScalarByTitle(string sql, string cmsKey)

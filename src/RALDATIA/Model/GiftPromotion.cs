@@ -109,8 +109,7 @@ namespace RALDATIA.Model
 
             // One gift per full multiple of SpendAmount, e.g. 250 spent with SpendAmount 100 gives
             // floor(2.5) = 2 gifts.
-            int maxCount = (int)Math.Floor(amount / (decimal)SpendAmount);  
-            return maxCount;
+            return (int)Math.Floor(amount / (decimal)SpendAmount);
         }
 
         private int GetMaxGiftCountByCount(List<CartItem2> productList)
@@ -127,8 +126,7 @@ namespace RALDATIA.Model
             if (productCount < this.BuyCount) return 0;
 
             // One gift per full multiple of BuyCount, e.g. 7 items with BuyCount 3 gives 2 gifts.
-            int maxCount = (int)Math.Floor(productCount / (decimal)BuyCount);
-            return maxCount;
+            return (int)Math.Floor(productCount / (decimal)BuyCount);
         }
 
         /// <summary>

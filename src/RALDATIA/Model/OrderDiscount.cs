@@ -100,8 +100,7 @@ namespace RALDATIA.Model
                 if (product.BrandID.ToString() == this.BrandID || this.BrandID == "*")            
                     brandSum += Count * m_ProdPrice; //计算已有品牌金额
             }
-            int discount = GetDiscount(brandSum);
-            return discount;
+            return GetDiscount(brandSum);
         }
 
         private int GetDiscount(decimal brandSum)
