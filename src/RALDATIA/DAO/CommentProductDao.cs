@@ -247,8 +247,7 @@ namespace RALDATIA.DAO
             // succeeded. There is no transaction, so a failed second update leaves the purchase
             // reopened and the comment as it was.
             string sql = "update dbo.WEB_COMMENT_USER set STATUS=0 where COMMENT_ID=" + id;
-            bool b = SqlHelper.ExecuteNonQuery(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql) > 0;
-            if (b)
+            if (SqlHelper.ExecuteNonQuery(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql) > 0)
             {
                 string sql1 = "update dbo.WEB_COMMENT_PRODUCT set VERIFY_STATUS=2 where COMMENT_ID=" + id;
                 if (SqlHelper.ExecuteNonQuery(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql1) > 0)

@@ -100,12 +100,10 @@ namespace RALDATIA.DAO
             // Index 4 is COUPON_GENERATE_COUNT, which was created with a type only, so keep this
             // index in step if the list is reordered.
             parm[4].Value = 0;
-            int ret = SqlHelper.ExecuteInsertNoIdentity("WEB_COUPON_BATCH", parm);
-            if (ret == 0)
+            if (SqlHelper.ExecuteInsertNoIdentity("WEB_COUPON_BATCH", parm) == 0)
                 return null;
 
-            bool bRet = CreateCouponBatchSubID(batchID, maxCount);
-            if (!bRet)
+            if (!CreateCouponBatchSubID(batchID, maxCount))
             {
                 DeleteCouponBatch(batchID);
                 return null;
@@ -129,8 +127,7 @@ namespace RALDATIA.DAO
             SqlParameter[] parms = {
                                     new SqlParameter(name,value)
                                       };
-            int ret = SqlHelper.ExecuteUpdate("WEB_COUPON_BATCH", parms, "batch_id=" + batchID);
-            return ret>0;
+            return SqlHelper.ExecuteUpdate("WEB_COUPON_BATCH", parms, "batch_id=" + batchID) > 0;
 
         }
 
@@ -144,8 +141,7 @@ namespace RALDATIA.DAO
                                     new SqlParameter("START_TIME",starttime),
                                     new SqlParameter("END_TIME",endtime)
                                       };
-            int ret = SqlHelper.ExecuteUpdate("WEB_COUPON_BATCH", parms, "batch_id=" + batchID);
-            return ret > 0;
+            return SqlHelper.ExecuteUpdate("WEB_COUPON_BATCH", parms, "batch_id=" + batchID) > 0;
 
         }
 
@@ -168,8 +164,7 @@ namespace RALDATIA.DAO
                                            new SqlParameter("BATCH_ID",batchID),
                                            new SqlParameter("BATCH_SUB_ID",batchSubID)
                                        };
-                bool ret = SqlHelper.ExecuteInsertNoIdentity("WEB_COUPON_SUB_BATCH", parms) > 0;
-                if (!ret)
+                if (!(SqlHelper.ExecuteInsertNoIdentity("WEB_COUPON_SUB_BATCH", parms) > 0))
                     return false;
             }
 
@@ -183,8 +178,7 @@ namespace RALDATIA.DAO
             SqlParameter[] parms = {
                                        new SqlParameter("BATCH_ID",context)
                                    };
-            bool bln = SqlHelper.CheckExist("WEB_COUPON_BATCH", parms);
-            if (!bln)
+            if (!SqlHelper.CheckExist("WEB_COUPON_BATCH", parms))
                 return context;
             else
                 return null;
@@ -197,8 +191,7 @@ namespace RALDATIA.DAO
             SqlParameter[] parms = {
                                        new SqlParameter("BATCH_SUB_ID",context)
                                    };
-            bool bln = SqlHelper.CheckExist("WEB_COUPON_SUB_BATCH", parms);
-            if (!bln)
+            if (!SqlHelper.CheckExist("WEB_COUPON_SUB_BATCH", parms))
                 return context;
             else
                 return null;

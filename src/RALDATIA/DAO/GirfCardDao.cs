@@ -50,8 +50,7 @@ namespace RALDATIA.DAO
             }
             for (int i = 0; i < cardCount; i++)
             {
-                bool result = CreatGrifCard(batchID, cardValue, startTime, endTime);
-                if (result == false)
+                if (CreatGrifCard(batchID, cardValue, startTime, endTime) == false)
                 {
                     i--;
                 }
@@ -76,8 +75,7 @@ namespace RALDATIA.DAO
                                 new SqlParameter("START_TIME"     ,startTime),
                                 new SqlParameter("END_TIME"       ,endTime)
                                 };
-            int result = SqlHelper.ExecuteInsertNoIdentity("WEB_GIFT_CARD", parms);
-            if (result == 0) return false;
+            if (SqlHelper.ExecuteInsertNoIdentity("WEB_GIFT_CARD", parms) == 0) return false;
             return true;
         }
         //修改批次数目
@@ -88,9 +86,8 @@ namespace RALDATIA.DAO
             SqlParameter[] parms = new SqlParameter[] { 
                                 new SqlParameter( "COUPON_GENERATE_COUNT"        , count),
                                 };
-            int result = SqlHelper.ExecuteUpdate("WEB_COUPON_BATCH",
-              parms, " coupon_type=10 and batch_id=" + batchID);
-            return result > 0;
+            return SqlHelper.ExecuteUpdate("WEB_COUPON_BATCH",
+              parms, " coupon_type=10 and batch_id=" + batchID) > 0;
 
         }
 
@@ -148,9 +145,7 @@ namespace RALDATIA.DAO
 
             for (int i = 0; i < str.Length && n < length; i++)
             {
-                char ch1 = str[i];
-                bool isNumber = Char.IsLetterOrDigit(ch1);
-                if (isNumber)
+                if (Char.IsLetterOrDigit(str[i]))
                 {
                     sb.Append(str[i]);
                     n++;

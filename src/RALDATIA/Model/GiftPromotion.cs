@@ -118,9 +118,7 @@ namespace RALDATIA.Model
 
             for (int i = 0; i < productList.Count; i++)
             {
-                int c = productList[i].Count;
-
-                productCount += c;
+                productCount += productList[i].Count;
             }
 
             if (productCount < this.BuyCount) return 0;
@@ -227,8 +225,7 @@ namespace RALDATIA.Model
 
                 if (miniPromID == this.PromID.ToString())
                 {
-                    int c = (int)miniShopCart.Rows[i]["COUNT"];
-                    giftCount += c;
+                    giftCount += (int)miniShopCart.Rows[i]["COUNT"];
                 }
             }
 
