@@ -280,7 +280,7 @@ namespace RALDATIA.DAO
                     // read without null checks and throw on a NULL column.
                     comment.ProductID = dr.GetString(2);
                     comment.Title = dr.GetSqlString(3).ToString();
-                    comment.Content = dr.GetString(4).ToString();
+                    comment.Content = dr.GetString(4);
                     comment.Score1 = dr.GetInt32(5);
                     comment.Score2 = dr.GetInt32(6);
                     comment.Score3 = dr.GetInt32(7);

@@ -302,7 +302,7 @@ namespace RALDATIA.DAO
 			var key = string.Format(priceFormate, rang);
 
 
-            AddProductToSortCache(key, product.ProductID.ToString());
+            AddProductToSortCache(key, product.ProductID);
         }
 
         /// <summary>
@@ -326,7 +326,7 @@ namespace RALDATIA.DAO
             string totalSort = string.Format(sortFormate, "n", "n", "n", "n");
 
 			var branceKey = string.Format(brandFormate, product.BrandID);
-            string productID = product.ProductID.ToString();
+            string productID = product.ProductID;
             AddProductToSortCache(priceSort, productID);
             AddProductToSortCache(totalSort, productID);
             AddProductToSortCache(navSort, productID);

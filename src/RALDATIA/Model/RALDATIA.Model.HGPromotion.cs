@@ -219,7 +219,7 @@ namespace RALDATIA.Model
                     ArrayList al = Promotion.GetPromotionPrice(tempProd);
                     decimal itemPrice = (decimal)al[1];
                     int promID1 = (int)al[0];
-                    cartTotalAmount += (decimal)itemPrice * count;
+                    cartTotalAmount += itemPrice * count;
                 }
             }
             if (miniShopCart != null)
