@@ -178,10 +178,10 @@ public class ProductInfo
             _commentCount = 0;
             return;
         }
-        int a1 = int.Parse(modInfo[0].ToString());
-        int a2 = int.Parse(modInfo[1].ToString());
-        int a3 = int.Parse(modInfo[2].ToString());
-        _commentCount = a1 + a2 + a3;
+        int level1 = int.Parse(modInfo[0].ToString());
+        int level2 = int.Parse(modInfo[1].ToString());
+        int level3 = int.Parse(modInfo[2].ToString());
+        _commentCount = level1 + level2 + level3;
         // A product with no comments shows five stars.
         if (_commentCount == 0)
         {
@@ -189,9 +189,10 @@ public class ProductInfo
             return;
         }
 
-        // The share is rounded to two places before scaling. For example, a1=1, a2=0, a3=2 gives
-        // 0.67, which is 67 and so 4 stars. a1=1, a2=1, a3=3 gives 80, which is 5 stars.
-        double starPercent = (100 * Math.Round((double)(a3 + a2) / (double)_commentCount, 2));
+        // The share is rounded to two places before scaling. For example, level1=1, level2=0,
+        // level3=2 gives 0.67, which is 67 and so 4 stars. level1=1, level2=1, level3=3 gives 80,
+        // which is 5 stars.
+        double starPercent = (100 * Math.Round((double)(level3 + level2) / (double)_commentCount, 2));
         if (starPercent >= 80)
         {
             _star = 5;

@@ -70,13 +70,13 @@ namespace RALDATIA.DAO
             string sql = "delete from AdminMenu where Id=" + menuID;
             // Only direct children are removed. Deeper descendants are not touched.
             string sql1 = "delete from AdminMenu where ParentID=" + menuID;
-            int k = SqlHelper.ExecuteNonQuery(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
+            int rows = SqlHelper.ExecuteNonQuery(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql);
             // Children are deleted only when the item's own delete affected a row.
-            if (k > 0)
+            if (rows > 0)
             {
                  SqlHelper.ExecuteNonQuery(SqlHelper.SHOP_CONN_STR, CommandType.Text, sql1);
             }
-            return k > 0;
+            return rows > 0;
         }
     }
 }

@@ -174,12 +174,12 @@ namespace RALDATIA.DAO
 
         private static string GetBatchID()
         {
-            string context = RALDATIA.Common.Utility.GetRandomNum(6);
+            string batchID = RALDATIA.Common.Utility.GetRandomNum(6);
             SqlParameter[] parms = {
-                                       new SqlParameter("BATCH_ID",context)
+                                       new SqlParameter("BATCH_ID",batchID)
                                    };
             if (!SqlHelper.CheckExist("WEB_COUPON_BATCH", parms))
-                return context;
+                return batchID;
             else
                 return null;
           
@@ -187,12 +187,12 @@ namespace RALDATIA.DAO
 
         private static string GetSubBatchID()
         {
-            string context = RALDATIA.Common.Utility.GetRandomNum(6);
+            string batchSubID = RALDATIA.Common.Utility.GetRandomNum(6);
             SqlParameter[] parms = {
-                                       new SqlParameter("BATCH_SUB_ID",context)
+                                       new SqlParameter("BATCH_SUB_ID",batchSubID)
                                    };
             if (!SqlHelper.CheckExist("WEB_COUPON_SUB_BATCH", parms))
-                return context;
+                return batchSubID;
             else
                 return null;
 

@@ -325,7 +325,7 @@ namespace RALDATIA.DAO
             string ssidSort = string.Format(sortFormate, branceID, deptID, sortID, sortSubID);
             string totalSort = string.Format(sortFormate, "n", "n", "n", "n");
 
-			var branceKey = string.Format(brandFormate, product.BrandID);
+			var brandKey = string.Format(brandFormate, product.BrandID);
             string productID = product.ProductID;
             AddProductToSortCache(priceSort, productID);
             AddProductToSortCache(totalSort, productID);
@@ -333,7 +333,7 @@ namespace RALDATIA.DAO
             AddProductToSortCache(deptSort, productID);
             AddProductToSortCache(sidSort, productID);
             AddProductToSortCache(ssidSort, productID);
-            AddProductToSortCache(branceKey, productID);
+            AddProductToSortCache(brandKey, productID);
         }
 
         /// <summary>
@@ -347,7 +347,7 @@ namespace RALDATIA.DAO
             Dictionary<string, List<string[]>> dic = new Dictionary<string, List<string[]>>();
             dic.Add("DEPT", new List<string[]>());
             
-            HashSet<string> t = new HashSet<string>();
+            HashSet<string> hashDept = new HashSet<string>();
 
             if (PRODUCT_PROPERTIES_LIST.ContainsKey(sort.ToUpper() + ":" + value))
             {
@@ -366,17 +366,17 @@ namespace RALDATIA.DAO
                     // One set tracks both department and sort keys. Their shapes differ because
                     // unused levels are "n", so they never collide. A department entry is always
                     // added before any of its sorts, so the lookup below always finds its list.
-                    if (!t.Contains(deptkey))
+                    if (!hashDept.Contains(deptkey))
                     {
                         dic["DEPT"].Add(new string[] { deptkey, prod.DepartmentName });
                         dic.Add("DEPT:" + deptkey, new List<string[]>());
-                        t.Add(deptkey);
+                        hashDept.Add(deptkey);
                     }
 
-                    if (!t.Contains(sortkey))
+                    if (!hashDept.Contains(sortkey))
                     {
                         dic["DEPT:" + deptkey].Add(new string[] { sortkey, prod.SortName });
-                        t.Add(sortkey);
+                        hashDept.Add(sortkey);
                     }
                 }
 
@@ -401,7 +401,7 @@ namespace RALDATIA.DAO
             if (prodIdList == null) return null;
             List<ProdProperty> list = new List<ProdProperty>();
 
-            HashSet<string> st = new HashSet<string>();
+            HashSet<string> hashSort = new HashSet<string>();
 
             foreach (string id in prodIdList)
             {
@@ -411,13 +411,13 @@ namespace RALDATIA.DAO
                 var pr = Business.Product.GetProductFromCache(id);
                 if (pr == null) continue;
                 var sort = string.Format("{0}-{1}-{2}-{3}", pr.BranchID, pr.DepartmentID, pr.SortID, pr.SortSubID);
-                if (!st.Contains(sort))
+                if (!hashSort.Contains(sort))
                 {
                     list.Add(new ProdProperty(sort, pr.SortSubName));
-                    st.Add(sort);
+                    hashSort.Add(sort);
                 }
             }
-            st.Clear();
+            hashSort.Clear();
             return list;
         }
 

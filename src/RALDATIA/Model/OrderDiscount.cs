@@ -93,10 +93,10 @@ namespace RALDATIA.Model
                      continue;                
                 //如果不是品牌产品，继续
                 if ((product.LimitType & RALDATIA.Model.LimitType.NoBrandActivity) == RALDATIA.Model.LimitType.NoBrandActivity) continue;
-                ArrayList c = Promotion.GetPromotionPrice(product);//返回产品的最终最低价格
+                ArrayList promList = Promotion.GetPromotionPrice(product);//返回产品的最终最低价格
                 // Element 1 of the result is read as the price and element 0 as the price type.
-                decimal m_ProdPrice = (decimal)c[1];
-                int m_ProductPriceType = (int)c[0];
+                decimal m_ProdPrice = (decimal)promList[1];
+                int m_ProductPriceType = (int)promList[0];
                 if (product.BrandID.ToString() == this.BrandID || this.BrandID == "*")            
                     brandSum += Count * m_ProdPrice; //计算已有品牌金额
             }

@@ -72,11 +72,11 @@ namespace RALDATIA.Model
                         string tempProdID = shopCart.Rows[i]["ITEM_VALUE"].ToString();
                         ProductInfo tempInfo = Product.GetProductFromCache(tempProdID, true);
                         if (tempInfo == null) continue;
-                        ArrayList nal = Promotion.GetPromotionPrice(tempInfo);
+                        ArrayList promList = Promotion.GetPromotionPrice(tempInfo);
                         // GetPromotionPrice returns [promotion id, price], and the price is used
                         // here.
-                        decimal itemPrice = (decimal)nal[1];
-                        int itemPromID = (int)nal[0];
+                        decimal itemPrice = (decimal)promList[1];
+                        int itemPromID = (int)promList[0];
                         cartTotalSum += itemPrice * tempCount;
                     }
                 }
@@ -155,12 +155,12 @@ namespace RALDATIA.Model
                     sum += itemPrice * tempCount;
                 }
             }
-            ArrayList al1 = Promotion.GetOrderDiscout(shopCart);
-            if (al1 != null)
+            ArrayList orderDiscount = Promotion.GetOrderDiscout(shopCart);
+            if (orderDiscount != null)
             {
                 // Element 1 of the order discount result is subtracted, so this is the amount
                 // after any order-level discount.
-                sum -= (decimal)al1[1];
+                sum -= (decimal)orderDiscount[1];
             }
             return sum;
         }
@@ -218,7 +218,7 @@ namespace RALDATIA.Model
                     if (tempProd == null) continue;
                     ArrayList al = Promotion.GetPromotionPrice(tempProd);
                     decimal itemPrice = (decimal)al[1];
-                    int promID1 = (int)al[0];
+                    int itemPromID = (int)al[0];
                     cartTotalAmount += itemPrice * count;
                 }
             }
