@@ -164,7 +164,7 @@ namespace RALDATIA.DAO
                                            new SqlParameter("BATCH_ID",batchID),
                                            new SqlParameter("BATCH_SUB_ID",batchSubID)
                                        };
-                if (!(SqlHelper.ExecuteInsertNoIdentity("WEB_COUPON_SUB_BATCH", parms) > 0))
+                if (SqlHelper.ExecuteInsertNoIdentity("WEB_COUPON_SUB_BATCH", parms) <= 0)
                     return false;
             }
 
